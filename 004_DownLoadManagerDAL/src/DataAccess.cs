@@ -21,9 +21,9 @@ namespace DownLoadManagerDAL
     public class DataAccess : IDataAccess
     {
         /// <summary>
-        /// The API URL format
+        /// The API URL format, from the ApiUrl setting when there is one
         /// </summary>
-        private const string ApiUrl = "https://api-downloadmanager.example/api/{0}";
+        private static readonly string ApiUrl = ConfigurationManager.AppSettings["ApiUrl"] ?? "https://api-downloadmanager.example/api/{0}";
 
         /// <summary>
         /// The diagnostic instance

@@ -1,0 +1,65 @@
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Tests
+{
+    [Collection("form")]
+    public class DownloadTests
+    {
+        // J4: every file lands in <folder>/<container, runs of other characters as '-'>/<file>,
+        // byte for byte, and each status reaches the API.
+        [Fact]
+        public void QueueDownloadsEveryFileAndReportsItsStatus()
+        {
+            using (var h = new Harness("queue.json"))
+            {
+                h.Open();
+                Assert.Equal("Queued", h.Text("lblStatus4"));
+                Assert.Equal("3", h.Text("lblTotalNoOffilesinQueueCount"));
+                Harness.WaitFor(() => h.Text("lblNoOffilesDownloadedCount") == "3", 60);
+                Assert.Equal("0", h.Text("lblNooffilesRemainingCount"));
+                Assert.Equal("Complete", h.Text("lblStatus1"));
+                Assert.Equal("100%", h.Text("lblPercent4"));
+                Assert.Equal(Harness.Served(11, 4194304), File.ReadAllBytes(Path.Combine(h.Folder, "Course-One", "a.bin")));
+                Assert.Equal(Harness.Served(21, 3145728), File.ReadAllBytes(Path.Combine(h.Folder, "Course-Two", "c.bin")));
+                Assert.Contains("downloadStatus=Download%20Complete%20Successfully&downloadFileId=12&partnerId=0", h.StubLog());
+                Harness.WaitFor(() => h.Find("btnClearDownloadlistfromlist").Visible, 10);
+            }
+        }
+
+        // J13: clearing empties the list and the counts and deletes the customer's queue.
+        [Fact]
+        public void ClearRemovesRowsAndTheQueue()
+        {
+            using (var h = new Harness("queue.json"))
+            {
+                h.Open();
+                Harness.WaitFor(() => h.Find("btnClearDownloadlistfromlist").Visible, 60);
+                h.Click("btnClearDownloadlistfromlist");
+                Assert.Equal(0, Harness.Run(() => h.Find("downlaodPanel").Controls.Count));
+                Assert.Equal("0", h.Text("lblTotalNoOffilesinQueueCount"));
+                Assert.Contains("DeleteFilesByCustomerID?customerID=0 -> 200 5", h.StubLog());
+            }
+        }
+
+        // J15: closing with unfinished files only minimizes; once all are done it closes and
+        // deletes the customer's queue.
+        [Fact]
+        public void CloseMinimizesUntilAllFilesAreProcessed()
+        {
+            using (var h = new Harness("queue.json"))
+            {
+                var form = h.Open();
+                Harness.Run(() => form.Close());
+                Assert.Equal(FormWindowState.Minimized, Harness.Run(() => form.WindowState));
+                Assert.False(Harness.Run(() => form.IsDisposed));
+                Assert.DoesNotContain("DeleteFilesByCustomerID", h.StubLog());
+                Harness.WaitFor(() => h.Text("lblNoOffilesDownloadedCount") == "3", 60);
+                Harness.Run(() => form.Close());
+                Assert.True(Harness.Run(() => form.IsDisposed));
+                Assert.Contains("DeleteFilesByCustomerID?customerID=0", h.StubLog());
+            }
+        }
+    }
+}

@@ -1,0 +1,184 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using DownLoadManager;
+using DownLoadManager.Diagnostics;
+using DownLoadManager.Properties;
+using DownLoadManagerBAL;
+using DownLoadManagerDAL;
+
+namespace Tests
+{
+    /// <summary>
+    /// One UI thread for the whole run, a stand-in API started per test with its own data, and
+    /// the main form built as Program builds it.
+    /// </summary>
+    public sealed class Harness : IDisposable
+    {
+        private static readonly Control context = StartUiThread();
+        private static Process server;
+
+        public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
+
+        public string Folder { get; } = Path.Combine(Path.GetTempPath(), "ldm-tests", Guid.NewGuid().ToString("N"));
+
+        public string Log { get; } = Path.GetTempFileName();
+
+        public LearningDownloadManager Form { get; private set; }
+
+        public Harness(string data)
+        {
+            if (server != null && !server.HasExited)
+            {
+                server.Kill();
+                server.WaitForExit();
+            }
+
+            server = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(Root, "stubs", "api_stub.py")}\" --port 5090 --data \"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", data)}\" --log \"{Log}\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            WaitFor(() => { try { new TcpClient("127.0.0.1", 5090).Close(); return true; } catch (SocketException) { return false; } }, 10);
+            Directory.CreateDirectory(Folder);
+        }
+
+        /// <summary>
+        /// Builds the form with the shared dependencies, as Program's CreateDependencies does.
+        /// </summary>
+        public LearningDownloadManager Open(string futurePath = null)
+        {
+            Settings.Default.FutureDownloadPath = futurePath ?? Folder;
+            Settings.Default.Save();
+            Form = Run(() =>
+            {
+                var diagnostic = new Diagnostic();
+                return new LearningDownloadManager(new Logger(diagnostic), diagnostic, new BusinessLayer(new DataAccess(diagnostic), diagnostic), new DownloadPathChangePopup());
+            });
+            return Form;
+        }
+
+        public static T Run<T>(Func<T> func) => (T)context.Invoke(func);
+
+        public static void Run(Action action) => context.Invoke(action);
+
+        public static void WaitFor(Func<bool> condition, int seconds)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end)
+                {
+                    throw new TimeoutException("condition not met in " + seconds + " s");
+                }
+
+                Thread.Sleep(200);
+            }
+        }
+
+        public Control Find(string name) => Run(() => Form.Controls.Find(name, true)[0]);
+
+        public string Text(string name) => Run(() => Find(name).Text);
+
+        /// <summary>
+        /// Clicks as the user does, through the control's own click handlers.
+        /// </summary>
+        public void Click(string name)
+        {
+            var control = Find(name);
+            Run(() =>
+            {
+                if (control is LinkLabel link)
+                {
+                    typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+                }
+                else
+                {
+                    typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
+                }
+            });
+        }
+
+        /// <summary>
+        /// Clicks later, for a click that opens a modal dialog.
+        /// </summary>
+        public void ClickAsync(string name)
+        {
+            new Thread(() => Click(name)) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// Waits for an open window with this title and presses its button with this text.
+        /// </summary>
+        public static void Answer(string title, string button, int seconds = 20)
+        {
+            Form dialog = null;
+            WaitFor(() => (dialog = Run(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == title && f.Visible))) != null, seconds);
+            dialog.Invoke(new Action(() => dialog.Controls.Find(button, true).Concat(AllControls(dialog).Where(c => c.Text == button)).OfType<Button>().First().PerformClick()));
+        }
+
+        public static T Field<T>(object target, string name) => (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+
+        public string StubLog() => File.ReadAllText(Log);
+
+        public static byte[] Served(int fileId, int size)
+        {
+            var bytes = new byte[size];
+            for (int i = 0; i < size; i++)
+            {
+                bytes[i] = (byte)(((long)i * 7 + fileId) % 251);
+            }
+
+            return bytes;
+        }
+
+        public void Dispose()
+        {
+            if (Form != null && !Form.IsDisposed)
+            {
+                Run(() => { Form.Hide(); Form.Dispose(); });
+            }
+        }
+
+        private static System.Collections.Generic.IEnumerable<Control> AllControls(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                yield return c;
+                foreach (var inner in AllControls(c))
+                {
+                    yield return inner;
+                }
+            }
+        }
+
+        private static Control StartUiThread()
+        {
+            Control control = null;
+            var ready = new ManualResetEvent(false);
+            var thread = new Thread(() =>
+            {
+                control = new Control();
+                control.CreateControl();
+                var handle = control.Handle;
+                ready.Set();
+                Application.Run();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            AppDomain.CurrentDomain.DomainUnload += (sender, e) =>
+            {
+                server?.Kill();
+                context.Invoke(new Action(() =>
+                {
+                    GC.Collect();
+                    GC.WaitForPendingFinalizers();
+                    Application.ExitThread();
+                }));
+            };
+            thread.Start();
+            ready.WaitOne();
+            return control;
+        }
+    }
+}

@@ -1,0 +1,218 @@
+#!/usr/bin/env python3
+"""Stand-in for the Download Manager API, its file host and Application Insights ingestion.
+
+A small HTTP server on loopback. Its state (customers, tokens, settings, each customer's queue)
+is read from api_data.json beside it and then kept in memory: updates and deletes change it until
+the server stops. It serves each file's bytes, generated from the size the data gives, with Range
+support, and answers an error code for files the data marks so. POST /v2/track takes telemetry
+items. Every request and its answer is logged to the log file and to standard output.
+
+    python3 stubs/api_stub.py [--port 5089] [--data stubs/api_data.json] [--log /tmp/ldm-stub.log]
+"""
+import argparse
+import gzip
+import json
+import os
+import threading
+from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+from urllib.parse import parse_qs, urlparse
+
+HERE = os.path.dirname(os.path.abspath(__file__))
+FINAL = ("Download Complete Successfully",)
+
+
+def file_bytes(file_id, start, end):
+    """Bytes start..end-1 of a file: byte i is (i * 7 + id) mod 251."""
+    pattern = bytes((i * 7 + file_id) % 251 for i in range(251))
+    repeated = pattern * ((end - start) // 251 + 2)
+    return repeated[start % 251:start % 251 + end - start]
+
+
+class State:
+    def __init__(self, path):
+        with open(path, encoding="utf-8") as f:
+            data = json.load(f)
+        self.settings = data["settings"]
+        self.customers = data["customers"]
+        self.requests = {}  # file id -> requests seen, for files that fail their first ones
+        self.lock = threading.Lock()
+
+    def file(self, file_id):
+        for customer in self.customers.values():
+            for item in customer["queue"]:
+                if item["Type"] == "File" and item["DownloadFileId"] == file_id:
+                    return item
+        return None
+
+
+class Handler(BaseHTTPRequestHandler):
+    protocol_version = "HTTP/1.1"
+    state = None
+    log_path = None
+
+    def log_message(self, fmt, *args):
+        pass
+
+    def log(self, text):
+        line = "%s %s -> %s" % (self.command, self.path, text)
+        print(line, flush=True)
+        with open(self.log_path, "a", encoding="utf-8") as f:
+            f.write(line + "\n")
+
+    def reply(self, status, body, content_type="application/json"):
+        data = body.encode("utf-8") if isinstance(body, str) else body
+        self.send_response(status)
+        self.send_header("Content-Type", content_type)
+        self.send_header("Content-Length", str(len(data)))
+        self.end_headers()
+        self.wfile.write(data)
+        self.log("%d %s" % (status, data[:300].decode("utf-8", "replace")))
+
+    def query(self):
+        return {k: v[0] for k, v in parse_qs(urlparse(self.path).query).items()}
+
+    def route(self):
+        path = urlparse(self.path).path.rstrip("/")
+        if path.startswith("/api/values/"):
+            return path[len("/api/values/"):]
+        return path
+
+    def customer(self, key):
+        q = {k.lower(): v for k, v in self.query().items()}
+        return self.state.customers.get(q.get(key, ""))
+
+    def do_GET(self):
+        route = self.route()
+        st = self.state
+        if route == "GetAuthToken":
+            customer = self.customer("customerid")
+            return self.reply(200, json.dumps(customer["token"] if customer else "0"))
+        if route == "GetLdmSettings":
+            return self.reply(200, json.dumps(st.settings))
+        if route == "GetContainerById":
+            customer = self.customer("customerid")
+            host = self.headers.get("Host")
+            items = []
+            with st.lock:
+                for item in (customer["queue"] if customer else []):
+                    d = {k: item.get(k) for k in ("Type", "Data", "ParentId", "ContentFolderName", "DownloadFileId")}
+                    if item["Type"] == "File":
+                        d["DownLoadUrl"] = "http://%s/files/%d/%s" % (host, item["DownloadFileId"], os.path.basename(item["Data"]))
+                    items.append(d)
+            return self.reply(200, json.dumps(items))
+        if route.startswith("/files/"):
+            return self.serve_file(int(route.split("/")[2]))
+        return self.reply(404, json.dumps("Not found"))
+
+    def serve_file(self, file_id):
+        st = self.state
+        item = st.file(file_id)
+        if item is None:
+            return self.reply(404, "Not found", "text/plain")
+        with st.lock:
+            seen = st.requests[file_id] = st.requests.get(file_id, 0) + 1
+        if "FailWith" in item:
+            return self.reply(item["FailWith"], "Failed on purpose", "text/plain")
+        if seen <= item.get("FailFirst", 0):
+            return self.reply(500, "Failed on purpose, request %d" % seen, "text/plain")
+        size = item["Size"]
+        start, status = 0, 200
+        rng = self.headers.get("Range")
+        if rng and rng.startswith("bytes="):
+            start = int(rng[6:].split("-")[0])
+            if start >= size:
+                self.send_response(416)
+                self.send_header("Content-Range", "bytes */%d" % size)
+                self.send_header("Content-Length", "0")
+                self.end_headers()
+                return self.log("416 Range %s" % rng)
+            status = 206
+        self.send_response(status)
+        self.send_header("Content-Type", "application/octet-stream")
+        self.send_header("Content-Length", str(size - start))
+        if status == 206:
+            self.send_header("Content-Range", "bytes %d-%d/%d" % (start, size - 1, size))
+        self.end_headers()
+        self.log("%d %s bytes %d-%d of %d" % (status, item["Data"], start, size - 1, size))
+        try:
+            pos = start
+            while pos < size:
+                end = min(size, pos + 65536)
+                self.wfile.write(file_bytes(file_id, pos, end))
+                pos = end
+        except (BrokenPipeError, ConnectionResetError):
+            self.close_connection = True
+            self.log("client closed %s at byte %d" % (item["Data"], pos))
+
+    def do_PUT(self):
+        route = self.route()
+        q = self.query()
+        st = self.state
+        if route == "UpdateDownloadStatus":
+            changed = 0
+            with st.lock:
+                for customer_id, customer in st.customers.items():
+                    for item in customer["queue"]:
+                        if str(item["DownloadFileId"]) == q.get("downloadFileId") and customer_id == q.get("partnerId"):
+                            item["Status"] = q.get("downloadStatus", "")
+                            changed += 1
+            return self.reply(200, str(changed))
+        if route == "UpdateDownloadQueueStatusForRemovedFiles":
+            customer = self.customer("customerid")
+            changed = 0
+            with st.lock:
+                for item in (customer["queue"] if customer else []):
+                    if item["Type"] == "File" and item.get("Status") == "Cancelled":
+                        item["Status"] = "Removed"
+                        changed += 1
+            return self.reply(200, str(changed))
+        return self.reply(404, json.dumps("Not found"))
+
+    def do_DELETE(self):
+        route = self.route()
+        st = self.state
+        customer = self.customer("customerid")
+        if route == "DeleteFilesByCustomerID" or route.startswith("DeleteFilesByCustomerIDAndContainerID/"):
+            parent = route.split("/")[1] if "/" in route else None
+            with st.lock:
+                queue = customer["queue"] if customer else []
+                kept = [i for i in queue if parent is not None and str(i["ParentId"]) != parent]
+                deleted = len(queue) - len(kept)
+                if customer:
+                    customer["queue"] = kept
+            return self.reply(200, str(deleted))
+        return self.reply(404, json.dumps("Not found"))
+
+    def do_POST(self):
+        if self.route() != "/v2/track":
+            return self.reply(404, json.dumps("Not found"))
+        body = self.rfile.read(int(self.headers.get("Content-Length", 0)))
+        if self.headers.get("Content-Encoding") == "gzip" or body[:2] == b"\x1f\x8b":
+            body = gzip.decompress(body)
+        lines = [l for l in body.decode("utf-8").splitlines() if l.strip()]
+        for line in lines:
+            item = json.loads(line)
+            base = item.get("data", {}).get("baseData", {})
+            message = base.get("message") or base.get("name") or ""
+            if base.get("exceptions"):
+                message = base["exceptions"][0].get("message", "")
+            self.log("telemetry %s %r %s" % (item.get("name"), message, json.dumps(base.get("properties", {}), sort_keys=True)))
+        self.reply(200, json.dumps({"itemsReceived": len(lines), "itemsAccepted": len(lines), "errors": []}))
+
+
+def main():
+    parser = argparse.ArgumentParser()
+    parser.add_argument("--port", type=int, default=int(os.environ.get("LDM_STUB_PORT", "5089")))
+    parser.add_argument("--data", default=os.path.join(HERE, "api_data.json"))
+    parser.add_argument("--log", default=os.environ.get("LDM_STUB_LOG", "/tmp/ldm-stub.log"))
+    args = parser.parse_args()
+    Handler.state = State(args.data)
+    Handler.log_path = args.log
+    server = ThreadingHTTPServer(("127.0.0.1", args.port), Handler)
+    server.daemon_threads = True
+    print("Download Manager API stand-in on http://127.0.0.1:%d" % args.port, flush=True)
+    server.serve_forever()
+
+
+if __name__ == "__main__":
+    main()
