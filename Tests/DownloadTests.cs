@@ -21,8 +21,8 @@ namespace Tests
                 Assert.Equal("0", h.Text("lblNooffilesRemainingCount"));
                 Assert.Equal("Complete", h.Text("lblStatus1"));
                 Assert.Equal("100%", h.Text("lblPercent4"));
-                Assert.Equal(Harness.Served(11, 4194304), File.ReadAllBytes(Path.Combine(h.Folder, "Course-One", "a.bin")));
-                Assert.Equal(Harness.Served(21, 3145728), File.ReadAllBytes(Path.Combine(h.Folder, "Course-Two", "c.bin")));
+                Assert.Equal(Harness.Served(11, 4194304), Harness.Bytes(Path.Combine(h.Folder, "Course-One", "a.bin")));
+                Assert.Equal(Harness.Served(21, 3145728), Harness.Bytes(Path.Combine(h.Folder, "Course-Two", "c.bin")));
                 Assert.Contains("downloadStatus=Download%20Complete%20Successfully&downloadFileId=12&partnerId=0", h.StubLog());
                 Harness.WaitFor(() => h.Find("btnClearDownloadlistfromlist").Visible, 10);
             }
@@ -52,7 +52,7 @@ namespace Tests
             {
                 var form = h.Open();
                 Harness.Run(() => form.Close());
-                Assert.Equal(FormWindowState.Minimized, Harness.Run(() => form.WindowState));
+                Harness.WaitFor(() => Harness.Run(() => form.WindowState) == FormWindowState.Minimized, 5);
                 Assert.False(Harness.Run(() => form.IsDisposed));
                 Assert.DoesNotContain("DeleteFilesByCustomerID", h.StubLog());
                 Harness.WaitFor(() => h.Text("lblNoOffilesDownloadedCount") == "3", 60);

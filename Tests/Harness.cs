@@ -122,6 +122,16 @@ namespace Tests
 
         public string StubLog() => File.ReadAllText(Log);
 
+        /// <summary>
+        /// The file's bytes once its writer has closed it.
+        /// </summary>
+        public static byte[] Bytes(string path)
+        {
+            byte[] bytes = null;
+            WaitFor(() => { try { bytes = File.ReadAllBytes(path); return true; } catch (IOException) { return false; } }, 10);
+            return bytes;
+        }
+
         public static byte[] Served(int fileId, int size)
         {
             var bytes = new byte[size];
@@ -137,7 +147,12 @@ namespace Tests
         {
             if (Form != null && !Form.IsDisposed)
             {
-                Run(() => { Form.Hide(); Form.Dispose(); });
+                Run(() =>
+                {
+                    Field<NotifyIcon>(Form, "notifyIcon1").Visible = false;
+                    Form.Hide();
+                    Form.Dispose();
+                });
             }
         }
 

@@ -53,11 +53,23 @@ class Handler(BaseHTTPRequestHandler):
     def log_message(self, fmt, *args):
         pass
 
+    def handle(self):
+        try:
+            super().handle()
+        except ConnectionError:
+            pass
+
     def log(self, text):
         line = "%s %s -> %s" % (self.command, self.path, text)
         print(line, flush=True)
         with open(self.log_path, "a", encoding="utf-8") as f:
             f.write(line + "\n")
+
+    def end_headers(self):
+        # One request a connection, so no client holds a pooled connection to an old server.
+        self.send_header("Connection", "close")
+        self.close_connection = True
+        super().end_headers()
 
     def reply(self, status, body, content_type="application/json"):
         data = body.encode("utf-8") if isinstance(body, str) else body

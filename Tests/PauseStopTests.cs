@@ -1,0 +1,125 @@
+using System.IO;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Rows of queue.json: 0 container "Course: One" (ParentId 10), 1 a.bin (4 MiB), 2 b.bin,
+    /// 3 container "Course Two" (ParentId 20), 4 c.bin (3 MiB); 1 MiB/s per file, two at a time.
+    /// </summary>
+    [Collection("form")]
+    public class PauseStopTests
+    {
+        private static void WaitUntilRunning(Harness h, string row)
+        {
+            try
+            {
+                Harness.WaitFor(() => h.Text("lblPercent" + row) is string p && p.EndsWith("%") && p != "100%" && p != "0%", 30);
+            }
+            catch (System.TimeoutException)
+            {
+                throw new System.TimeoutException(h.Text("lblStatus" + row) + " " + h.Text("lblPercent" + row) + " " + h.Text("lblComments" + row) + "\n" + h.StubLog());
+            }
+        }
+
+        // J5: pause keeps the partial file; resume continues it with a Range request.
+        [Fact]
+        public void PauseThenResumeContinuesTheFile()
+        {
+            using (var h = new Harness("queue.json"))
+            {
+                h.Open();
+                WaitUntilRunning(h, "1");
+                h.Click("btnPause1");
+                Assert.Equal("Paused", h.Text("lblStatus1"));
+                var path = Path.Combine(h.Folder, "Course-One", "a.bin");
+                System.Threading.Thread.Sleep(3000);
+                long partial = new FileInfo(path).Length;
+                System.Threading.Thread.Sleep(2000);
+                Assert.Equal(partial, new FileInfo(path).Length);
+                Assert.InRange(partial, 1, 4194303);
+                Assert.Equal("Paused", h.Text("lblStatus1"));
+                h.Click("btnResume1");
+                Assert.Equal("Queued", h.Text("lblStatus1"));
+                Harness.WaitFor(() => h.Text("lblStatus1") == "Complete", 60);
+                Assert.Contains("206 a.bin bytes " + partial + "-4194303", h.StubLog());
+                Assert.Equal(Harness.Served(11, 4194304), Harness.Bytes(path));
+            }
+        }
+
+        // J6: stop cancels the file and deletes what was written of it.
+        [Fact]
+        public void StopCancelsAndDeletesThePartialFile()
+        {
+            using (var h = new Harness("queue.json"))
+            {
+                h.Open();
+                WaitUntilRunning(h, "1");
+                h.Click("btnStop1");
+                Assert.Equal("Cancelled", h.Text("lblStatus1"));
+                Harness.WaitFor(() => h.Text("lblNoOffilesDownloadedCount") == "2", 60);
+                Assert.Equal("0", h.Text("lblNooffilesRemainingCount"));
+                Assert.False(File.Exists(Path.Combine(h.Folder, "Course-One", "a.bin")));
+                Assert.True(File.Exists(Path.Combine(h.Folder, "Course-One", "b.bin")));
+            }
+        }
+
+        // J7: Pause pauses every unfinished file and turns into Resume, which resumes them all.
+        [Fact]
+        public void PauseAllThenResumeAll()
+        {
+            using (var h = new Harness("queue.json"))
+            {
+                h.Open();
+                WaitUntilRunning(h, "1");
+                h.Click("btnPauseAll");
+                Assert.Equal("Paused", h.Text("lblStatus1"));
+                Assert.Equal("Paused", h.Text("lblStatus4"));
+                Assert.True(Harness.Run(() => h.Find("btnResumeAll").Visible));
+                System.Threading.Thread.Sleep(6000);
+                Assert.Equal("Paused", h.Text("lblStatus4"));
+                h.Click("btnResumeAll");
+                Assert.True(Harness.Run(() => h.Find("btnPauseAll").Visible));
+                Harness.WaitFor(() => h.Text("lblNoOffilesDownloadedCount") == "3", 60);
+                Assert.Equal(Harness.Served(21, 3145728), Harness.Bytes(Path.Combine(h.Folder, "Course-Two", "c.bin")));
+            }
+        }
+
+        // J8: Cancel download cancels every unfinished file and deletes the customer's queue.
+        [Fact]
+        public void CancelDownloadCancelsEveryUnfinishedFile()
+        {
+            using (var h = new Harness("queue.json"))
+            {
+                h.Open();
+                WaitUntilRunning(h, "1");
+                h.Click("btnCancelAll");
+                Assert.Equal("Cancelled", h.Text("lblStatus1"));
+                Assert.Equal("Cancelled", h.Text("lblStatus4"));
+                Assert.Contains("DeleteFilesByCustomerID?customerID=0", h.StubLog());
+                Assert.True(Harness.Run(() => h.Find("btnClearDownloadlistfromlist").Visible));
+            }
+        }
+
+        // J9: a container's pause, resume and stop act on its own files alone.
+        [Fact]
+        public void ContainerButtonsActOnTheirOwnFiles()
+        {
+            using (var h = new Harness("queue.json"))
+            {
+                h.Open();
+                WaitUntilRunning(h, "1");
+                h.Click("btnPause20");
+                Assert.Equal("Paused", h.Text("lblStatus4"));
+                Assert.NotEqual("Paused", h.Text("lblStatus1"));
+                h.Click("btnResume20");
+                Assert.Equal("Queued", h.Text("lblStatus4"));
+                h.Click("btnStop20");
+                Assert.Equal("Cancelled", h.Text("lblStatus4"));
+                Assert.Contains("DeleteFilesByCustomerIDAndContainerID/20?customerID=0 -> 200 2", h.StubLog());
+                Harness.WaitFor(() => h.Text("lblNoOffilesDownloadedCount") == "2", 60);
+                Assert.False(File.Exists(Path.Combine(h.Folder, "Course-Two", "c.bin")));
+            }
+        }
+    }
+}
