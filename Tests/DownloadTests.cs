@@ -17,14 +17,14 @@ namespace Tests
                 h.Open();
                 Assert.Equal("Queued", h.Text("lblStatus4"));
                 Assert.Equal("3", h.Text("lblTotalNoOffilesinQueueCount"));
-                Harness.WaitFor(() => h.Text("lblNoOffilesDownloadedCount") == "3", 60);
+                h.Until(() => h.Text("lblNoOffilesDownloadedCount") == "3", 60);
                 Assert.Equal("0", h.Text("lblNooffilesRemainingCount"));
                 Assert.Equal("Complete", h.Text("lblStatus1"));
                 Assert.Equal("100%", h.Text("lblPercent4"));
                 Assert.Equal(Harness.Served(11, 4194304), Harness.Bytes(Path.Combine(h.Folder, "Course-One", "a.bin")));
                 Assert.Equal(Harness.Served(21, 3145728), Harness.Bytes(Path.Combine(h.Folder, "Course-Two", "c.bin")));
                 Assert.Contains("downloadStatus=Download%20Complete%20Successfully&downloadFileId=12&partnerId=0", h.StubLog());
-                Harness.WaitFor(() => h.Find("btnClearDownloadlistfromlist").Visible, 10);
+                h.Until(() => h.Find("btnClearDownloadlistfromlist").Visible, 10);
             }
         }
 
@@ -35,7 +35,7 @@ namespace Tests
             using (var h = new Harness("queue.json"))
             {
                 h.Open();
-                Harness.WaitFor(() => h.Find("btnClearDownloadlistfromlist").Visible, 60);
+                h.Until(() => h.Find("btnClearDownloadlistfromlist").Visible, 60);
                 h.Click("btnClearDownloadlistfromlist");
                 Assert.Equal(0, Harness.Run(() => h.Find("downlaodPanel").Controls.Count));
                 Assert.Equal("0", h.Text("lblTotalNoOffilesinQueueCount"));
@@ -55,7 +55,7 @@ namespace Tests
                 Harness.WaitFor(() => Harness.Run(() => form.WindowState) == FormWindowState.Minimized, 5);
                 Assert.False(Harness.Run(() => form.IsDisposed));
                 Assert.DoesNotContain("DeleteFilesByCustomerID", h.StubLog());
-                Harness.WaitFor(() => h.Text("lblNoOffilesDownloadedCount") == "3", 60);
+                h.Until(() => h.Text("lblNoOffilesDownloadedCount") == "3", 60);
                 Harness.Run(() => form.Close());
                 Assert.True(Harness.Run(() => form.IsDisposed));
                 Assert.Contains("DeleteFilesByCustomerID?customerID=0", h.StubLog());

@@ -47,14 +47,16 @@ namespace Tests
         /// <summary>
         /// Builds the form with the shared dependencies, as Program's CreateDependencies does.
         /// </summary>
-        public LearningDownloadManager Open(string futurePath = null)
+        public LearningDownloadManager Open(string futurePath = null, Action<LearningDownloadManager> beforeFirstDownload = null)
         {
             Settings.Default.FutureDownloadPath = futurePath ?? Folder;
             Settings.Default.Save();
             Form = Run(() =>
             {
                 var diagnostic = new Diagnostic();
-                return new LearningDownloadManager(new Logger(diagnostic), diagnostic, new BusinessLayer(new DataAccess(diagnostic), diagnostic), new DownloadPathChangePopup());
+                var form = new LearningDownloadManager(new Logger(diagnostic), diagnostic, new BusinessLayer(new DataAccess(diagnostic), diagnostic), new DownloadPathChangePopup());
+                beforeFirstDownload?.Invoke(form);
+                return form;
             });
             return Form;
         }
@@ -74,6 +76,22 @@ namespace Tests
                 }
 
                 Thread.Sleep(200);
+            }
+        }
+
+        /// <summary>
+        /// WaitFor, with every row's status and comment and the stand-in's log on a timeout.
+        /// </summary>
+        public void Until(Func<bool> condition, int seconds)
+        {
+            try
+            {
+                WaitFor(condition, seconds);
+            }
+            catch (TimeoutException)
+            {
+                var rows = Run(() => string.Join("; ", Enumerable.Range(0, 8).Select(i => Form.Controls.Find("lblStatus" + i, true)).Where(c => c.Length > 0).Select(c => c[0].Name + "=" + c[0].Text)));
+                throw new TimeoutException(rows + "\n" + StubLog());
             }
         }
 
@@ -109,13 +127,20 @@ namespace Tests
         }
 
         /// <summary>
-        /// Waits for an open window with this title and presses its button with this text.
+        /// Waits for an open window with this title, presses its button with this text and gives
+        /// back the window's text.
         /// </summary>
-        public static void Answer(string title, string button, int seconds = 20)
+        public static string Answer(string title, string button, int seconds = 20)
         {
             Form dialog = null;
             WaitFor(() => (dialog = Run(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == title && f.Visible))) != null, seconds);
-            dialog.Invoke(new Action(() => dialog.Controls.Find(button, true).Concat(AllControls(dialog).Where(c => c.Text == button)).OfType<Button>().First().PerformClick()));
+            return (string)dialog.Invoke(new Func<string>(() =>
+            {
+                var fields = dialog.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(f => f.FieldType == typeof(string));
+                var text = string.Join("\n", AllControls(dialog).Select(c => c.Text).Concat(fields.Select(f => (string)f.GetValue(dialog))));
+                AllControls(dialog).OfType<Button>().First(b => b.Text == button).PerformClick();
+                return text;
+            }));
         }
 
         public static T Field<T>(object target, string name) => (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
@@ -184,12 +209,12 @@ namespace Tests
             AppDomain.CurrentDomain.DomainUnload += (sender, e) =>
             {
                 server?.Kill();
-                context.Invoke(new Action(() =>
+                context.BeginInvoke(new Action(() =>
                 {
                     GC.Collect();
                     GC.WaitForPendingFinalizers();
                     Application.ExitThread();
-                }));
+                })).AsyncWaitHandle.WaitOne(3000);
             };
             thread.Start();
             ready.WaitOne();

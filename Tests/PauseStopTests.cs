@@ -14,7 +14,7 @@ namespace Tests
         {
             try
             {
-                Harness.WaitFor(() => h.Text("lblPercent" + row) is string p && p.EndsWith("%") && p != "100%" && p != "0%", 30);
+                h.Until(() => h.Text("lblPercent" + row) is string p && p.EndsWith("%") && p != "100%" && p != "0%", 30);
             }
             catch (System.TimeoutException)
             {
@@ -41,7 +41,7 @@ namespace Tests
                 Assert.Equal("Paused", h.Text("lblStatus1"));
                 h.Click("btnResume1");
                 Assert.Equal("Queued", h.Text("lblStatus1"));
-                Harness.WaitFor(() => h.Text("lblStatus1") == "Complete", 60);
+                h.Until(() => h.Text("lblStatus1") == "Complete", 60);
                 Assert.Contains("206 a.bin bytes " + partial + "-4194303", h.StubLog());
                 Assert.Equal(Harness.Served(11, 4194304), Harness.Bytes(path));
             }
@@ -57,7 +57,7 @@ namespace Tests
                 WaitUntilRunning(h, "1");
                 h.Click("btnStop1");
                 Assert.Equal("Cancelled", h.Text("lblStatus1"));
-                Harness.WaitFor(() => h.Text("lblNoOffilesDownloadedCount") == "2", 60);
+                h.Until(() => h.Text("lblNoOffilesDownloadedCount") == "2", 60);
                 Assert.Equal("0", h.Text("lblNooffilesRemainingCount"));
                 Assert.False(File.Exists(Path.Combine(h.Folder, "Course-One", "a.bin")));
                 Assert.True(File.Exists(Path.Combine(h.Folder, "Course-One", "b.bin")));
@@ -80,7 +80,7 @@ namespace Tests
                 Assert.Equal("Paused", h.Text("lblStatus4"));
                 h.Click("btnResumeAll");
                 Assert.True(Harness.Run(() => h.Find("btnPauseAll").Visible));
-                Harness.WaitFor(() => h.Text("lblNoOffilesDownloadedCount") == "3", 60);
+                h.Until(() => h.Text("lblNoOffilesDownloadedCount") == "3", 60);
                 Assert.Equal(Harness.Served(21, 3145728), Harness.Bytes(Path.Combine(h.Folder, "Course-Two", "c.bin")));
             }
         }
@@ -117,7 +117,7 @@ namespace Tests
                 h.Click("btnStop20");
                 Assert.Equal("Cancelled", h.Text("lblStatus4"));
                 Assert.Contains("DeleteFilesByCustomerIDAndContainerID/20?customerID=0 -> 200 2", h.StubLog());
-                Harness.WaitFor(() => h.Text("lblNoOffilesDownloadedCount") == "2", 60);
+                h.Until(() => h.Text("lblNoOffilesDownloadedCount") == "2", 60);
                 Assert.False(File.Exists(Path.Combine(h.Folder, "Course-Two", "c.bin")));
             }
         }

@@ -926,7 +926,9 @@ namespace DownLoadManager
                 if (downloadFileSize > diskSpace)
                 {
                     this.Invoke(new StatusMsg(UpdateErrorMsg), download.Comment, "You don't have enough disk space to download this file.", download);
-                    download.DownloadFileStatus = "Failed";
+                    this.Invoke(new StatusMsg(UpdateStatusMsg), download.ProgressMsg, "Failed", download);
+                    download.IsThreadRunning = false;
+                    response.Close();
                     ts.Cancel();
                 }
                 else if (downloadFileSize == -1)
