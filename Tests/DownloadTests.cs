@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -8,7 +9,8 @@ namespace Tests
     public class DownloadTests
     {
         // J4: every file lands in <folder>/<container, runs of other characters as '-'>/<file>,
-        // byte for byte, and each status reaches the API.
+        // byte for byte, and each status reaches the API. J16: the start and complete traces
+        // reach Application Insights, stamped by EnvironmentInitializer.
         [Fact]
         public void QueueDownloadsEveryFileAndReportsItsStatus()
         {
@@ -25,6 +27,11 @@ namespace Tests
                 Assert.Equal(Harness.Served(21, 3145728), Harness.Bytes(Path.Combine(h.Folder, "Course-Two", "c.bin")));
                 Assert.Contains("downloadStatus=Download%20Complete%20Successfully&downloadFileId=12&partnerId=0", h.StubLog());
                 h.Until(() => h.Find("btnClearDownloadlistfromlist").Visible, 10);
+                Harness.WaitFor(() => h.StubLog().Contains("telemetry AppTraces 'Download Completed for the file : c.bin'"), 10);
+                var start = h.StubLog().Split('\n').Single(l => l.Contains("'Download Start for the file : a.bin'"));
+                Assert.Contains("\"MethodName\": \"DownloadFile\"", start);
+                Assert.Contains("\"EnvironmentName\": \"Local\"", start);
+                Assert.Contains("\"IctoId\": \"LDM-0001\"", start);
             }
         }
 

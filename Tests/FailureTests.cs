@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Xunit;
@@ -30,6 +31,10 @@ namespace Tests
                 Assert.False(Harness.Run(() => h.Find("btnRetryDownload2").Visible));
                 Assert.True(Harness.Run(() => h.Find("btnRetryDownload3").Visible));
                 Assert.True(Harness.Run(() => h.Find("btnRestartFailureDownload").Visible));
+                var reported = h.StubLog().Split('\n').First(l => l.Contains("telemetry AppExceptions") && l.Contains("/files/42/missing.pdf"));
+                Assert.Contains("\"ExceptionMethodname\": \"DownloadFile\"", reported);
+                Assert.Contains("\"AppName\": \"Learning Download Manager\"", reported);
+                Assert.Contains("\"ServiceOffering\": \"Learning\"", reported);
                 Assert.StartsWith("Download Failed for ", Harness.Run(() => Harness.Field<NotifyIcon>(h.Form, "notifyIcon1").BalloonTipText));
 
                 h.Click("btnRetryDownload3");

@@ -195,6 +195,8 @@ namespace Tests
 
         private static Control StartUiThread()
         {
+            var channel = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ApplicationInsights.config");
+            File.WriteAllText(channel, File.ReadAllText(channel).Replace("127.0.0.1:5089", "127.0.0.1:5090"));
             Control control = null;
             var ready = new ManualResetEvent(false);
             var thread = new Thread(() =>

@@ -1087,7 +1087,9 @@ namespace DownLoadManager
             catch (Exception ex)
             {
                 // Network, file and UI errors all end here, and HandleDownloadFileException
-                // chooses between a silent retry and a visible failure.
+                // chooses between a silent retry and a visible failure. An error response is
+                // closed first so that its connection is free for the retry.
+                (ex as WebException)?.Response?.Close();
                 HandleDownloadFileException(ex, download, methodName);
             }
             finally
