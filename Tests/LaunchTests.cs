@@ -74,10 +74,10 @@ namespace Tests
             }
         }
 
-        // J2 and J14: a newer version is offered; Update opens BlobUrl in the browser and ends;
-        // Later is remembered and the window opens; a second launch hands its customer to the
-        // running window, whose rows go to the future-downloads folder; a clean close resets
-        // the refusal.
+        // J2, J3 and J14: a newer version is offered; Update opens BlobUrl in the browser and
+        // ends; Later is remembered and the window opens; on this first run the folder dialog's
+        // Cancel gives ~/Downloads; a second launch hands its customer to the running window,
+        // whose rows go to the future-downloads folder; a clean close resets the refusal.
         [Fact]
         public void UpdateOfferThenSecondLaunchHandsOverItsCustomer()
         {

@@ -163,9 +163,9 @@ class Handler(BaseHTTPRequestHandler):
         if route == "UpdateDownloadStatus":
             changed = 0
             with st.lock:
-                for customer_id, customer in st.customers.items():
+                for customer in st.customers.values():
                     for item in customer["queue"]:
-                        if str(item["DownloadFileId"]) == q.get("downloadFileId") and customer_id == q.get("partnerId"):
+                        if str(item["DownloadFileId"]) == q.get("downloadFileId"):
                             item["Status"] = q.get("downloadStatus", "")
                             changed += 1
             return self.reply(200, str(changed))

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -18,6 +19,10 @@ namespace DownLoadManager
             MaximizeBox = MinimizeBox = false;
             AddOption("btnFutureDownloads", "Change path only for future downloads", 12);
             AddOption("btnRestartDownloads", "Cancel and restart all downloads in new location", 54);
+
+            // The caller never disposes this dialog; a finalizer touching its window while the
+            // process exits would hold the exit up.
+            GC.SuppressFinalize(this);
         }
 
         public bool IsPathChanged { get; set; }

@@ -23,6 +23,10 @@ namespace DownLoadManager
             Controls.AddRange(new Control[] { message, update, later });
             AcceptButton = update;
             CancelButton = later;
+
+            // The caller never disposes this dialog; a finalizer touching its window while the
+            // process exits would hold the exit up.
+            GC.SuppressFinalize(this);
         }
 
         public bool UpdateSelected { get; set; }
