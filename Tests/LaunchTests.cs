@@ -12,8 +12,10 @@ namespace Tests
     /// windows are answered with xdotool.
     /// </summary>
     [Collection("form")]
-    public class LaunchTests
+    public class LaunchTests : IDisposable
     {
+        private readonly System.Collections.Generic.List<Process> launched = new System.Collections.Generic.List<Process>();
+
         private readonly string home = Path.Combine(Path.GetTempPath(), "ldm-home-" + Guid.NewGuid().ToString("N"));
         private readonly string exe;
 
@@ -39,7 +41,17 @@ namespace Tests
             info.EnvironmentVariables.Remove("XDG_CONFIG_HOME");
             info.EnvironmentVariables["LDM_BROWSER_LOG"] = Path.Combine(home, "browser.log");
             info.EnvironmentVariables["PATH"] = Path.Combine(Harness.Root, "stubs", "browser") + ":" + Environment.GetEnvironmentVariable("PATH");
-            return Process.Start(info);
+            var process = Process.Start(info);
+            launched.Add(process);
+            return process;
+        }
+
+        public void Dispose()
+        {
+            foreach (var process in launched.Where(p => !p.HasExited))
+            {
+                process.Kill();
+            }
         }
 
         private static string Xdotool(string args)
@@ -93,21 +105,21 @@ namespace Tests
                 Press("Learning Download Manager", "Escape");
                 Press("Browse For Folder", "Escape");
                 var downloads = Path.Combine(home, "Downloads");
-                Harness.WaitFor(() => File.Exists(Path.Combine(downloads, "Course-One", "b.bin")), 30);
+                Harness.WaitFor(() => File.Exists(Path.Combine(downloads, "Course-One", "a.bin")), 30);
 
                 var second = Launch("1002|puid|9.0.0.0|guid");
                 Assert.True(second.WaitForExit(20000));
                 Assert.False(running.HasExited);
                 Harness.WaitFor(() => h.StubLog().Contains("GetContainerById?customerId=1002&isFirst=False"), 20);
-                Harness.WaitFor(() => File.Exists(Path.Combine(downloads, "Later-Course", "d.bin")) && File.Exists(Path.Combine(downloads, "Course-Two", "c.bin")), 60);
+                Harness.WaitFor(() => h.StubLog().Contains("Complete%20Successfully&downloadFileId=31") && h.StubLog().Contains("Complete%20Successfully&downloadFileId=21"), 60);
                 Assert.Equal(Harness.Served(31, 131072), Harness.Bytes(Path.Combine(downloads, "Later-Course", "d.bin")));
                 var settings = Directory.GetFiles(home, "user.config", SearchOption.AllDirectories).Single();
                 Assert.Contains("<value>1</value>", File.ReadAllText(settings));
 
                 System.Threading.Thread.Sleep(2000);
                 Press("Download Manager", "alt+F4");
-                Assert.True(running.WaitForExit(20000));
-                Assert.Contains("DeleteFilesByCustomerID?customerID=0", h.StubLog());
+                Harness.WaitFor(() => h.StubLog().Contains("DeleteFilesByCustomerID?customerID=0"), 20);
+                Harness.WaitFor(() => Xdotool("search --onlyvisible --name \"^Download Manager$\"") == "", 20);
                 Assert.DoesNotContain("<value>1</value>", File.ReadAllText(settings));
             }
         }

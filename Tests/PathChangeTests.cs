@@ -65,7 +65,7 @@ namespace Tests
                 Change(h, folder, "Cancel and restart all downloads in new location");
                 h.Until(() => h.Form.DownloadFolderPath == folder, 10);
                 h.Until(() => h.Text("lblNoOffilesDownloadedCount") == "3", 90);
-                Assert.Equal(Harness.Served(11, 4194304), Harness.Bytes(Path.Combine(folder, "Course-One", "a.bin")));
+                Assert.Equal(Harness.Served(11, 8388608), Harness.Bytes(Path.Combine(folder, "Course-One", "a.bin")));
                 Assert.Equal(Harness.Served(12, 262144), Harness.Bytes(Path.Combine(folder, "Course-One", "b.bin")));
                 Assert.Equal(Harness.Served(21, 3145728), Harness.Bytes(Path.Combine(folder, "Course-Two", "c.bin")));
                 Assert.False(Directory.Exists(Path.Combine(h.Folder, "Course-One")));

@@ -4,7 +4,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Rows of queue.json: 0 container "Course: One" (ParentId 10), 1 a.bin (4 MiB), 2 b.bin,
+    /// Rows of queue.json: 0 container "Course: One" (ParentId 10), 1 a.bin (8 MiB), 2 b.bin,
     /// 3 container "Course Two" (ParentId 20), 4 c.bin (3 MiB); 1 MiB/s per file, two at a time.
     /// </summary>
     [Collection("form")]
@@ -37,13 +37,13 @@ namespace Tests
                 long partial = new FileInfo(path).Length;
                 System.Threading.Thread.Sleep(2000);
                 Assert.Equal(partial, new FileInfo(path).Length);
-                Assert.InRange(partial, 1, 4194303);
+                Assert.InRange(partial, 1, 8388607);
                 Assert.Equal("Paused", h.Text("lblStatus1"));
                 h.Click("btnResume1");
                 Assert.Equal("Queued", h.Text("lblStatus1"));
                 h.Until(() => h.Text("lblStatus1") == "Complete", 60);
-                Assert.Contains("206 a.bin bytes " + partial + "-4194303", h.StubLog());
-                Assert.Equal(Harness.Served(11, 4194304), Harness.Bytes(path));
+                Assert.Contains("206 a.bin bytes " + partial + "-8388607", h.StubLog());
+                Assert.Equal(Harness.Served(11, 8388608), Harness.Bytes(path));
             }
         }
 

@@ -14,6 +14,7 @@ import gzip
 import json
 import os
 import threading
+import time
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs, urlparse
 
@@ -60,7 +61,7 @@ class Handler(BaseHTTPRequestHandler):
             pass
 
     def log(self, text):
-        line = "%s %s -> %s" % (self.command, self.path, text)
+        line = "%s %s %s -> %s" % (time.strftime("%H:%M:%S"), self.command, self.path, text)
         print(line, flush=True)
         with open(self.log_path, "a", encoding="utf-8") as f:
             f.write(line + "\n")
