@@ -63,7 +63,8 @@ namespace Tests
                 h.Until(() => h.Text("lblStatus2") == "Complete" && h.Text("lblStatus4") == "Downloading", 30);
                 var folder = NewFolder(h);
                 Change(h, folder, "Cancel and restart all downloads in new location");
-                h.Until(() => h.Form.DownloadFolderPath == folder, 10);
+                h.Until(() => h.Text("lblLoaderMessage") == "Processing please wait...", 10);
+                Assert.Equal(folder, h.Form.DownloadFolderPath);
                 h.Until(() => h.Text("lblNoOffilesDownloadedCount") == "3", 90);
                 Assert.Equal(Harness.Served(11, 8388608), Harness.Bytes(Path.Combine(folder, "Course-One", "a.bin")));
                 Assert.Equal(Harness.Served(12, 262144), Harness.Bytes(Path.Combine(folder, "Course-One", "b.bin")));

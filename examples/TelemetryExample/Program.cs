@@ -42,7 +42,7 @@ namespace TelemetryExample
             }
             catch (InvalidDataException ex)
             {
-                Console.WriteLine("Rejected DownloadCourse without CourseId: " + ex.Message);
+                Console.WriteLine("Rejected DownloadCourse without CourseId: " + ex.FormatExceptionForLogging());
                 Telemetry.TraceException(ex, "Main", AppName);
             }
 
