@@ -120,7 +120,7 @@ namespace Tests
                 Press("Download Manager", "alt+F4");
                 Harness.WaitFor(() => h.StubLog().Contains("DeleteFilesByCustomerID?customerID=0"), 20);
                 Harness.WaitFor(() => Xdotool("search --onlyvisible --name \"^Download Manager$\"") == "", 20);
-                Assert.DoesNotContain("<value>1</value>", File.ReadAllText(settings));
+                Harness.WaitFor(() => File.ReadAllText(settings).Contains("<value>0</value>"), 10);
             }
         }
     }
