@@ -40,6 +40,7 @@ namespace Tests
             }
 
             server = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(Root, "stubs", "api_stub.py")}\" --port 5090 --data \"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", data)}\" --log \"{Log}\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            server.BeginOutputReadLine();
             WaitFor(() => { try { new TcpClient("127.0.0.1", 5090).Close(); return true; } catch (SocketException) { return false; } }, 10);
             Directory.CreateDirectory(Folder);
         }
@@ -47,9 +48,9 @@ namespace Tests
         /// <summary>
         /// Builds the form with the shared dependencies, as Program's CreateDependencies does.
         /// </summary>
-        public LearningDownloadManager Open(string futurePath = null, Action<LearningDownloadManager> beforeFirstDownload = null)
+        public LearningDownloadManager Open(Action<LearningDownloadManager> beforeFirstDownload = null)
         {
-            Settings.Default.FutureDownloadPath = futurePath ?? Folder;
+            Settings.Default.FutureDownloadPath = Folder;
             Settings.Default.Save();
             Form = Run(() =>
             {

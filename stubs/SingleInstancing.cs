@@ -33,7 +33,7 @@ namespace SingleInstancing
     public class SingleInstanceTracker : IDisposable
     {
         private readonly int port;
-        private TcpListener listener;
+        private readonly TcpListener listener;
 
         /// <summary>
         /// The enforcer is asked for only when this is the first instance.
@@ -83,11 +83,7 @@ namespace SingleInstancing
 
         public void Dispose()
         {
-            if (listener != null)
-            {
-                listener.Stop();
-                listener = null;
-            }
+            listener?.Stop();
         }
 
         private void Listen()
@@ -103,7 +99,7 @@ namespace SingleInstancing
                         message = new BinaryFormatter().Deserialize(stream);
                     }
                 }
-                catch (Exception ex) when (ex is SocketException || ex is ObjectDisposedException || ex is NullReferenceException)
+                catch (Exception ex) when (ex is SocketException || ex is ObjectDisposedException)
                 {
                     return;
                 }

@@ -19,8 +19,6 @@ from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs, urlparse
 
 HERE = os.path.dirname(os.path.abspath(__file__))
-FINAL = ("Download Complete Successfully",)
-
 
 def file_bytes(file_id, start, end):
     """Bytes start..end-1 of a file: byte i is (i * 7 + id) mod 251."""
@@ -154,7 +152,6 @@ class Handler(BaseHTTPRequestHandler):
                 self.wfile.write(file_bytes(file_id, pos, end))
                 pos = end
         except (BrokenPipeError, ConnectionResetError):
-            self.close_connection = True
             self.log("client closed %s at byte %d" % (item["Data"], pos))
 
     def do_PUT(self):
