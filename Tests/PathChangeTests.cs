@@ -60,7 +60,7 @@ namespace Tests
             using (var h = new Harness("queue.json"))
             {
                 h.Open();
-                h.Until(() => h.Text("lblStatus2") == "Complete" && h.Text("lblStatus4") == "Downloading", 30);
+                h.Until(() => h.Text("lblStatus2") == "Complete" && h.Text("lblStatus1") == "Downloading", 30);
                 var folder = NewFolder(h);
                 Change(h, folder, "Cancel and restart all downloads in new location");
                 h.Until(() => h.Text("lblLoaderMessage") == "Processing please wait...", 10);
@@ -68,7 +68,7 @@ namespace Tests
                 h.Until(() => h.Text("lblNoOffilesDownloadedCount") == "3", 90);
                 Assert.Equal(Harness.Served(11, 8388608), Harness.Bytes(Path.Combine(folder, "Course-One", "a.bin")));
                 Assert.Equal(Harness.Served(12, 262144), Harness.Bytes(Path.Combine(folder, "Course-One", "b.bin")));
-                Assert.Equal(Harness.Served(21, 3145728), Harness.Bytes(Path.Combine(folder, "Course-Two", "c.bin")));
+                Assert.Equal(Harness.Served(21, 12582912), Harness.Bytes(Path.Combine(folder, "Course-Two", "c.bin")));
                 Assert.False(Directory.Exists(Path.Combine(h.Folder, "Course-One")));
                 Assert.False(Directory.Exists(Path.Combine(h.Folder, "Course-Two")));
             }

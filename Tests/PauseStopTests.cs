@@ -5,7 +5,8 @@ namespace Tests
 {
     /// <summary>
     /// Rows of queue.json: 0 container "Course: One" (ParentId 10), 1 a.bin (8 MiB), 2 b.bin,
-    /// 3 container "Course Two" (ParentId 20), 4 c.bin (3 MiB); 1 MiB/s per file, two at a time.
+    /// 3 container "Course Two" (ParentId 20), 4 c.bin (12 MiB); 1 MiB/s per file, three at a time,
+    /// over two connections.
     /// </summary>
     [Collection("form")]
     public class PauseStopTests
@@ -81,7 +82,7 @@ namespace Tests
                 h.Click("btnResumeAll");
                 Assert.True(Harness.Run(() => h.Find("btnPauseAll").Visible));
                 h.Until(() => h.Text("lblNoOffilesDownloadedCount") == "3", 60);
-                Assert.Equal(Harness.Served(21, 3145728), Harness.Bytes(Path.Combine(h.Folder, "Course-Two", "c.bin")));
+                Assert.Equal(Harness.Served(21, 12582912), Harness.Bytes(Path.Combine(h.Folder, "Course-Two", "c.bin")));
             }
         }
 
@@ -93,6 +94,7 @@ namespace Tests
             {
                 h.Open();
                 WaitUntilRunning(h, "1");
+                WaitUntilRunning(h, "4");
                 h.Click("btnCancelAll");
                 Assert.Equal("Cancelled", h.Text("lblStatus1"));
                 Assert.Equal("Cancelled", h.Text("lblStatus4"));
@@ -101,7 +103,8 @@ namespace Tests
             }
         }
 
-        // J9: a container's pause, resume and stop act on its own files alone.
+        // J9: a container's pause, resume and stop act on its own files alone; the stop, clicked
+        // while two files download, reaches the stand-in at once.
         [Fact]
         public void ContainerButtonsActOnTheirOwnFiles()
         {
@@ -114,6 +117,7 @@ namespace Tests
                 Assert.NotEqual("Paused", h.Text("lblStatus1"));
                 h.Click("btnResume20");
                 Assert.Equal("Queued", h.Text("lblStatus4"));
+                WaitUntilRunning(h, "4");
                 h.Click("btnStop20");
                 Assert.Equal("Cancelled", h.Text("lblStatus4"));
                 Assert.Contains("DeleteFilesByCustomerIDAndContainerID/20?customerID=0 -> 200 2", h.StubLog());

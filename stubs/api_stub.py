@@ -4,10 +4,14 @@
 A small HTTP server on loopback. Its state (customers, tokens, settings, each customer's queue)
 is read from api_data.json beside it and then kept in memory: updates and deletes change it until
 the server stops. It serves each file's bytes, generated from the size the data gives, with Range
-support, and answers an error code for files the data marks so. POST /v2/track takes telemetry
-items. Every request and its answer is logged to the log file and to standard output.
+support, and answers an error code for files the data marks so. The files are served from an
+origin of their own (--file-port, by default the API's port + 100), as the real file host is
+another host than the API: the program's first API call makes the API's connection pool with
+the default limit of 2, so downloads on the API's origin would take every connection it has.
+POST /v2/track takes telemetry items. Every request and its answer is logged to the log file and
+to standard output.
 
-    python3 stubs/api_stub.py [--port 5089] [--data stubs/api_data.json] [--log /tmp/ldm-stub.log]
+    python3 stubs/api_stub.py [--port 5089] [--file-port 5189] [--data stubs/api_data.json] [--log /tmp/ldm-stub.log]
 """
 import argparse
 import gzip
@@ -33,21 +37,17 @@ class State:
             data = json.load(f)
         self.settings = data["settings"]
         self.customers = data["customers"]
+        # The file host keeps every file of the data, also after the API's queue has dropped it.
+        self.files = {i["DownloadFileId"]: i for c in self.customers.values() for i in c["queue"] if i["Type"] == "File"}
         self.requests = {}  # file id -> requests seen, for files that fail their first ones
         self.lock = threading.Lock()
-
-    def file(self, file_id):
-        for customer in self.customers.values():
-            for item in customer["queue"]:
-                if item["Type"] == "File" and item["DownloadFileId"] == file_id:
-                    return item
-        return None
 
 
 class Handler(BaseHTTPRequestHandler):
     protocol_version = "HTTP/1.1"
     state = None
     log_path = None
+    file_origin = None
 
     def log_message(self, fmt, *args):
         pass
@@ -102,13 +102,12 @@ class Handler(BaseHTTPRequestHandler):
             return self.reply(200, json.dumps(st.settings))
         if route == "GetContainerById":
             customer = self.customer("customerid")
-            host = self.headers.get("Host")
             items = []
             with st.lock:
                 for item in (customer["queue"] if customer else []):
                     d = {k: item.get(k) for k in ("Type", "Data", "ParentId", "ContentFolderName", "DownloadFileId")}
                     if item["Type"] == "File":
-                        d["DownLoadUrl"] = "http://%s/files/%d/%s" % (host, item["DownloadFileId"], os.path.basename(item["Data"]))
+                        d["DownLoadUrl"] = "%s/files/%d/%s" % (self.file_origin, item["DownloadFileId"], os.path.basename(item["Data"]))
                     items.append(d)
             return self.reply(200, json.dumps(items))
         if route.startswith("/files/"):
@@ -117,7 +116,7 @@ class Handler(BaseHTTPRequestHandler):
 
     def serve_file(self, file_id):
         st = self.state
-        item = st.file(file_id)
+        item = st.files.get(file_id)
         if item is None:
             return self.reply(404, "Not found", "text/plain")
         with st.lock:
@@ -213,14 +212,19 @@ class Handler(BaseHTTPRequestHandler):
 def main():
     parser = argparse.ArgumentParser()
     parser.add_argument("--port", type=int, default=int(os.environ.get("LDM_STUB_PORT", "5089")))
+    parser.add_argument("--file-port", type=int)
     parser.add_argument("--data", default=os.path.join(HERE, "api_data.json"))
     parser.add_argument("--log", default=os.environ.get("LDM_STUB_LOG", "/tmp/ldm-stub.log"))
     args = parser.parse_args()
     Handler.state = State(args.data)
     Handler.log_path = args.log
+    file_port = args.file_port or args.port + 100
+    Handler.file_origin = "http://127.0.0.1:%d" % file_port
+    files = ThreadingHTTPServer(("127.0.0.1", file_port), Handler)
     server = ThreadingHTTPServer(("127.0.0.1", args.port), Handler)
-    server.daemon_threads = True
-    print("Download Manager API stand-in on http://127.0.0.1:%d" % args.port, flush=True)
+    files.daemon_threads = server.daemon_threads = True
+    threading.Thread(target=files.serve_forever, daemon=True).start()
+    print("Download Manager API stand-in on http://127.0.0.1:%d, files on %s" % (args.port, Handler.file_origin), flush=True)
     server.serve_forever()
 
 
