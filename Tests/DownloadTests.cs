@@ -23,7 +23,7 @@ namespace Tests
                 Assert.Equal("0", h.Text("lblNooffilesRemainingCount"));
                 Assert.Equal("Complete", h.Text("lblStatus1"));
                 Assert.Equal("100%", h.Text("lblPercent4"));
-                Assert.Equal(Harness.Served(11, 8388608), Harness.Bytes(Path.Combine(h.Folder, "Course-One", "a.bin")));
+                Assert.Equal(Harness.Served(11, 16777216), Harness.Bytes(Path.Combine(h.Folder, "Course-One", "a.bin")));
                 Assert.Equal(Harness.Served(21, 12582912), Harness.Bytes(Path.Combine(h.Folder, "Course-Two", "c.bin")));
                 Assert.Contains("downloadStatus=Download%20Complete%20Successfully&downloadFileId=12&partnerId=0", h.StubLog());
                 h.Until(() => h.Find("btnClearDownloadlistfromlist").Visible, 10);

@@ -66,7 +66,7 @@ namespace Tests
                 h.Until(() => h.Text("lblLoaderMessage") == "Processing please wait...", 10);
                 Assert.Equal(folder, h.Form.DownloadFolderPath);
                 h.Until(() => h.Text("lblNoOffilesDownloadedCount") == "3", 90);
-                Assert.Equal(Harness.Served(11, 8388608), Harness.Bytes(Path.Combine(folder, "Course-One", "a.bin")));
+                Assert.Equal(Harness.Served(11, 16777216), Harness.Bytes(Path.Combine(folder, "Course-One", "a.bin")));
                 Assert.Equal(Harness.Served(12, 262144), Harness.Bytes(Path.Combine(folder, "Course-One", "b.bin")));
                 Assert.Equal(Harness.Served(21, 12582912), Harness.Bytes(Path.Combine(folder, "Course-Two", "c.bin")));
                 Assert.False(Directory.Exists(Path.Combine(h.Folder, "Course-One")));

@@ -4,18 +4,20 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Rows of queue.json: 0 container "Course: One" (ParentId 10), 1 a.bin (8 MiB), 2 b.bin,
+    /// Rows of queue.json: 0 container "Course: One" (ParentId 10), 1 a.bin (16 MiB), 2 b.bin,
     /// 3 container "Course Two" (ParentId 20), 4 c.bin (12 MiB); 1 MiB/s per file, three at a time,
     /// over two connections.
     /// </summary>
     [Collection("form")]
     public class PauseStopTests
     {
+        private static bool Running(Harness h, string row) => h.Text("lblPercent" + row) is string p && p.EndsWith("%") && p != "100%" && p != "0%";
+
         private static void WaitUntilRunning(Harness h, string row)
         {
             try
             {
-                h.Until(() => h.Text("lblPercent" + row) is string p && p.EndsWith("%") && p != "100%" && p != "0%", 30);
+                h.Until(() => Running(h, row), 30);
             }
             catch (System.TimeoutException)
             {
@@ -43,8 +45,8 @@ namespace Tests
                 h.Click("btnResume1");
                 Assert.Equal("Queued", h.Text("lblStatus1"));
                 h.Until(() => h.Text("lblStatus1") == "Complete", 60);
-                Assert.Contains("206 a.bin bytes " + partial + "-8388607", h.StubLog());
-                Assert.Equal(Harness.Served(11, 8388608), Harness.Bytes(path));
+                Assert.Contains("206 a.bin bytes " + partial + "-16777215", h.StubLog());
+                Assert.Equal(Harness.Served(11, 16777216), Harness.Bytes(path));
             }
         }
 
@@ -93,9 +95,18 @@ namespace Tests
             using (var h = new Harness("queue.json"))
             {
                 h.Open();
-                WaitUntilRunning(h, "1");
-                WaitUntilRunning(h, "4");
-                h.Click("btnCancelAll");
+                // Seen and clicked in one step on the UI thread, so that neither file can finish
+                // in between.
+                h.Until(() => Harness.Run(() =>
+                {
+                    if (!Running(h, "1") || !Running(h, "4"))
+                    {
+                        return false;
+                    }
+
+                    h.Click("btnCancelAll");
+                    return true;
+                }), 30);
                 Assert.Equal("Cancelled", h.Text("lblStatus1"));
                 Assert.Equal("Cancelled", h.Text("lblStatus4"));
                 Assert.Contains("DeleteFilesByCustomerID?customerID=0", h.StubLog());
