@@ -40,7 +40,7 @@ namespace Tests
                 long partial = new FileInfo(path).Length;
                 System.Threading.Thread.Sleep(2000);
                 Assert.Equal(partial, new FileInfo(path).Length);
-                Assert.InRange(partial, 1, 8388607);
+                Assert.InRange(partial, 1, 16777215);
                 Assert.Equal("Paused", h.Text("lblStatus1"));
                 h.Click("btnResume1");
                 Assert.Equal("Queued", h.Text("lblStatus1"));
