@@ -123,12 +123,16 @@ namespace Tests
             {
                 h.Open();
                 WaitUntilRunning(h, "1");
+                WaitUntilRunning(h, "4");
                 h.Click("btnPause20");
                 Assert.Equal("Paused", h.Text("lblStatus4"));
                 Assert.NotEqual("Paused", h.Text("lblStatus1"));
+                // The paused transfer ends after its current chunk; a resume before that would
+                // leave it running beside the resumed one.
+                Harness.WaitFor(() => h.StubLog().Contains("client closed c.bin"), 10);
                 h.Click("btnResume20");
                 Assert.Equal("Queued", h.Text("lblStatus4"));
-                WaitUntilRunning(h, "4");
+                Harness.WaitFor(() => h.StubLog().Contains("206 c.bin"), 30);
                 h.Click("btnStop20");
                 Assert.Equal("Cancelled", h.Text("lblStatus4"));
                 Assert.Contains("DeleteFilesByCustomerIDAndContainerID/20?customerID=0 -> 200 2", h.StubLog());
