@@ -136,8 +136,9 @@ namespace Tests
                 h.Click("btnStop20");
                 Assert.Equal("Cancelled", h.Text("lblStatus4"));
                 Assert.Contains("DeleteFilesByCustomerIDAndContainerID/20?customerID=0 -> 200 2", h.StubLog());
+                // The worker deletes the partial file once it reads the stop after its next chunk.
+                h.Until(() => !File.Exists(Path.Combine(h.Folder, "Course-Two", "c.bin")), 30);
                 h.Until(() => h.Text("lblNoOffilesDownloadedCount") == "2", 60);
-                Assert.False(File.Exists(Path.Combine(h.Folder, "Course-Two", "c.bin")));
             }
         }
     }
