@@ -19,9 +19,10 @@ namespace Tests
                 h.Open();
                 Assert.Equal("Queued", h.Text("lblStatus4"));
                 Assert.Equal("3", h.Text("lblTotalNoOffilesinQueueCount"));
-                h.Until(() => h.Text("lblNoOffilesDownloadedCount") == "3", 60);
+                // A row says Complete only after the counts are refreshed for it.
+                h.Until(() => h.Text("lblStatus1") == "Complete" && h.Text("lblStatus4") == "Complete", 60);
+                Assert.Equal("3", h.Text("lblNoOffilesDownloadedCount"));
                 Assert.Equal("0", h.Text("lblNooffilesRemainingCount"));
-                Assert.Equal("Complete", h.Text("lblStatus1"));
                 Assert.Equal("100%", h.Text("lblPercent4"));
                 Assert.Equal(Harness.Served(11, 16777216), Harness.Bytes(Path.Combine(h.Folder, "Course-One", "a.bin")));
                 Assert.Equal(Harness.Served(21, 12582912), Harness.Bytes(Path.Combine(h.Folder, "Course-Two", "c.bin")));
