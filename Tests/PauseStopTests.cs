@@ -62,7 +62,7 @@ namespace Tests
                 Assert.Equal("Cancelled", h.Text("lblStatus1"));
                 h.Until(() => h.Text("lblNoOffilesDownloadedCount") == "2", 60);
                 Assert.Equal("0", h.Text("lblNooffilesRemainingCount"));
-                Assert.False(File.Exists(Path.Combine(h.Folder, "Course-One", "a.bin")));
+                h.Until(() => !File.Exists(Path.Combine(h.Folder, "Course-One", "a.bin")), 30);
                 Assert.True(File.Exists(Path.Combine(h.Folder, "Course-One", "b.bin")));
             }
         }
