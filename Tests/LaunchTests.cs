@@ -111,7 +111,8 @@ namespace Tests
                 Assert.True(second.WaitForExit(20000));
                 Assert.False(running.HasExited);
                 Harness.WaitFor(() => h.StubLog().Contains("GetContainerById?customerId=1002&isFirst=False"), 20);
-                Harness.WaitFor(() => h.StubLog().Contains("Complete%20Successfully&downloadFileId=31") && h.StubLog().Contains("Complete%20Successfully&downloadFileId=21"), 60);
+                // Every file, a.bin too, must be complete, or the close below only minimizes the window.
+                Harness.WaitFor(() => new[] { 11, 21, 31 }.All(id => h.StubLog().Contains("Complete%20Successfully&downloadFileId=" + id + "&")), 60);
                 Assert.Equal(Harness.Served(31, 131072), Harness.Bytes(Path.Combine(downloads, "Later-Course", "d.bin")));
                 var settings = Directory.GetFiles(home, "user.config", SearchOption.AllDirectories).Single();
                 Assert.Contains("<value>1</value>", File.ReadAllText(settings));
