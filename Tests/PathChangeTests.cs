@@ -87,8 +87,8 @@ namespace Tests
                 Assert.Contains("Selected path is same as existing path.Please select a different path.", Harness.Answer("", "OK"));
                 var folder = NewFolder(h);
                 Change(h, folder);
-                h.Until(() => h.Form.DownloadFolderPath == folder, 10);
-                Assert.Equal(folder, Settings.Default.FutureDownloadPath);
+                // The UI thread sets the two paths one after the other.
+                h.Until(() => h.Form.DownloadFolderPath == folder && Settings.Default.FutureDownloadPath == folder, 10);
             }
         }
     }

@@ -72,12 +72,13 @@ class Handler(BaseHTTPRequestHandler):
 
     def reply(self, status, body, content_type="application/json"):
         data = body.encode("utf-8") if isinstance(body, str) else body
+        # Logged before the answer, so a caller that has its answer finds the call in the log.
+        self.log("%d %s" % (status, data[:300].decode("utf-8", "replace")))
         self.send_response(status)
         self.send_header("Content-Type", content_type)
         self.send_header("Content-Length", str(len(data)))
         self.end_headers()
         self.wfile.write(data)
-        self.log("%d %s" % (status, data[:300].decode("utf-8", "replace")))
 
     def query(self):
         return {k: v[0] for k, v in parse_qs(urlparse(self.path).query).items()}
