@@ -132,19 +132,19 @@ class Handler(BaseHTTPRequestHandler):
         if rng and rng.startswith("bytes="):
             start = int(rng[6:].split("-")[0])
             if start >= size:
+                self.log("416 Range %s" % rng)
                 self.send_response(416)
                 self.send_header("Content-Range", "bytes */%d" % size)
                 self.send_header("Content-Length", "0")
-                self.end_headers()
-                return self.log("416 Range %s" % rng)
+                return self.end_headers()
             status = 206
+        self.log("%d %s bytes %d-%d of %d" % (status, item["Data"], start, size - 1, size))
         self.send_response(status)
         self.send_header("Content-Type", "application/octet-stream")
         self.send_header("Content-Length", str(size - start))
         if status == 206:
             self.send_header("Content-Range", "bytes %d-%d/%d" % (start, size - 1, size))
         self.end_headers()
-        self.log("%d %s bytes %d-%d of %d" % (status, item["Data"], start, size - 1, size))
         try:
             pos = start
             while pos < size:
