@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using SingleInstancing;
 using Xunit;
 
 namespace Tests
@@ -48,6 +49,19 @@ namespace Tests
                 Assert.Equal(0, Harness.Run(() => h.Find("downlaodPanel").Controls.Count));
                 Assert.Equal("0", h.Text("lblTotalNoOffilesinQueueCount"));
                 Assert.Contains("DeleteFilesByCustomerID?customerID=0 -> 200 5", h.StubLog());
+            }
+        }
+
+        // J14: a job handed over after a first launch with nothing to download still starts.
+        [Fact]
+        public void HandedOverJobStartsAfterAnEmptyFirstLaunch()
+        {
+            using (var h = new Harness("handover.json"))
+            {
+                var form = h.Open();
+                ((ISingleInstanceEnforcer)form).OnMessageReceived(new MessageEventArgs("1002"));
+                h.Until(() => h.Text("lblStatus1") == "Complete", 30);
+                Assert.Equal(Harness.Served(31, 131072), Harness.Bytes(Path.Combine(h.Folder, "Later-Course", "d.bin")));
             }
         }
 

@@ -49,7 +49,7 @@ namespace Tests
         }
 
         // J11: with "Overwrite Existing Files" unchecked the prompt names the file; Yes
-        // overwrites, No writes the first free name(n).ext.
+        // overwrites, No writes the first free name(n).ext, which a resume continues.
         [Fact]
         public void ExistingFileAsksThenOverwritesOrNumbers()
         {
@@ -65,9 +65,29 @@ namespace Tests
                 h.Until(() => h.Text("lblStatus1") == "Complete", 30);
                 Assert.Equal(Harness.Served(51, 70000), Harness.Bytes(Path.Combine(folder, "x.bin")));
                 Assert.Contains("y.bin", Harness.Answer("Confirm", "No"));
+                // Paused and resumed, the numbered copy is continued and y.bin is left alone.
+                h.Until(() => h.Text("lblPercent2") is string p && p.EndsWith("%") && p != "0%" && p != "100%", 30);
+                h.Click("btnPause2");
+                System.Threading.Thread.Sleep(3000);
+                h.Click("btnResume2");
                 h.Until(() => h.Text("lblStatus2") == "Complete", 30);
+                Assert.Contains("206 y.bin", h.StubLog());
                 Assert.Equal("old", File.ReadAllText(Path.Combine(folder, "y.bin")));
-                Assert.Equal(Harness.Served(52, 80000), Harness.Bytes(Path.Combine(folder, "y(2).bin")));
+                Assert.Equal(Harness.Served(52, 4194304), Harness.Bytes(Path.Combine(folder, "y(2).bin")));
+            }
+        }
+
+        // J10: a file sent without a length fails and frees its slot and its connection, so the
+        // next file still downloads (one at a time, over one connection).
+        [Fact]
+        public void FileWithoutLengthFailsAndTheNextStillDownloads()
+        {
+            using (var h = new Harness("nolength.json"))
+            {
+                h.Open();
+                h.Until(() => h.Text("lblStatus1") == "Failed", 30);
+                h.Until(() => h.Text("lblStatus2") == "Complete", 30);
+                Assert.Equal(Harness.Served(62, 1000), Harness.Bytes(Path.Combine(h.Folder, "Streams", "after.bin")));
             }
         }
 

@@ -4,7 +4,8 @@
 A small HTTP server on loopback. Its state (customers, tokens, settings, each customer's queue)
 is read from api_data.json beside it and then kept in memory: updates and deletes change it until
 the server stops. It serves each file's bytes, generated from the size the data gives, with Range
-support, and answers an error code for files the data marks so. The files are served from an
+support (without a length for files marked NoLength), and answers an error code for files the
+data marks so. The files are served from an
 origin of their own (--file-port, by default the API's port + 100), as the real file host is
 another host than the API: the program's first API call makes the API's connection pool with
 the default limit of 2, so downloads on the API's origin would take every connection it has.
@@ -141,7 +142,8 @@ class Handler(BaseHTTPRequestHandler):
         self.log("%d %s bytes %d-%d of %d" % (status, item["Data"], start, size - 1, size))
         self.send_response(status)
         self.send_header("Content-Type", "application/octet-stream")
-        self.send_header("Content-Length", str(size - start))
+        if not item.get("NoLength"):
+            self.send_header("Content-Length", str(size - start))
         if status == 206:
             self.send_header("Content-Range", "bytes %d-%d/%d" % (start, size - 1, size))
         self.end_headers()

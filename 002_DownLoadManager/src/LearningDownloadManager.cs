@@ -112,6 +112,11 @@ namespace DownLoadManager
         private bool IsCountSame { get; set; }
 
         /// <summary>
+        /// The monitor task is running
+        /// </summary>
+        private bool IsMonitorStarted { get; set; }
+
+        /// <summary>
         /// Download folder path
         /// </summary>
         public string DownloadFolderPath
@@ -811,13 +816,14 @@ namespace DownLoadManager
             // HandleDownloadFileException, which either queues a silent retry or marks the file
             // failed.
             string downloadFileMethod = "DownloadFile";
-            btnClearDownloadlistfromlist.Visible = false;
+            this.Invoke(new EnableControlsCallBack(() => btnClearDownloadlistfromlist.Visible = false));
             IsCountSame = false;
             // Setting IsInitiated first keeps the monitor from choosing this entry again while it
             // is still being set up.
             download.IsInitiated = true;
             download.DownloadFileStatus = "Download Initiated";
             string methodName = "DownloadFile";
+            HttpWebResponse response = null;
             Stream responseStream = null;
             Stream fileStream = null;
             GenericConstants.BusinessProcessName = downloadFileMethod;
@@ -905,7 +911,7 @@ namespace DownLoadManager
                         download.IsResume = false;
                     }
                 }
-                var response = (HttpWebResponse)request.GetResponse();
+                response = (HttpWebResponse)request.GetResponse();
                 request.KeepAlive = false;
 
                 // ContentLength is taken only on the first request and then kept. A resumed
@@ -934,6 +940,7 @@ namespace DownLoadManager
                 else if (downloadFileSize == -1)
                 {
                     this.Invoke(new StatusMsg(UpdateStatusMsg), download.ProgressMsg, "Failed", download);
+                    download.IsThreadRunning = false;
                 }
                 else
                 {
@@ -981,6 +988,8 @@ namespace DownLoadManager
                                 while (File.Exists(renamedFilePath));
 
                                 fileStream = new FileStream(renamedFilePath, FileMode.Create, FileAccess.Write, FileShare.None);
+                                // A later resume, stop or move works on the numbered copy.
+                                download.DownloadPath = download.OldDownloadPath = renamedFilePath;
                             }
                         }
                     }
@@ -1094,10 +1103,13 @@ namespace DownLoadManager
             }
             finally
             {
-                // Also runs after the pause, stop and early-return paths. Calling Close on a
-                // stream already closed there has no further effect.
+                // Also runs after the pause, stop, failure and early-return paths. Calling Close
+                // on a stream or response already closed there has no further effect.
                 if (responseStream != null)
                     responseStream.Close();
+
+                if (response != null)
+                    response.Close();
 
                 if (fileStream != null)
                     fileStream.Close();
@@ -1453,6 +1465,7 @@ namespace DownLoadManager
 
                     CancellationTokenSource ts = new CancellationTokenSource();
                     CancellationToken ct = ts.Token;
+                    IsMonitorStarted = true;
 
                     // Monitor task. It has no exit condition and keeps polling for as long as the
                     // process lives. On each pass it counts the entries with IsThreadRunning set
@@ -2054,6 +2067,11 @@ namespace DownLoadManager
                 // rows keep their status text.
                 UpdateQueuedStatusForSecondInstance();
                 this.Invoke(new EnableControlsCallBack(UpdateFileCounts));
+                // The first launch had nothing to download, so nothing watches the queue yet.
+                if (!IsMonitorStarted)
+                {
+                    StartBulkDownLoad();
+                }
             }
             catch (Exception ex)
             {
@@ -2841,7 +2859,8 @@ namespace DownLoadManager
                 DisablePauseResume();
                 //Once the user cancels the download all the downloaded files will be deleted.
                 businessLayer.DeleteFilesByCustomerId(this.PartnerId);
-                // Removes every runtime row; the header labels stay in HeaderPanel.
+                // Removes and disposes every runtime row; the header labels stay in HeaderPanel.
+                downlaodPanel.Controls.Cast<Control>().ToList().ForEach(control => control.Dispose());
                 downlaodPanel.Controls.Clear();
 
                 PercentProgressBar.Value = 0;

@@ -343,9 +343,9 @@ namespace DownLoadManager
         {
             get
             {
-                // Environment.TickCount is an int of milliseconds since boot, widened here to
-                // long.
-                return Environment.TickCount;
+                // Milliseconds from the system's high-resolution timer, a long that does not
+                // wrap as the int Environment.TickCount does after about 25 days.
+                return Stopwatch.GetTimestamp() / (Stopwatch.Frequency / 1000);
             }
         }
 

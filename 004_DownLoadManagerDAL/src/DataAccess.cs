@@ -520,9 +520,13 @@ namespace DownLoadManagerDAL
             for (int i = 123; i < 256; ++i)
                 if (aChar == i) return (char)i;
 
-            // The listed punctuation passes through unchanged. Any other character, including
-            // control characters such as CR, LF and tab and anything above 255, becomes '%'. For
-            // example, "a\nb" becomes "a%b".
+            // Tab, LF and CR, which may stand between JSON tokens, and anything above 255, such
+            // as a course name in another script, are kept as well.
+            if (aChar == '\t' || aChar == '\n' || aChar == '\r' || aChar > 255)
+                return aChar;
+
+            // The listed punctuation passes through unchanged. Any other character, such as the
+            // other control characters, becomes '%'. For example, "a\0b" becomes "a%b".
             switch (aChar)
             {
                 case '/': return '/';

@@ -55,7 +55,7 @@ namespace DownLoadManagerDAL
         public DbBase(int logOnUserId, IDiagnostic diagnostic)
         {
             // The diagnostic is stored before anything can fail, because the catch blocks below
-            // use it. The parameterless constructor passes null.
+            // use it. The parameterless constructor passes null, and then nothing is reported.
             this.DiagnosticInstance = diagnostic;
             string methodName = "DBBase";
             try
@@ -75,13 +75,13 @@ namespace DownLoadManagerDAL
             catch (SqlException sqlEx)
             {
                 sqlEx.Data[Diagnostic.Methodkey] = methodName;
-                this.DiagnosticInstance.HandleException(sqlEx, methodName, "Learning Download Manager");
+                this.DiagnosticInstance?.HandleException(sqlEx, methodName, "Learning Download Manager");
                 throw new DownLoadManagerException($"Method:{methodName}: Error occured while accessing DB ", sqlEx);
             }
             catch (Exception exception)
             {
                 exception.Data[Diagnostic.Methodkey] = methodName;
-                this.DiagnosticInstance.HandleException(exception, methodName, "Learning Download Manager");
+                this.DiagnosticInstance?.HandleException(exception, methodName, "Learning Download Manager");
                 throw new DownLoadManagerException(string.Format("Method:{0}: Error occured while accessing DB", methodName), exception);
             }
         }
@@ -127,13 +127,13 @@ namespace DownLoadManagerDAL
             catch (SqlException sqlEx)
             {
                 sqlEx.Data[Diagnostic.Methodkey] = methodName;
-                this.DiagnosticInstance.HandleException(sqlEx, methodName, "Learning Download Manager");
+                this.DiagnosticInstance?.HandleException(sqlEx, methodName, "Learning Download Manager");
                 throw new DownLoadManagerException($"Method:{methodName}: Error occured while accessing DB ", sqlEx);
             }
             catch (Exception exception)
             {
                 exception.Data[Diagnostic.Methodkey] = methodName;
-                this.DiagnosticInstance.HandleException(exception, methodName, "Learning Download Manager");
+                this.DiagnosticInstance?.HandleException(exception, methodName, "Learning Download Manager");
                 throw new DownLoadManagerException(string.Format("Method:{0}: Error occured while accessing DB", methodName), exception);
             }
         }

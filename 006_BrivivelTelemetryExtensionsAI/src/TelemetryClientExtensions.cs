@@ -275,11 +275,10 @@ namespace Brivivel.Telemetry.Extensions.AI
         {
             if (dictionaryData != null)
             {
-                // A case-only match leaves the old key in place, because Remove uses the original
-                // key; Add can then throw in a case-insensitive dictionary.
+                // The key found is removed, so a case-only match is replaced too.
                 if (dictionaryData.Keys.Count(keyName => keyName.ToUpperInvariant().Trim().Equals(key.ToUpperInvariant().Trim())) > 0)
                 {
-                    dictionaryData.Remove(key);
+                    dictionaryData.Remove(dictionaryData.Keys.First(keyName => keyName.ToUpperInvariant().Trim().Equals(key.ToUpperInvariant().Trim())));
                 }
                 dictionaryData.Add(key, value);
             }

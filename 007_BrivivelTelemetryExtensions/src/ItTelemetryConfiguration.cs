@@ -38,10 +38,9 @@ namespace Brivivel.Telemetry.Extensions
         {
             lock (syncRoot)
             {
-                // This empty config is replaced by the next line at once, and both assignments
-                // happen inside the lock.
-                active = new ExtensionsConfig();
-                active = ItTelemetryConfigurationFactory.Instance.Initialize(configJson);
+                // One assignment, so a reader outside the lock never sees an empty config in
+                // between.
+                active = ItTelemetryConfigurationFactory.Instance.Initialize(configJson) ?? new ExtensionsConfig();
             }
         }
         /// <summary>
