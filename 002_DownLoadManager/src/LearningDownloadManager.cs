@@ -689,6 +689,12 @@ namespace DownLoadManager
             {
                 btnPauseAll.BackColor = System.Drawing.ColorTranslator.FromHtml("#494949");
             }
+            // Resume All shares Pause All's spot, and a retry greys both.
+            this.Controls.Find("btnResumeAll", true)[0].Enabled = true;
+            if (this.Controls.Find("btnResumeAll", true)[0].Enabled)
+            {
+                btnResumeAll.BackColor = System.Drawing.ColorTranslator.FromHtml("#494949");
+            }
             this.Controls.Find("btnCancelAll", true)[0].Enabled = true;
             if (this.Controls.Find("btnCancelAll", true)[0].Enabled)
             {
@@ -816,7 +822,7 @@ namespace DownLoadManager
             // HandleDownloadFileException, which either queues a silent retry or marks the file
             // failed.
             string downloadFileMethod = "DownloadFile";
-            this.Invoke(new EnableControlsCallBack(() => btnClearDownloadlistfromlist.Visible = false));
+            this.BeginInvoke(new EnableControlsCallBack(() => btnClearDownloadlistfromlist.Visible = false));
             IsCountSame = false;
             // Setting IsInitiated first keeps the monitor from choosing this entry again while it
             // is still being set up.
