@@ -66,7 +66,7 @@ namespace Tests
                 Assert.Equal(Harness.Served(51, 70000), Harness.Bytes(Path.Combine(folder, "x.bin")));
                 Assert.Contains("y.bin", Harness.Answer("Confirm", "No"));
                 // Paused and resumed, the numbered copy is continued and y.bin is left alone.
-                h.Until(() => h.Text("lblPercent2") is string p && p.EndsWith("%") && p != "0%" && p != "100%", 30);
+                h.Until(() => h.Running("2"), 30);
                 h.Click("btnPause2");
                 System.Threading.Thread.Sleep(3000);
                 h.Click("btnResume2");

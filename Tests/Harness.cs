@@ -101,6 +101,11 @@ namespace Tests
         public string Text(string name) => Run(() => Find(name).Text);
 
         /// <summary>
+        /// The row's transfer has begun and not yet ended.
+        /// </summary>
+        public bool Running(string row) => Text("lblPercent" + row) is string p && p.EndsWith("%") && p != "100%" && p != "0%";
+
+        /// <summary>
         /// Clicks as the user does, through the control's own click handlers.
         /// </summary>
         public void Click(string name)

@@ -11,13 +11,11 @@ namespace Tests
     [Collection("form")]
     public class PauseStopTests
     {
-        private static bool Running(Harness h, string row) => h.Text("lblPercent" + row) is string p && p.EndsWith("%") && p != "100%" && p != "0%";
-
         private static void WaitUntilRunning(Harness h, string row)
         {
             try
             {
-                h.Until(() => Running(h, row), 30);
+                h.Until(() => h.Running(row), 30);
             }
             catch (System.TimeoutException)
             {
@@ -99,7 +97,7 @@ namespace Tests
                 // in between.
                 h.Until(() => Harness.Run(() =>
                 {
-                    if (!Running(h, "1") || !Running(h, "4"))
+                    if (!h.Running("1") || !h.Running("4"))
                     {
                         return false;
                     }

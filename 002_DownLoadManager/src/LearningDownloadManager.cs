@@ -940,7 +940,6 @@ namespace DownLoadManager
                     this.Invoke(new StatusMsg(UpdateErrorMsg), download.Comment, "You don't have enough disk space to download this file.", download);
                     this.Invoke(new StatusMsg(UpdateStatusMsg), download.ProgressMsg, "Failed", download);
                     download.IsThreadRunning = false;
-                    response.Close();
                     ts.Cancel();
                 }
                 else if (downloadFileSize == -1)

@@ -276,9 +276,10 @@ namespace Brivivel.Telemetry.Extensions.AI
             if (dictionaryData != null)
             {
                 // The key found is removed, so a case-only match is replaced too.
-                if (dictionaryData.Keys.Count(keyName => keyName.ToUpperInvariant().Trim().Equals(key.ToUpperInvariant().Trim())) > 0)
+                var matchedKey = dictionaryData.Keys.FirstOrDefault(keyName => keyName.ToUpperInvariant().Trim().Equals(key.ToUpperInvariant().Trim()));
+                if (matchedKey != null)
                 {
-                    dictionaryData.Remove(dictionaryData.Keys.First(keyName => keyName.ToUpperInvariant().Trim().Equals(key.ToUpperInvariant().Trim())));
+                    dictionaryData.Remove(matchedKey);
                 }
                 dictionaryData.Add(key, value);
             }

@@ -40,7 +40,7 @@ namespace Brivivel.Telemetry.Extensions
             {
                 // One assignment, so a reader outside the lock never sees an empty config in
                 // between.
-                active = ItTelemetryConfigurationFactory.Instance.Initialize(configJson) ?? new ExtensionsConfig();
+                active = ItTelemetryConfigurationFactory.Instance.Initialize(configJson);
             }
         }
         /// <summary>
