@@ -23,7 +23,7 @@ namespace Tests
         {
             var bin = Path.Combine(home, "bin");
             Directory.CreateDirectory(bin);
-            var source = Path.Combine(Harness.Root, "002_DownLoadManager", "bin", "Debug", "net48");
+            var source = Path.Combine(Harness.Root, "DownLoadManager", "bin", "Debug", "net48");
             foreach (var file in Directory.GetFiles(source))
             {
                 File.Copy(file, Path.Combine(bin, Path.GetFileName(file)), true);
