@@ -66,13 +66,13 @@ namespace Brivivel.Telemetry.Extensions.AI
 
         private void ValidateEnvironmentData()
         {
-            ThrowExceptionIfnull(EnvironmentName, EnvironmentKey);
-            ThrowExceptionIfnull(ServiceOffering, ServiceLine1Key);
-            ThrowExceptionIfnull(ServiceLine, ServiceLine2Key);
-            ThrowExceptionIfnull(Program, ServiceLine3Key);
-            ThrowExceptionIfnull(Capability, ServiceLine4Key);
-            ThrowExceptionIfnull(ComponentName, ComponentKey);
-            ThrowExceptionIfnull(IctoId, MyAppId);
+            ThrowExceptionIfNull(EnvironmentName, EnvironmentKey);
+            ThrowExceptionIfNull(ServiceOffering, ServiceLine1Key);
+            ThrowExceptionIfNull(ServiceLine, ServiceLine2Key);
+            ThrowExceptionIfNull(Program, ServiceLine3Key);
+            ThrowExceptionIfNull(Capability, ServiceLine4Key);
+            ThrowExceptionIfNull(ComponentName, ComponentKey);
+            ThrowExceptionIfNull(IctoId, MyAppId);
         }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace Brivivel.Telemetry.Extensions.AI
         /// Empty strings are rejected just like null, and the exception names the property key, not
         /// the member.
         /// </summary>
-        private static void ThrowExceptionIfnull(string value, string paramName)
+        private static void ThrowExceptionIfNull(string value, string paramName)
         {
             if (string.IsNullOrEmpty(value))
             {

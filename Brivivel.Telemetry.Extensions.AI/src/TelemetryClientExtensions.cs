@@ -420,24 +420,24 @@ namespace Brivivel.Telemetry.Extensions.AI
 
             // Rules are looked up by event name, which is the process name for business and system
             // events.
-            BpmValidation validationbydefault = config.ReadBpmValidation(telemetryEvent.EventName);
+            BpmValidation bpmValidation = config.ReadBpmValidation(telemetryEvent.EventName);
 
-            if (validationbydefault == null)
+            if (bpmValidation == null)
             {
                 return isValidEvent;
             }
 
             // Strict field rules replace the basic check only when the rule asks for them.
-            if (validationbydefault.PartBValidation)
+            if (bpmValidation.PartBValidation)
             {
-                isValidEvent = telemetryEvent.IsValidEvent(validationbydefault.PartBValidation);
+                isValidEvent = telemetryEvent.IsValidEvent(bpmValidation.PartBValidation);
             }
 
-            if (validationbydefault.Properties == null) return isValidEvent;
+            if (bpmValidation.Properties == null) return isValidEvent;
 
             // Each listed property must be present in the caller's dictionary with a non-empty
             // value; the first failure stops the loop.
-            foreach (var requiredProperty in validationbydefault.Properties)
+            foreach (var requiredProperty in bpmValidation.Properties)
             {
                 string value;
                 // A null dictionary fails any listed property, so callers must pass their own

@@ -21,7 +21,7 @@ namespace DownLoadManager
         private static Logger _loggerInstance = null;
         private static Diagnostic _diagnosticInstance = null;
         private static BusinessLayer _businessLayerInstance = null;
-        private static DataAccess _dataAccesInstance = null;
+        private static DataAccess _dataAccessInstance = null;
         private static DownloadPathChangePopup _downloadPathChangePopupInstance = null;
         private static string CustomerId { get; set; }
         private static Version NewVersion { get; set; }
@@ -155,9 +155,9 @@ namespace DownLoadManager
                                 // unassigned.
                                 if (argumentParams.Count() > 2)
                                 {
-                                    string _customerId = argumentParams[0];
-                                    CustomerId = _customerId;
-                                    GenericConstants.CustomerId = _customerId;
+                                    string customerId = argumentParams[0];
+                                    CustomerId = customerId;
+                                    GenericConstants.CustomerId = customerId;
                                     // new Version throws on a malformed version string; the catch
                                     // below wraps that error, and Main reports it and exits.
                                     NewVersion = new Version(argumentParams[2]);
@@ -190,17 +190,14 @@ namespace DownLoadManager
         {
             _diagnosticInstance = new Diagnostic();
             _loggerInstance = new Logger(_diagnosticInstance);
-            _dataAccesInstance = new DataAccess(_diagnosticInstance);
-            _businessLayerInstance = new BusinessLayer(_dataAccesInstance, _diagnosticInstance);
+            _dataAccessInstance = new DataAccess(_diagnosticInstance);
+            _businessLayerInstance = new BusinessLayer(_dataAccessInstance, _diagnosticInstance);
             _downloadPathChangePopupInstance = new DownloadPathChangePopup();
         }
 
         private static bool CheckForUpdate()
         {
-            var newVersionAvailable = false;
-            if (NewVersion > CurrentVersion)
-                newVersionAvailable = true;
-            return newVersionAvailable;
+            return NewVersion > CurrentVersion;
         }
         /// <summary>
         /// Returns null for null input. Any character outside the allowed set becomes '%'; for

@@ -33,7 +33,7 @@ namespace DownLoadManagerDAL
         /// <summary>
         /// The token retry count
         /// </summary>
-        private int _tokenretrycount = 0;
+        private int _tokenRetryCount = 0;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="DataAccess"/> class.
@@ -113,7 +113,7 @@ namespace DownLoadManagerDAL
                 var apiUrl = string.Format(ApiUrl, "values/GetAuthToken?customerId=" + GenericConstants.CustomerId + "&puID=" + GenericConstants.Puid);
                 // The token request is the only call that goes through the retry wrapper. The
                 // other calls fail on their first error.
-                var result = this.Authtokenretry(apiUrl);
+                var result = this.AuthTokenRetry(apiUrl);
 
                 if (result != null)
                 {
@@ -395,11 +395,11 @@ namespace DownLoadManagerDAL
         }
 
         /// <summary>
-        /// Authtokenretries the specified URL.
+        /// Requests the specified URL, retrying on failure.
         /// </summary>
         /// <param name="URL">The URL.</param>
         /// <returns>Http response.</returns>
-        private HttpWebResponse Authtokenretry(string URL)
+        private HttpWebResponse AuthTokenRetry(string URL)
         {
             // Any exception from the request, not only a WebException, triggers a retry here.
             HttpWebResponse result = null;
@@ -412,11 +412,11 @@ namespace DownLoadManagerDAL
                 // Each failed call adds one to the count and tries again by calling this method
                 // recursively, as long as the count stays below MaxAuthtokenRetryCount. A missing
                 // setting converts to 0, so the first failure is rethrown.
-                _tokenretrycount++;
-                int MAXRETRYCOUNT = Convert.ToInt32(ConfigurationManager.AppSettings.Get("MaxAuthtokenRetryCount"));
-                if (_tokenretrycount < MAXRETRYCOUNT)
+                _tokenRetryCount++;
+                int maxRetryCount = Convert.ToInt32(ConfigurationManager.AppSettings.Get("MaxAuthtokenRetryCount"));
+                if (_tokenRetryCount < maxRetryCount)
                 {
-                    result = this.Authtokenretry(URL);
+                    result = this.AuthTokenRetry(URL);
                 }
                 else
                     throw ex;
@@ -425,7 +425,7 @@ namespace DownLoadManagerDAL
             {
                 // The count is cleared whenever a call leaves this method, so the next
                 // GetAuthToken starts from zero.
-                _tokenretrycount = 0;
+                _tokenRetryCount = 0;
             }
             return result;
         }
@@ -472,8 +472,7 @@ namespace DownLoadManagerDAL
 
             // GetResponse throws a WebException for non-success HTTP status codes. Callers handle
             // that in their WebException catch.
-            var response = (HttpWebResponse)webRequest.GetResponse();
-            return response;
+            return (HttpWebResponse)webRequest.GetResponse();
         }
 
         /// <summary>
@@ -491,12 +490,12 @@ namespace DownLoadManagerDAL
             }
             // The result is built one character at a time, so its length always equals the input's
             // length. Only the values of disallowed characters change.
-            string s2 = "";
+            string validData = "";
             for (int i = 0; i < inputString.Length; i++)
             {
-                s2 += cleanChar(inputString[i]).ToString();
+                validData += CleanChar(inputString[i]).ToString();
             }
-            return s2;
+            return validData;
         }
 
         /// <summary>
@@ -504,7 +503,7 @@ namespace DownLoadManagerDAL
         /// </summary>
         /// <param name="aChar">A character.</param>
         /// <returns>Valid chars.</returns>
-        private char cleanChar(char aChar)
+        private char CleanChar(char aChar)
         {
             // Digits, upper-case and lower-case letters, and every code from 123 to 255 are
             // returned unchanged. This means '{', '|', '}', '~' and Latin-1 characters are kept

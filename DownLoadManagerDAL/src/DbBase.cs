@@ -20,9 +20,9 @@ namespace DownLoadManagerDAL
         private int logOnUserId;
 
         /// <summary>
-        /// The custom down load manager database1
+        /// The download manager database
         /// </summary>
-        private Microsoft.Practices.EnterpriseLibrary.Data.Database _customDownLoadManagerDb;
+        private Microsoft.Practices.EnterpriseLibrary.Data.Database _downLoadManagerDb;
 
         /// <summary>
         /// The courseware database
@@ -112,7 +112,7 @@ namespace DownLoadManagerDAL
                 DbProviderFactory factory = DbProviderFactories.GetFactory("System.Data.SqlClient");
                 string strCon = util.GetConnectionString("strCon");
 
-                _customDownLoadManagerDb = new GenericDatabase(strCon, factory); 
+                _downLoadManagerDb = new GenericDatabase(strCon, factory); 
 
                 // The courseware database is read from the same "strCon" key, so both Database
                 // instances point at the same connection string.
@@ -162,7 +162,7 @@ namespace DownLoadManagerDAL
         {
             get
             {
-                return this._customDownLoadManagerDb;
+                return this._downLoadManagerDb;
             }
         }
 
