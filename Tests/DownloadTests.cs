@@ -9,8 +9,8 @@ namespace Tests
     [Collection("form")]
     public class DownloadTests
     {
-        // J4: every file lands in <folder>/<container, runs of other characters as '-'>/<file>,
-        // byte for byte, and each status reaches the API. J16: the start and complete traces
+        // Every file lands in <folder>/<container, runs of other characters as '-'>/<file>,
+        // byte for byte, and each status reaches the API. The start and complete traces
         // reach Application Insights, stamped by EnvironmentInitializer.
         [Fact]
         public void QueueDownloadsEveryFileAndReportsItsStatus()
@@ -37,7 +37,7 @@ namespace Tests
             }
         }
 
-        // J13: clearing empties the list and the counts and deletes the customer's queue.
+        // Clearing empties the list and the counts and deletes the customer's queue.
         [Fact]
         public void ClearRemovesRowsAndTheQueue()
         {
@@ -46,13 +46,13 @@ namespace Tests
                 h.Open();
                 h.Until(() => h.Find("btnClearDownloadlistfromlist").Visible, 60);
                 h.Click("btnClearDownloadlistfromlist");
-                Assert.Equal(0, Harness.Run(() => h.Find("downlaodPanel").Controls.Count));
+                Assert.Equal(0, Harness.Run(() => h.Find("downloadPanel").Controls.Count));
                 Assert.Equal("0", h.Text("lblTotalNoOffilesinQueueCount"));
                 Assert.Contains("DeleteFilesByCustomerID?customerID=0 -> 200 5", h.StubLog());
             }
         }
 
-        // J14: a job handed over after a first launch with nothing to download still starts.
+        // A job handed over after a first launch with nothing to download still starts.
         [Fact]
         public void HandedOverJobStartsAfterAnEmptyFirstLaunch()
         {
@@ -65,7 +65,7 @@ namespace Tests
             }
         }
 
-        // J15: closing with unfinished files only minimizes; once all are done it closes and
+        // Closing with unfinished files only minimizes; once all are done it closes and
         // deletes the customer's queue.
         [Fact]
         public void CloseMinimizesUntilAllFilesAreProcessed()

@@ -11,7 +11,7 @@ namespace Tests
     {
         private static int Requests(Harness h, int fileId) => Regex.Matches(h.StubLog(), "GET /files/" + fileId + "/").Count;
 
-        // J10: silent retries up to MaxRetryCount (2 in the tests), then Failed with the code's
+        // Silent retries up to MaxRetryCount (2 in the tests), then Failed with the code's
         // text; 500 offers the row's retry, 404 does not; two failures show "Restart failed
         // downloads"; a file larger than the free space fails without writing.
         [Fact]
@@ -48,7 +48,7 @@ namespace Tests
             }
         }
 
-        // J11: with "Overwrite Existing Files" unchecked the prompt names the file; Yes
+        // With "Overwrite Existing Files" unchecked the prompt names the file; Yes
         // overwrites, No writes the first free name(n).ext, which a resume continues.
         [Fact]
         public void ExistingFileAsksThenOverwritesOrNumbers()
@@ -77,7 +77,7 @@ namespace Tests
             }
         }
 
-        // J10: a file sent without a length fails and frees its slot and its connection, so the
+        // A file sent without a length fails and frees its slot and its connection, so the
         // next file still downloads (one at a time, over one connection).
         [Fact]
         public void FileWithoutLengthFailsAndTheNextStillDownloads()
@@ -91,7 +91,7 @@ namespace Tests
             }
         }
 
-        // J11: checked (the default) overwrites without asking.
+        // Checked (the default) overwrites without asking.
         [Fact]
         public void ExistingFileIsOverwrittenWhenChecked()
         {

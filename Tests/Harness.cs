@@ -179,7 +179,7 @@ namespace Tests
             if (Form != null && !Form.IsDisposed)
             {
                 // A download still reading when the run ends keeps Mono from unloading the domain.
-                WaitFor(() => Field<System.Collections.Concurrent.ConcurrentQueue<DownLoadManagerEntities.Download>>(Form, "_downloadConcurentQueue").All(d => !d.IsThreadRunning), 60);
+                WaitFor(() => Field<System.Collections.Concurrent.ConcurrentQueue<DownLoadManagerEntities.Download>>(Form, "_downloadConcurrentQueue").All(d => !d.IsThreadRunning), 60);
                 Run(() =>
                 {
                     Field<NotifyIcon>(Form, "notifyIcon1").Visible = false;

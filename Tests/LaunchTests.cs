@@ -72,7 +72,7 @@ namespace Tests
             Xdotool($"windowactivate --sync {id} key --clearmodifiers {key}");
         }
 
-        // J1: an unknown customer is refused and the program ends.
+        // An unknown customer is refused and the program ends.
         [Fact]
         public void UnknownCustomerIsRefused()
         {
@@ -86,7 +86,7 @@ namespace Tests
             }
         }
 
-        // J2, J3 and J14: a newer version is offered; Update opens BlobUrl in the browser and
+        // A newer version is offered; Update opens BlobUrl in the browser and
         // ends; Later is remembered and the window opens; on this first run the folder dialog's
         // Cancel gives ~/Downloads; a second launch hands its customer to the running window,
         // whose rows go to the future-downloads folder; a clean close resets the refusal.

@@ -32,7 +32,7 @@ namespace Tests
             Harness.Answer("Browse For Folder", "OK");
         }
 
-        // J12: "only for future downloads" keeps listed rows in their folder; a later job goes
+        // "only for future downloads" keeps listed rows in their folder; a later job goes
         // to the new one.
         [Fact]
         public void FutureOnlyKeepsListedRowsAndMovesLaterJobs()
@@ -52,7 +52,7 @@ namespace Tests
             }
         }
 
-        // J12: "cancel and restart" starts unfinished files again in the new folder and moves
+        // "cancel and restart" starts unfinished files again in the new folder and moves
         // finished ones there, removing the emptied old folders.
         [Fact]
         public void RestartMovesFinishedAndRestartsUnfinishedFiles()
@@ -74,7 +74,7 @@ namespace Tests
             }
         }
 
-        // J12: when every file is finished the folder dialog opens directly; the folder in use
+        // When every file is finished the folder dialog opens directly; the folder in use
         // is refused, another one becomes both paths.
         [Fact]
         public void FinishedListChangesBothPathsButNotToTheSameFolder()

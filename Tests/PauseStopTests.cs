@@ -23,7 +23,7 @@ namespace Tests
             }
         }
 
-        // J5: pause keeps the partial file; resume continues it with a Range request.
+        // Pause keeps the partial file; resume continues it with a Range request.
         [Fact]
         public void PauseThenResumeContinuesTheFile()
         {
@@ -48,7 +48,7 @@ namespace Tests
             }
         }
 
-        // J6: stop cancels the file and deletes what was written of it.
+        // Stop cancels the file and deletes what was written of it.
         [Fact]
         public void StopCancelsAndDeletesThePartialFile()
         {
@@ -65,7 +65,7 @@ namespace Tests
             }
         }
 
-        // J7: Pause pauses every unfinished file and turns into Resume, which resumes them all.
+        // Pause pauses every unfinished file and turns into Resume, which resumes them all.
         [Fact]
         public void PauseAllThenResumeAll()
         {
@@ -86,7 +86,7 @@ namespace Tests
             }
         }
 
-        // J8: Cancel download cancels every unfinished file and deletes the customer's queue.
+        // Cancel download cancels every unfinished file and deletes the customer's queue.
         [Fact]
         public void CancelDownloadCancelsEveryUnfinishedFile()
         {
@@ -112,7 +112,7 @@ namespace Tests
             }
         }
 
-        // J9: a container's pause, resume and stop act on its own files alone; the stop, clicked
+        // A container's pause, resume and stop act on its own files alone; the stop, clicked
         // while two files download, reaches the stand-in at once.
         [Fact]
         public void ContainerButtonsActOnTheirOwnFiles()

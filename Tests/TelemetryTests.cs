@@ -52,7 +52,7 @@ namespace Tests
 
         private static IDictionary<string, string> Properties(Capture capture) => ((ISupportProperties)capture.Items.Last()).Properties;
 
-        // J18: a configured rule demands its properties and, with partBValidation, the strict
+        // A configured rule demands its properties and, with partBValidation, the strict
         // fields; with validation off or no rule only the name is needed.
         [Fact]
         public void BpmValidationFollowsTheConfiguredRules()
@@ -72,7 +72,7 @@ namespace Tests
             Assert.Equal(4, capture.Items.Count);
         }
 
-        // J18: each event kind carries its standard properties and the initializers' stamps.
+        // Each event kind carries its standard properties and the initializers' stamps.
         [Fact]
         public void EventsCarryTheirStandardProperties()
         {
@@ -96,7 +96,7 @@ namespace Tests
             Assert.Equal("Search", ((EventTelemetry)capture.Items.Last()).Name);
         }
 
-        // J18: the environment initializer demands every field and trims them; the key
+        // The environment initializer demands every field and trims them; the key
         // initializers skip items without a key.
         [Fact]
         public void InitializersStampOrRefuse()
@@ -115,7 +115,7 @@ namespace Tests
             Assert.Empty(keyless.Properties);
         }
 
-        // J17: Telemetry's own properties win over a caller's keys of the same name; the
+        // Telemetry's own properties win over a caller's keys of the same name; the
         // program's environment fields are stamped on each item.
         [Fact]
         public void TelemetryKeepsItsFixedProperties()
@@ -141,7 +141,7 @@ namespace Tests
             }
         }
 
-        // J18: the configuration is read from the JsonString variable before the file beside
+        // The configuration is read from the JsonString variable before the file beside
         // the program, and BuildConfig replaces it.
         [Fact]
         public void ConfigurationComesFromVariableFileOrText()

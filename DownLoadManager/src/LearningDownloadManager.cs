@@ -25,7 +25,7 @@ namespace DownLoadManager
     /// The main form and its scheduler. Every row of the list is built at runtime, and later code
     /// finds a row's controls by name through Controls.Find(name, true)[0], which throws
     /// IndexOutOfRangeException when no control has that name. Each file or container is held in a
-    /// Download record in _downloadConcurentQueue. These records are changed both on the UI thread
+    /// Download record in _downloadConcurrentQueue. These records are changed both on the UI thread
     /// and on worker tasks, and worker tasks reach controls only through Invoke.
     /// </summary>
     public class LearningDownloadManager : Form, ISingleInstanceEnforcer
@@ -98,7 +98,7 @@ namespace DownLoadManager
 
         private delegate void StatusMsg(string progressMsg, string statusMessage, Download download = null);
 
-        private delegate void UpdateProgessCallback(long bytesRead, long totalBytes, Download dc);
+        private delegate void UpdateProgressCallback(long bytesRead, long totalBytes, Download dc);
 
         private delegate void VisibleRetryDownload(Download download);
 
@@ -151,7 +151,7 @@ namespace DownLoadManager
         {
             get
             {
-                return Convert.ToString(Settings.Default["FutureDownloadPath"].ToString());
+                return Settings.Default["FutureDownloadPath"].ToString();
             }
             set
             {
@@ -175,7 +175,7 @@ namespace DownLoadManager
 
         #endregion Property
 
-        #region Global Vairibale
+        #region Global Variables
 
         /// <summary>
         /// Current download path as shown to the user
@@ -210,7 +210,7 @@ namespace DownLoadManager
         /// <summary>
         /// all file in cola format
         /// </summary>
-        private ConcurrentQueue<Download> _downloadConcurentQueue = new ConcurrentQueue<Download>();
+        private ConcurrentQueue<Download> _downloadConcurrentQueue = new ConcurrentQueue<Download>();
 
         /// <summary>
         /// Tool tip for download items
@@ -227,7 +227,7 @@ namespace DownLoadManager
         /// </summary>
         private int maxRetryCount = Convert.ToInt32(ConfigurationManager.AppSettings["MaxRetryCount"]);
 
-        #endregion Global Vairibale
+        #endregion Global Variables
 
         #region Controls
 
@@ -238,7 +238,7 @@ namespace DownLoadManager
         private Button btnPauseAll;
         private Button btnCancelAll;
         private BackgroundWorker backgroundWorker1;
-        private Panel downlaodPanel;
+        private Panel downloadPanel;
         private FolderBrowserDialog getDefaultFolderPath;
         private Panel panelDownloadpath;
         private LinkLabel lnkChange;
@@ -488,7 +488,7 @@ namespace DownLoadManager
             {
                 ChangeOption = selectedOption;
                 IsPathChanged = isPathChangedInPopup;
-                string pathBeforeSlection = lblCurrentPath.Text;
+                string pathBeforeSelection = lblCurrentPath.Text;
                 // SetNewFolderPath runs first, so DownloadFolderPath already holds the new folder
                 // when it is passed to StopAllDownLoad.
                 var isSetNewPathOk = SetNewFolderPath();
@@ -500,14 +500,14 @@ namespace DownLoadManager
                     {
                         // Paused containers get their pause button back before the business
                         // layer's StopAllDownLoad handles the whole queue.
-                        var getContainerList = _downloadConcurentQueue.Where(x => x.Type == "Container" && x.IsPause).ToList();
+                        var getContainerList = _downloadConcurrentQueue.Where(x => x.Type == "Container" && x.IsPause).ToList();
                         getContainerList.ForEach(y =>
                         {
                             this.Controls.Find(y.PauseId, true)[0].Visible = true;
                             this.Controls.Find(y.ResumeId, true)[0].Visible = false;
                         });
 
-                        businessLayer.StopAllDownLoad(_downloadConcurentQueue, DownloadFolderPath);
+                        businessLayer.StopAllDownLoad(_downloadConcurrentQueue, DownloadFolderPath);
                         btnPauseAll.Visible = true;
                         btnResumeAll.Visible = false;
                     }
@@ -516,7 +516,7 @@ namespace DownLoadManager
                 {
                     // On cancel or when the same path is chosen, the label gets back the text it
                     // had before the dialog.
-                    lblCurrentPath.Text = pathBeforeSlection;
+                    lblCurrentPath.Text = pathBeforeSelection;
                     lblCurrentPath.Visible = true;
                 }
             }
@@ -623,7 +623,7 @@ namespace DownLoadManager
                     // Index, is cleared.
                     this.Controls.Find(progressMsg, true)[0].ForeColor = Color.FromArgb(11, 90, 11);
                     this.Controls.Find(progressMsg, true)[0].Text = statusMessage;
-                    this.Controls.Find("lblComments" + (download.Index), true)[0].Text = "";
+                    this.Controls.Find("lblComments" + download.Index, true)[0].Text = "";
                 }
                 else if (statusMessage == "Failed")
                 {
@@ -707,8 +707,8 @@ namespace DownLoadManager
         /// To Update Error Msg
         /// </summary>
         /// <param name="comment"></param>
-        /// <param name="expectionMsg"></param>
-        private void UpdateErrorMsg(string comment, string expectionMsg, Download download)
+        /// <param name="exceptionMsg"></param>
+        private void UpdateErrorMsg(string comment, string exceptionMsg, Download download)
         {
             string methodName = "UpdateErrorMsg";
             try
@@ -716,8 +716,8 @@ namespace DownLoadManager
                 // The cell shows at most 40 characters plus "..." (a 50-character message shows
                 // its first 40), and the full text goes into the tooltip. The signature matches
                 // StatusMsg so workers can Invoke it.
-                this.Controls.Find(comment, true)[0].Text = expectionMsg.Length > 40 ? expectionMsg.Substring(0, 40) + "..." : expectionMsg;
-                toolTipdownloadItem.SetToolTip(this.Controls.Find(comment, true)[0], expectionMsg);
+                this.Controls.Find(comment, true)[0].Text = exceptionMsg.Length > 40 ? exceptionMsg.Substring(0, 40) + "..." : exceptionMsg;
+                toolTipdownloadItem.SetToolTip(this.Controls.Find(comment, true)[0], exceptionMsg);
             }
             catch (Exception ex)
             {
@@ -759,7 +759,6 @@ namespace DownLoadManager
         private void UpdateProgress(long bytesRead, long totalBytes, Download download)
         {
             string methodName = "UpdateProgress";
-            string percent = "%";
             try
             {
                 // Whole percent, truncated, computed in long: 52,428,800 of 104,857,600 bytes
@@ -771,12 +770,8 @@ namespace DownLoadManager
                 {
                     download.PercentProgress = 100;
                 }
-                else
-                {
-                    download.PercentProgress = download.PercentProgress;
-                }
 
-                this.Controls.Find(download.ProgressId, true)[0].Text = download.PercentProgress.ToString() + percent;
+                this.Controls.Find(download.ProgressId, true)[0].Text = download.PercentProgress.ToString() + "%";
 
                 download.InProgressDownloadValue = download.PercentProgress;
 
@@ -786,21 +781,21 @@ namespace DownLoadManager
                 {
                     if (download.Type != "Container")
                     {
-                        this.Controls.Find("btnPause" + (download.Index), true)[0].Enabled = false;
-                        this.Controls.Find("btnResume" + (download.Index), true)[0].Enabled = false;
-                        this.Controls.Find("btnStop" + (download.Index), true)[0].Enabled = false;
-                        this.Controls.Find("btnRetryDownload" + (download.Index), true)[0].Visible = false;
+                        this.Controls.Find("btnPause" + download.Index, true)[0].Enabled = false;
+                        this.Controls.Find("btnResume" + download.Index, true)[0].Enabled = false;
+                        this.Controls.Find("btnStop" + download.Index, true)[0].Enabled = false;
+                        this.Controls.Find("btnRetryDownload" + download.Index, true)[0].Visible = false;
                     }
                     else
                     {
-                        this.Controls.Find("btnPause" + (download.ParentId), true)[0].Enabled = false;
-                        this.Controls.Find("btnResume" + (download.ParentId), true)[0].Enabled = false;
-                        this.Controls.Find("btnStop" + (download.Index), true)[0].Enabled = false;
-                        this.Controls.Find("btnResume" + (download.ParentId), true)[0].Enabled = false;
+                        this.Controls.Find("btnPause" + download.ParentId, true)[0].Enabled = false;
+                        this.Controls.Find("btnResume" + download.ParentId, true)[0].Enabled = false;
+                        this.Controls.Find("btnStop" + download.Index, true)[0].Enabled = false;
+                        this.Controls.Find("btnResume" + download.ParentId, true)[0].Enabled = false;
                     }
                 }
                 // The overall bar is recomputed from the whole queue on every chunk.
-                UpdateProgressBar(_downloadConcurentQueue);
+                UpdateProgressBar(_downloadConcurrentQueue);
             }
             catch (Exception ex)
             {
@@ -821,7 +816,6 @@ namespace DownLoadManager
             // until the UI thread has run the call. Every exception ends in
             // HandleDownloadFileException, which either queues a silent retry or marks the file
             // failed.
-            string downloadFileMethod = "DownloadFile";
             this.BeginInvoke(new EnableControlsCallBack(() => btnClearDownloadlistfromlist.Visible = false));
             IsCountSame = false;
             // Setting IsInitiated first keeps the monitor from choosing this entry again while it
@@ -832,7 +826,7 @@ namespace DownLoadManager
             HttpWebResponse response = null;
             Stream responseStream = null;
             Stream fileStream = null;
-            GenericConstants.BusinessProcessName = downloadFileMethod;
+            GenericConstants.BusinessProcessName = methodName;
             try
             {
                 // A completed file flagged for restart is not fetched again. The business layer is
@@ -868,7 +862,7 @@ namespace DownLoadManager
                 // when there is none.
                 if (fromSetting.SettingsValue != null)
                 {
-                    string numberOfBytesToDownloadFromSetting = ldmSettingsList.Where(x => x.Settingskey == "DownloadLimit").FirstOrDefault().SettingsValue;
+                    string numberOfBytesToDownloadFromSetting = fromSetting.SettingsValue;
                     if (!String.IsNullOrEmpty(numberOfBytesToDownloadFromSetting))
                     {
                         // int.TryParse writes 0 to its out argument on failure. A non-numeric
@@ -895,11 +889,11 @@ namespace DownLoadManager
                 LoggerInstance.TraceInTelemetry(string.Format("Download Start for the file : {0} ", download.Data), methodName);
                 this.Invoke(new StatusMsg(UpdateStatusMsg), download.ProgressMsg, "Downloading", download);
                 this.Invoke(new EnablePauseButton(EnablePauseButtonOnResume), download);
-                this.Invoke(new EnablePauseButton(ChangeControlsOnRestrtDownload), download);
+                this.Invoke(new EnablePauseButton(ChangeControlsOnRestartDownload), download);
 
-                var request = (HttpWebRequest)WebRequest.Create(download.UrLfile);
-                // -1 is Timeout.Infinite, so GetResponse waits without a time limit.
-                request.Timeout = -1;
+                var request = (HttpWebRequest)WebRequest.Create(download.UrlFile);
+                // GetResponse waits without a time limit.
+                request.Timeout = Timeout.Infinite;
                 // Sends the credentials of the signed-in Windows user.
                 request.Credentials = CredentialCache.DefaultNetworkCredentials;
                 // A resume asks only for the missing bytes: AddRange(BytesSize) requests from that
@@ -1024,7 +1018,7 @@ namespace DownLoadManager
 
                             // Invoke blocks until the UI thread has updated the progress, so the
                             // UI thread also sets the pace of the transfer.
-                            this.Invoke(new UpdateProgessCallback(UpdateProgress), download.BytesSize, downloadFileSize, download);
+                            this.Invoke(new UpdateProgressCallback(UpdateProgress), download.BytesSize, downloadFileSize, download);
 
                             // Stop is checked only after a chunk has been written. This branch
                             // closes the streams and marks the row cancelled. For a file not
@@ -1043,7 +1037,7 @@ namespace DownLoadManager
 
                                 this.Invoke(new StatusMsg(UpdateStatusMsg), download.ProgressMsg, "Cancelled", download);
                                 download.IsThreadRunning = false;
-                                // StopFlag is cleared, but the IsForefulStop set by the stop
+                                // StopFlag is cleared, but the IsForcefulStop set by the stop
                                 // handlers remains, which keeps the monitor from starting this
                                 // file again.
                                 download.StopFlag = false;
@@ -1051,8 +1045,8 @@ namespace DownLoadManager
                                 {
                                     businessLayer.DeleteFile(download.OldDownloadPath);
                                 }
-                                var dictoryPath = Path.GetDirectoryName(download.OldDownloadPath);
-                                businessLayer.DeleteDirectory(dictoryPath);
+                                var directoryPath = Path.GetDirectoryName(download.OldDownloadPath);
+                                businessLayer.DeleteDirectory(directoryPath);
                                 download.OldDownloadPath = download.DownloadPath;
 
                                 download.IsInitiated = false;
@@ -1167,36 +1161,36 @@ namespace DownLoadManager
                 HeaderPanel.Controls.Add(c);
                 HeaderPanel.Controls.Add(cl);
 
-                // i2 is the row index and the suffix of every control name in the row.
+                // rowIndex is the suffix of every control name in the row.
                 // fileLengthCounter counts rows for the separator rule below.
-                int i2 = 0;
+                int rowIndex = 0;
                 int fileLengthCounter = 0;
                 if (containerResultList != null && containerResultList.Count > 0)
                 {
-                    foreach (var items in containerResultList.ToList())
+                    foreach (var item in containerResultList.ToList())
                     {
                         // Even rows are white and odd rows grey (228). The button images use the
                         // matching _white or _grey resource.
-                        Color rowcolor = i2 % 2 == 0 ? Color.FromArgb(255, 255, 255) : Color.FromArgb(228, 228, 228);
+                        Color rowcolor = rowIndex % 2 == 0 ? Color.FromArgb(255, 255, 255) : Color.FromArgb(228, 228, 228);
 
                         // Rows are 40 px apart. Each row's base line, yPos - 40, is 0 for row 0
                         // and 120 for row 3. AutoScrollPosition.Y is 0 or negative, so adding it
                         // places new rows correctly when the panel is scrolled.
-                        int yPos = 40 * (i2 + 1);
-                        if (items.Type == "Container")
+                        int yPos = 40 * (rowIndex + 1);
+                        if (item.Type == "Container")
                         {
-                            Label lblSPC = new Label() { Name = "lblStatus" + (i2), Location = new Point(20, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), Width = 100, TextAlign = ContentAlignment.MiddleCenter, BackColor = rowcolor, Font = new Font(font, LabelSize, FontStyle.Bold) };
-                            downlaodPanel.Controls.Add(lblSPC);
-                            Label lblSecondlinelinecrl = new Label() { Name = "lblContainerSecondLineLine" + (i2), Location = new Point(150, yPos - 9 + downlaodPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
-                            downlaodPanel.Controls.Add(lblSecondlinelinecrl);
+                            Label lblSPC = new Label() { Name = "lblStatus" + rowIndex, Location = new Point(20, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), Width = 100, TextAlign = ContentAlignment.MiddleCenter, BackColor = rowcolor, Font = new Font(font, LabelSize, FontStyle.Bold) };
+                            downloadPanel.Controls.Add(lblSPC);
+                            Label lblSecondlinelinecrl = new Label() { Name = "lblContainerSecondLineLine" + rowIndex, Location = new Point(150, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
+                            downloadPanel.Controls.Add(lblSecondlinelinecrl);
                             // Container buttons are named by ParentId, not by row index. The
                             // container-level handlers get the id back by stripping the letters
                             // from the name.
-                            Button btnPCPause = new Button { Name = "btnPause" + (items.ParentId), Location = new Point(160, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            btnPCPause.BackgroundImage = i2 % 2 != 0 ? Resources.pause_grey : Resources.pause_white;
+                            Button btnPCPause = new Button { Name = "btnPause" + item.ParentId, Location = new Point(160, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            btnPCPause.BackgroundImage = rowIndex % 2 != 0 ? Resources.pause_grey : Resources.pause_white;
                             btnPCPause.Click += new System.EventHandler(this.BtnPauseContainer_Click);
 
-                            downlaodPanel.Controls.Add(btnPCPause);
+                            downloadPanel.Controls.Add(btnPCPause);
                             btnPCPause.FlatStyle = FlatStyle.Flat;
                             btnPCPause.FlatAppearance.BorderSize = 0;
 
@@ -1204,151 +1198,151 @@ namespace DownLoadManager
                             // buttons at 200. The control added first is in front, so the live
                             // pause button covers the others: hiding it reveals resume, and hiding
                             // both reveals the disabled image.
-                            Button btnPCPlay = new Button { Name = "btnResume" + items.ParentId, Location = new Point(160, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            btnPCPlay.BackgroundImage = i2 % 2 != 0 ? Resources.resume_grey : Resources.resume_white;
+                            Button btnPCPlay = new Button { Name = "btnResume" + item.ParentId, Location = new Point(160, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            btnPCPlay.BackgroundImage = rowIndex % 2 != 0 ? Resources.resume_grey : Resources.resume_white;
                             btnPCPlay.Click += new System.EventHandler(this.BtnResumeContainer_Click);
 
-                            downlaodPanel.Controls.Add(btnPCPlay);
+                            downloadPanel.Controls.Add(btnPCPlay);
                             btnPCPlay.FlatStyle = FlatStyle.Flat;
                             btnPCPlay.FlatAppearance.BorderSize = 0;
 
-                            Button btnPCClose = new Button { Name = "btnStop" + (items.ParentId), Location = new Point(200, yPos + 8 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            btnPCClose.BackgroundImage = i2 % 2 != 0 ? Resources.cancel_grey : Resources.cancel_white;
+                            Button btnPCClose = new Button { Name = "btnStop" + item.ParentId, Location = new Point(200, yPos + 8 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            btnPCClose.BackgroundImage = rowIndex % 2 != 0 ? Resources.cancel_grey : Resources.cancel_white;
                             btnPCClose.Click += new System.EventHandler(this.BtnStopContainer_Click);
 
-                            downlaodPanel.Controls.Add(btnPCClose);
+                            downloadPanel.Controls.Add(btnPCClose);
                             btnPCClose.FlatStyle = FlatStyle.Flat;
                             btnPCClose.FlatAppearance.BorderSize = 0;
                             btnPCClose.BackColor = btnPCClose.Parent.BackColor;
 
-                            Button btnPauseContainerDisabled = new Button { Name = "btnPauseDisabled" + (items.ParentId), Location = new Point(160, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            btnPauseContainerDisabled.BackgroundImage = i2 % 2 != 0 ? Resources.pause_grey_disabled : Resources.pause_white_disabled;
-                            downlaodPanel.Controls.Add(btnPauseContainerDisabled);
+                            Button btnPauseContainerDisabled = new Button { Name = "btnPauseDisabled" + item.ParentId, Location = new Point(160, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            btnPauseContainerDisabled.BackgroundImage = rowIndex % 2 != 0 ? Resources.pause_grey_disabled : Resources.pause_white_disabled;
+                            downloadPanel.Controls.Add(btnPauseContainerDisabled);
                             btnPauseContainerDisabled.FlatStyle = FlatStyle.Flat;
                             btnPauseContainerDisabled.FlatAppearance.BorderSize = 0;
 
-                            Button btnResumeContainerDisabled = new Button { Name = "btnResumeDisabled" + (items.ParentId), Location = new Point(160, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            btnResumeContainerDisabled.BackgroundImage = i2 % 2 != 0 ? Resources.resume_grey_disabled : Resources.resume_white_disabled;
-                            downlaodPanel.Controls.Add(btnResumeContainerDisabled);
+                            Button btnResumeContainerDisabled = new Button { Name = "btnResumeDisabled" + item.ParentId, Location = new Point(160, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            btnResumeContainerDisabled.BackgroundImage = rowIndex % 2 != 0 ? Resources.resume_grey_disabled : Resources.resume_white_disabled;
+                            downloadPanel.Controls.Add(btnResumeContainerDisabled);
                             btnResumeContainerDisabled.FlatStyle = FlatStyle.Flat;
                             btnResumeContainerDisabled.FlatAppearance.BorderSize = 0;
 
-                            Button btnStopContainerDisabled = new Button { Name = "btnStopDisabled" + (items.ParentId), Location = new Point(200, yPos + 8 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            btnStopContainerDisabled.BackgroundImage = i2 % 2 != 0 ? Resources.cancel_grey_disabled : Resources.cancel_white_disabled;
-                            downlaodPanel.Controls.Add(btnStopContainerDisabled);
+                            Button btnStopContainerDisabled = new Button { Name = "btnStopDisabled" + item.ParentId, Location = new Point(200, yPos + 8 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            btnStopContainerDisabled.BackgroundImage = rowIndex % 2 != 0 ? Resources.cancel_grey_disabled : Resources.cancel_white_disabled;
+                            downloadPanel.Controls.Add(btnStopContainerDisabled);
                             btnStopContainerDisabled.FlatStyle = FlatStyle.Flat;
                             btnStopContainerDisabled.FlatAppearance.BorderSize = 0;
                             btnStopContainerDisabled.BackColor = btnStopContainerDisabled.Parent.BackColor;
 
-                            Label lblthirdlinelinecrl = new Label() { Name = "lblContainerThirdLineLine" + (i2), Location = new Point(240, yPos - 9 + downlaodPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
-                            downlaodPanel.Controls.Add(lblthirdlinelinecrl);
+                            Label lblthirdlinelinecrl = new Label() { Name = "lblContainerThirdLineLine" + rowIndex, Location = new Point(240, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
+                            downloadPanel.Controls.Add(lblthirdlinelinecrl);
                             // Long names are cut to 40 characters plus "...", and the tooltip
                             // holds the full name.
-                            Label lblItemcrl = new Label() { Name = "lblItem" + (i2), Location = new Point(280, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), Text = items.Data.Length > 40 ? items.Data.Substring(0, 40) + "..." : items.Data, Width = 300, BackColor = rowcolor, Font = new Font(font, 12F) };
-                            downlaodPanel.Controls.Add(lblItemcrl);
-                            toolTipdownloadItem.SetToolTip(lblItemcrl, items.Data);
+                            Label lblItemcrl = new Label() { Name = "lblItem" + rowIndex, Location = new Point(280, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), Text = item.Data.Length > 40 ? item.Data.Substring(0, 40) + "..." : item.Data, Width = 300, BackColor = rowcolor, Font = new Font(font, 12F) };
+                            downloadPanel.Controls.Add(lblItemcrl);
+                            toolTipdownloadItem.SetToolTip(lblItemcrl, item.Data);
 
-                            Label lblFourthlinelinecrl = new Label() { Name = "lblContainerFourthLineLine" + (i2), Location = new Point(600, yPos - 9 + downlaodPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font("Bold", 10F) };
-                            downlaodPanel.Controls.Add(lblFourthlinelinecrl);
-                            Label lblPercentcrl = new Label() { Name = "lblPercent" + (i2), Location = new Point(620, yPos + downlaodPanel.AutoScrollPosition.Y - 40), Text = items.Percent, Width = 60, TextAlign = ContentAlignment.MiddleCenter, BackColor = rowcolor, Font = new Font(font, LabelSize) };
-                            downlaodPanel.Controls.Add(lblPercentcrl);
-                            Label lblFifthPline = new Label() { Name = "lblContainerFifthLine" + (i2), Location = new Point(690, yPos - 9 + downlaodPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
-                            downlaodPanel.Controls.Add(lblFifthPline);
-                            Button btnRetrycrl = new Button { Name = "btnRetryDownload" + (i2), Location = new Point(720, yPos + 10 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImage = Resources.Retrydowloand, BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow, Visible = false };
-                            downlaodPanel.Controls.Add(btnRetrycrl);
+                            Label lblFourthlinelinecrl = new Label() { Name = "lblContainerFourthLineLine" + rowIndex, Location = new Point(600, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font("Bold", 10F) };
+                            downloadPanel.Controls.Add(lblFourthlinelinecrl);
+                            Label lblPercentcrl = new Label() { Name = "lblPercent" + rowIndex, Location = new Point(620, yPos + downloadPanel.AutoScrollPosition.Y - 40), Text = item.Percent, Width = 60, TextAlign = ContentAlignment.MiddleCenter, BackColor = rowcolor, Font = new Font(font, LabelSize) };
+                            downloadPanel.Controls.Add(lblPercentcrl);
+                            Label lblFifthPline = new Label() { Name = "lblContainerFifthLine" + rowIndex, Location = new Point(690, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
+                            downloadPanel.Controls.Add(lblFifthPline);
+                            Button btnRetrycrl = new Button { Name = "btnRetryDownload" + rowIndex, Location = new Point(720, yPos + 10 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImage = Resources.retry_download, BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow, Visible = false };
+                            downloadPanel.Controls.Add(btnRetrycrl);
                             btnRetrycrl.FlatStyle = FlatStyle.Flat;
                             btnRetrycrl.FlatAppearance.BorderSize = 0;
                             btnRetrycrl.BackColor = btnRetrycrl.Parent.BackColor;
 
-                            Label lblComment = new Label() { Name = "lblComments" + (i2), Location = new Point(750, yPos + 8 + downlaodPanel.AutoScrollPosition.Y - 40), Text = items.Comment, Width = 100, Font = new Font(font, LabelSize), BackColor = rowcolor };
-                            downlaodPanel.Controls.Add(lblComment);
+                            Label lblComment = new Label() { Name = "lblComments" + rowIndex, Location = new Point(750, yPos + 8 + downloadPanel.AutoScrollPosition.Y - 40), Text = item.Comment, Width = 100, Font = new Font(font, LabelSize), BackColor = rowcolor };
+                            downloadPanel.Controls.Add(lblComment);
                             // A full-width row background. It is added after the row's controls,
                             // so it lies behind them.
-                            Label l1 = new Label() { Location = new Point(0, yPos - 9 + downlaodPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 40, BackColor = rowcolor, UseWaitCursor = true };
-                            downlaodPanel.Controls.Add(l1);
-                            Label l2 = new Label() { Location = new Point(0, yPos + 31 + downlaodPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 1, UseWaitCursor = true, BorderStyle = BorderStyle.FixedSingle, ForeColor = Color.Red };
-                            downlaodPanel.Controls.Add(l2);
+                            Label l1 = new Label() { Location = new Point(0, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 40, BackColor = rowcolor, UseWaitCursor = true };
+                            downloadPanel.Controls.Add(l1);
+                            Label l2 = new Label() { Location = new Point(0, yPos + 31 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 1, UseWaitCursor = true, BorderStyle = BorderStyle.FixedSingle, ForeColor = Color.Red };
+                            downloadPanel.Controls.Add(l2);
 
                             fileLengthCounter++;
                         }
                         else
                         {
-                            Label lblSPF = new Label() { Name = "lblStatus" + (i2), Location = new Point(40, yPos + downlaodPanel.AutoScrollPosition.Y - 40), Width = 100, Font = new Font(font, LabelSize), BackColor = rowcolor };
-                            downlaodPanel.Controls.Add(lblSPF);
-                            Label lblsl = new Label() { Name = "lblSecondLineLine" + (i2), Location = new Point(150, yPos - 9 + downlaodPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
-                            downlaodPanel.Controls.Add(lblsl);
-                            Button btnPFPause = new Button { Name = "btnPause" + (i2), Location = new Point(160, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            btnPFPause.BackgroundImage = i2 % 2 != 0 ? Resources.pause_grey : Resources.pause_white;
+                            Label lblSPF = new Label() { Name = "lblStatus" + rowIndex, Location = new Point(40, yPos + downloadPanel.AutoScrollPosition.Y - 40), Width = 100, Font = new Font(font, LabelSize), BackColor = rowcolor };
+                            downloadPanel.Controls.Add(lblSPF);
+                            Label lblsl = new Label() { Name = "lblSecondLineLine" + rowIndex, Location = new Point(150, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
+                            downloadPanel.Controls.Add(lblsl);
+                            Button btnPFPause = new Button { Name = "btnPause" + rowIndex, Location = new Point(160, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            btnPFPause.BackgroundImage = rowIndex % 2 != 0 ? Resources.pause_grey : Resources.pause_white;
                             btnPFPause.Click += new System.EventHandler(this.BtnPause_Click);
 
-                            downlaodPanel.Controls.Add(btnPFPause);
+                            downloadPanel.Controls.Add(btnPFPause);
                             btnPFPause.FlatStyle = FlatStyle.Flat;
                             btnPFPause.FlatAppearance.BorderSize = 0;
-                            Button btnPFPlay = new Button { Name = "btnResume" + (i2), Location = new Point(160, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            btnPFPlay.BackgroundImage = i2 % 2 != 0 ? Resources.resume_grey : Resources.resume_white;
+                            Button btnPFPlay = new Button { Name = "btnResume" + rowIndex, Location = new Point(160, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            btnPFPlay.BackgroundImage = rowIndex % 2 != 0 ? Resources.resume_grey : Resources.resume_white;
                             btnPFPlay.Click += new System.EventHandler(this.BtnResume_Click);
 
-                            downlaodPanel.Controls.Add(btnPFPlay);
+                            downloadPanel.Controls.Add(btnPFPlay);
                             btnPFPlay.FlatStyle = FlatStyle.Flat;
                             btnPFPlay.FlatAppearance.BorderSize = 0;
 
-                            Button btnPFClose = new Button { Name = "btnStop" + (i2), Location = new Point(200, yPos + 8 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            btnPFClose.BackgroundImage = i2 % 2 != 0 ? Resources.cancel_grey : Resources.cancel_white;
+                            Button btnPFClose = new Button { Name = "btnStop" + rowIndex, Location = new Point(200, yPos + 8 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            btnPFClose.BackgroundImage = rowIndex % 2 != 0 ? Resources.cancel_grey : Resources.cancel_white;
                             btnPFClose.Click += new System.EventHandler(this.BtnStop_Click);
 
-                            downlaodPanel.Controls.Add(btnPFClose);
+                            downloadPanel.Controls.Add(btnPFClose);
                             btnPFClose.FlatStyle = FlatStyle.Flat;
                             btnPFClose.FlatAppearance.BorderSize = 0;
                             btnPFClose.BackColor = btnPFClose.Parent.BackColor;
 
-                            Button btnPauseDisabled = new Button { Name = "btnPauseDisabled" + (i2), Location = new Point(160, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            btnPauseDisabled.BackgroundImage = i2 % 2 != 0 ? Resources.pause_grey_disabled : Resources.pause_white_disabled;
-                            downlaodPanel.Controls.Add(btnPauseDisabled);
+                            Button btnPauseDisabled = new Button { Name = "btnPauseDisabled" + rowIndex, Location = new Point(160, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            btnPauseDisabled.BackgroundImage = rowIndex % 2 != 0 ? Resources.pause_grey_disabled : Resources.pause_white_disabled;
+                            downloadPanel.Controls.Add(btnPauseDisabled);
                             btnPauseDisabled.FlatStyle = FlatStyle.Flat;
                             btnPauseDisabled.FlatAppearance.BorderSize = 0;
 
-                            Button resumeDisabled = new Button { Name = "btnResumeDisabled" + (i2), Location = new Point(160, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            resumeDisabled.BackgroundImage = i2 % 2 != 0 ? Resources.resume_grey_disabled : Resources.resume_white_disabled;
-                            downlaodPanel.Controls.Add(resumeDisabled);
+                            Button resumeDisabled = new Button { Name = "btnResumeDisabled" + rowIndex, Location = new Point(160, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            resumeDisabled.BackgroundImage = rowIndex % 2 != 0 ? Resources.resume_grey_disabled : Resources.resume_white_disabled;
+                            downloadPanel.Controls.Add(resumeDisabled);
                             resumeDisabled.FlatStyle = FlatStyle.Flat;
                             resumeDisabled.FlatAppearance.BorderSize = 0;
 
-                            Button stopDisabled = new Button { Name = "btnStopDisabled" + (i2), Location = new Point(200, yPos + 8 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            stopDisabled.BackgroundImage = i2 % 2 != 0 ? Resources.cancel_grey_disabled : Resources.cancel_white_disabled;
-                            downlaodPanel.Controls.Add(stopDisabled);
+                            Button stopDisabled = new Button { Name = "btnStopDisabled" + rowIndex, Location = new Point(200, yPos + 8 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            stopDisabled.BackgroundImage = rowIndex % 2 != 0 ? Resources.cancel_grey_disabled : Resources.cancel_white_disabled;
+                            downloadPanel.Controls.Add(stopDisabled);
                             stopDisabled.FlatStyle = FlatStyle.Flat;
                             stopDisabled.FlatAppearance.BorderSize = 0;
                             stopDisabled.BackColor = stopDisabled.Parent.BackColor;
 
-                            var lblthirdline = new Label() { Name = "lblThirdLineLine" + (i2), Location = new Point(240, yPos - 9 + downlaodPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
-                            downlaodPanel.Controls.Add(lblthirdline);
-                            var lblItem = new Label() { Name = "lblItem" + (i2), Location = new Point(280, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), Text = items.Data.Length > 40 ? items.Data.Substring(0, 40) + "..." : items.Data, Width = 300, BackColor = rowcolor, Font = new Font(font, 10F) };
-                            downlaodPanel.Controls.Add(lblItem);
+                            var lblthirdline = new Label() { Name = "lblThirdLineLine" + rowIndex, Location = new Point(240, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
+                            downloadPanel.Controls.Add(lblthirdline);
+                            var lblItem = new Label() { Name = "lblItem" + rowIndex, Location = new Point(280, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), Text = item.Data.Length > 40 ? item.Data.Substring(0, 40) + "..." : item.Data, Width = 300, BackColor = rowcolor, Font = new Font(font, 10F) };
+                            downloadPanel.Controls.Add(lblItem);
 
-                            toolTipdownloadItem.SetToolTip(lblItem, items.Data);
-                            Label lblfourthline = new Label() { Name = "lblFourthLineLine" + (i2), Location = new Point(600, yPos - 9 + downlaodPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]) };
-                            downlaodPanel.Controls.Add(lblfourthline);
-                            Label lblPercent = new Label() { Name = "lblPercent" + (i2), Location = new Point(620, yPos + downlaodPanel.AutoScrollPosition.Y - 40), Text = items.Percent, Width = 60, Height = 30, BackColor = rowcolor, Font = new Font(font, LabelSize) };
-                            downlaodPanel.Controls.Add(lblPercent);
-                            Label lblfifthline = new Label() { Name = "lblFifthLine" + (i2), Location = new Point(690, yPos - 9 + downlaodPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
-                            downlaodPanel.Controls.Add(lblfifthline);
-                            Button btnRetry = new Button { Name = "btnRetryDownload" + (i2), Location = new Point(710, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImage = Resources.Retrydowloand, BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow, Visible = false };
+                            toolTipdownloadItem.SetToolTip(lblItem, item.Data);
+                            Label lblfourthline = new Label() { Name = "lblFourthLineLine" + rowIndex, Location = new Point(600, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]) };
+                            downloadPanel.Controls.Add(lblfourthline);
+                            Label lblPercent = new Label() { Name = "lblPercent" + rowIndex, Location = new Point(620, yPos + downloadPanel.AutoScrollPosition.Y - 40), Text = item.Percent, Width = 60, Height = 30, BackColor = rowcolor, Font = new Font(font, LabelSize) };
+                            downloadPanel.Controls.Add(lblPercent);
+                            Label lblfifthline = new Label() { Name = "lblFifthLine" + rowIndex, Location = new Point(690, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
+                            downloadPanel.Controls.Add(lblfifthline);
+                            Button btnRetry = new Button { Name = "btnRetryDownload" + rowIndex, Location = new Point(710, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImage = Resources.retry_download, BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow, Visible = false };
                             btnRetry.Click += new System.EventHandler(this.BtnRetryDownload_Click);
 
-                            downlaodPanel.Controls.Add(btnRetry);
+                            downloadPanel.Controls.Add(btnRetry);
                             btnRetry.FlatStyle = FlatStyle.Flat;
                             btnRetry.FlatAppearance.BorderSize = 0;
                             btnRetry.BackColor = btnRetry.Parent.BackColor;
-                            Label lblComment = new Label() { Name = "lblComments" + (i2), Location = new Point(770, yPos + downlaodPanel.AutoScrollPosition.Y - 40), Text = items.Comment, Width = 280, Font = new Font(font, LabelSize), BackColor = rowcolor };
-                            downlaodPanel.Controls.Add(lblComment);
-                            Label l1 = new Label() { Location = new Point(0, yPos - 9 + downlaodPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 40, BackColor = rowcolor, UseWaitCursor = true };
-                            downlaodPanel.Controls.Add(l1);
+                            Label lblComment = new Label() { Name = "lblComments" + rowIndex, Location = new Point(770, yPos + downloadPanel.AutoScrollPosition.Y - 40), Text = item.Comment, Width = 280, Font = new Font(font, LabelSize), BackColor = rowcolor };
+                            downloadPanel.Controls.Add(lblComment);
+                            Label l1 = new Label() { Location = new Point(0, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 40, BackColor = rowcolor, UseWaitCursor = true };
+                            downloadPanel.Controls.Add(l1);
                             // The separator is left out only under the last row of a list longer
                             // than ten rows. For example, with twelve rows, row 11 gets no line.
                             if (fileLengthCounter < 10 || (fileLengthCounter >= 10 && fileLengthCounter != containerResultList.Count() - 1))
                             {
-                                Label l2 = new Label() { Location = new Point(0, yPos + 31 + downlaodPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 1, UseWaitCursor = true, BorderStyle = BorderStyle.FixedSingle, ForeColor = Color.Red };
-                                downlaodPanel.Controls.Add(l2);
+                                Label l2 = new Label() { Location = new Point(0, yPos + 31 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 1, UseWaitCursor = true, BorderStyle = BorderStyle.FixedSingle, ForeColor = Color.Red };
+                                downloadPanel.Controls.Add(l2);
                             }
 
                             fileLengthCounter++;
@@ -1357,54 +1351,54 @@ namespace DownLoadManager
                         // In the folder name, each run of characters that are not letters or
                         // digits becomes one hyphen, so "Unit 1: Intro" gives "Unit-1-Intro". The
                         // file name is the last segment of Data.
-                        string newFilePath = Path.Combine(Path.Combine(DownloadFolderPath, Regex.Replace(((DownloadFile)items).ContentFolderName, "[^0-9a-zA-Z]+", "-")), Path.GetFileName(items.Data));
+                        string newFilePath = Path.Combine(Path.Combine(DownloadFolderPath, Regex.Replace(item.ContentFolderName, "[^0-9a-zA-Z]+", "-")), Path.GetFileName(item.Data));
 
                         // Every Id and name field holds the name of a control made above for this
                         // row; this is how later code finds the row. OldDownloadPath starts equal
                         // to DownloadPath.
                         Download newDownload = new Download
                         {
-                            Index = i2,
-                            ProgressMsg = "lblStatus" + (i2),
-                            CheckId = "ChkFileName" + (i2),
-                            ProgressId = "lblPercent" + (i2),
-                            PauseId = items.Type == "Container" ? "btnPause" + (items.ParentId) : "btnPause" + (i2),
+                            Index = rowIndex,
+                            ProgressMsg = "lblStatus" + rowIndex,
+                            CheckId = "ChkFileName" + rowIndex,
+                            ProgressId = "lblPercent" + rowIndex,
+                            PauseId = item.Type == "Container" ? "btnPause" + item.ParentId : "btnPause" + rowIndex,
                             IsPause = false,
                             IsResume = false,
                             StopFlag = false,
-                            ResumeId = items.Type == "Container" ? "btnResume" + (items.ParentId) : "btnResume" + (i2),
-                            StopId = items.Type == "Container" ? "btnStop" + (items.ParentId) : "btnStop" + (i2),
-                            StartId = "btnStartFile" + (i2),
+                            ResumeId = item.Type == "Container" ? "btnResume" + item.ParentId : "btnResume" + rowIndex,
+                            StopId = item.Type == "Container" ? "btnStop" + item.ParentId : "btnStop" + rowIndex,
+                            StartId = "btnStartFile" + rowIndex,
                             IsChecked = false,
-                            TimeRemaining = "lblTimeRemaining" + (i2),
-                            UrLfile = ((DownloadFile)items).DownLoadUrl,
-                            Type = items.Type,
-                            Data = items.Data,
+                            TimeRemaining = "lblTimeRemaining" + rowIndex,
+                            UrlFile = item.DownLoadUrl,
+                            Type = item.Type,
+                            Data = item.Data,
                             YPosition = yPos,
-                            Comment = "lblComments" + (i2),
+                            Comment = "lblComments" + rowIndex,
                             OldDownloadPath = newFilePath,
                             DownloadPath = newFilePath,
-                            ParentId = items.ParentId,
-                            ContainerPath = Path.Combine(DownloadFolderPath, Regex.Replace(((DownloadFile)items).ContentFolderName, "[^0-9a-zA-Z]+", "-")),
-                            RetryDownloadFileName = "btnRetryDownload" + (i2),
-                            PauseIdDisabled = items.Type == "Container" ? "btnPauseDisabled" + (items.ParentId) : "btnPauseDisabled" + (i2),
-                            ResumeDisabled = items.Type == "Container" ? "btnResumeDisabled" + (items.ParentId) : "btnResumeDisabled" + (i2),
-                            StopDisabled = items.Type == "Container" ? "btnStopDisabled" + (items.ParentId) : "btnStopDisabled" + (i2),
+                            ParentId = item.ParentId,
+                            ContainerPath = Path.Combine(DownloadFolderPath, Regex.Replace(item.ContentFolderName, "[^0-9a-zA-Z]+", "-")),
+                            RetryDownloadFileName = "btnRetryDownload" + rowIndex,
+                            PauseIdDisabled = item.Type == "Container" ? "btnPauseDisabled" + item.ParentId : "btnPauseDisabled" + rowIndex,
+                            ResumeDisabled = item.Type == "Container" ? "btnResumeDisabled" + item.ParentId : "btnResumeDisabled" + rowIndex,
+                            StopDisabled = item.Type == "Container" ? "btnStopDisabled" + item.ParentId : "btnStopDisabled" + rowIndex,
                         };
-                        ((DownloadFile)newDownload).ContentFolderName = ((DownloadFile)items).ContentFolderName;
-                        ((DownloadFile)newDownload).DownloadFileId = ((DownloadFile)items).DownloadFileId;
-                        ((DownloadFile)newDownload).BaseFileName = ((DownloadFile)items).BaseFileName;
+                        newDownload.ContentFolderName = item.ContentFolderName;
+                        newDownload.DownloadFileId = item.DownloadFileId;
+                        newDownload.BaseFileName = item.BaseFileName;
                         // Queue order is row order and also the order in which the monitor starts
                         // files.
-                        _downloadConcurentQueue.Enqueue(newDownload);
+                        _downloadConcurrentQueue.Enqueue(newDownload);
 
-                        i2++;
+                        rowIndex++;
                     }
                 }
                 // Only file rows get "Queued".
                 UpdateQueuedStatus();
 
-                downlaodPanel.AutoScroll = true;
+                downloadPanel.AutoScroll = true;
 
                 UpdateFileCounts();
                 //Start Bulk Download
@@ -1426,18 +1420,18 @@ namespace DownLoadManager
             string methodName = "StartBulkDownLoad";
             try
             {
-                int numberOfConcurentDownload;
+                int numberOfConcurrentDownloads;
                 // With an empty queue, no worker and no monitor task is started, and the method
                 // just returns an empty string.
-                if (_downloadConcurentQueue.Count > 0)
+                if (_downloadConcurrentQueue.Count > 0)
                 {
                     // Both settings must be present, because First throws
                     // InvalidOperationException otherwise. A value that does not parse leaves the
                     // number at 0, and a concurrency of 0 starts nothing here and never passes the
                     // monitor's count check.
-                    var numberOfConcurentDownloadFromSetting = ldmSettingsList.Where(x => x.Settingskey == "NoOfConcurentDownloads").First().SettingsValue;
+                    var numberOfConcurrentDownloadsFromSetting = ldmSettingsList.Where(x => x.Settingskey == "NoOfConcurentDownloads").First().SettingsValue;
                     var maxNetworkConnection = ldmSettingsList.Where(x => x.Settingskey == "MaxNetworkConnections").First().SettingsValue;
-                    int.TryParse(numberOfConcurentDownloadFromSetting, out numberOfConcurentDownload);
+                    int.TryParse(numberOfConcurrentDownloadsFromSetting, out numberOfConcurrentDownloads);
                     int max;
                     int.TryParse(maxNetworkConnection, out max);
                     // Sets the per-host connection cap for HttpWebRequest across the whole
@@ -1449,8 +1443,8 @@ namespace DownLoadManager
                     // and only the files among them start here. For example, with a limit of 3 and
                     // a queue of container, file, file, file, two files start here and the monitor
                     // starts the third.
-                    var tData = _downloadConcurentQueue.Take(numberOfConcurentDownload);
-                    foreach (var item in tData)
+                    var firstBatch = _downloadConcurrentQueue.Take(numberOfConcurrentDownloads);
+                    foreach (var item in firstBatch)
                     {
                         if (!item.IsThreadRunning && item.Type == "File")
                         {
@@ -1469,7 +1463,6 @@ namespace DownLoadManager
                     }
 
                     CancellationTokenSource ts = new CancellationTokenSource();
-                    CancellationToken ct = ts.Token;
                     IsMonitorStarted = true;
 
                     // Monitor task. It has no exit condition and keeps polling for as long as the
@@ -1486,24 +1479,23 @@ namespace DownLoadManager
                         System.Threading.Thread.Sleep(4000);
                         while (true)
                         {
-                            // This is the value parsed once in StartBulkDownLoad, so changing
-                            // NoOfConcurentDownloads later does not affect a running monitor.
-                            var noOfConcurentDownload = numberOfConcurentDownload;
+                            // The count is the value parsed once in StartBulkDownLoad, so
+                            // changing NoOfConcurentDownloads later does not affect a running
+                            // monitor.
                             // Pause and container pause clear IsThreadRunning at once on the UI
                             // thread. A paused slot is therefore refilled at the next pass, even
                             // while its worker is still finishing the current chunk.
-                            if (_downloadConcurentQueue.Where(x => x.IsThreadRunning).ToList().Count() < noOfConcurentDownload)
+                            if (_downloadConcurrentQueue.Where(x => x.IsThreadRunning).ToList().Count() < numberOfConcurrentDownloads)
                             {
                                 CancellationTokenSource cts = new CancellationTokenSource();
-                                CancellationToken ctoken = cts.Token;
                                 Thread.Sleep(300);
                                 // Eligible entries are files that are not yet initiated or are
                                 // flagged for restart, and that the user has not stopped. Paused,
                                 // completed and finally failed files keep IsInitiated set and are
                                 // skipped; resume and retry clear it to put a file back in line.
                                 // The snapshot keeps queue order, which is also display order.
-                                var lst = _downloadConcurentQueue.ToList().Where(x => x.Type == "File" && (!x.IsInitiated || x.RestartFlag) && !x.IsForefulStop).ToList();
-                                if (lst.Count > 0)
+                                var eligibleFiles = _downloadConcurrentQueue.ToList().Where(x => x.Type == "File" && (!x.IsInitiated || x.RestartFlag) && !x.IsForcefulStop).ToList();
+                                if (eligibleFiles.Count > 0)
                                 {
                                     new TaskFactory().StartNew(() =>
                                     {
@@ -1511,17 +1503,17 @@ namespace DownLoadManager
                                         // list is a snapshot, the file picked here drops out of
                                         // later passes only after DownloadFile has set
                                         // IsInitiated.
-                                        var download = lst[0];
+                                        var download = eligibleFiles[0];
                                         if (download.Type == "File")
                                         {
                                             DownloadFile(download, cts);
                                         }
-                                    }, ctoken);
+                                    }, cts.Token);
 
                                     // Gives the task just started time to enter DownloadFile and
                                     // set IsInitiated, so the next pass does not pick the same
-                                    // lst[0] again. As a result, new files start at least 4.3
-                                    // seconds apart (300 ms plus 4000 ms).
+                                    // eligibleFiles[0] again. As a result, new files start at least
+                                    // 4.3 seconds apart (300 ms plus 4000 ms).
                                     Thread.Sleep(4000);
                                 }
                                 else
@@ -1540,7 +1532,7 @@ namespace DownLoadManager
                             }
                         }
 
-                    }, ct);
+                    }, ts.Token);
 
                 }
                 return string.Empty;
@@ -1558,32 +1550,32 @@ namespace DownLoadManager
         /// <param name="downloadFilePauseBtn"></param>
         private void PauseDownload(Button downloadFilePauseBtn)
         {
-            string methodname = "PauseDownload";
+            string methodName = "PauseDownload";
             try
             {
                 // Found by the clicked button's name. ToList()[0] throws when no entry owns that
                 // name.
-                var dd = _downloadConcurentQueue.Where(x => x.PauseId == downloadFilePauseBtn.Name).ToList()[0];
+                var download = _downloadConcurrentQueue.Where(x => x.PauseId == downloadFilePauseBtn.Name).ToList()[0];
                 // Only flags change here. The worker sees IsPause after its current chunk and
                 // closes its streams. Clearing IsThreadRunning now frees the slot for the monitor
                 // at once.
-                dd.IsPause = true;
-                dd.IsResume = false;
-                dd.IsInitiated = true;
-                dd.IsThreadRunning = false;
-                dd.DownloadFileStatus = "Paused";
+                download.IsPause = true;
+                download.IsResume = false;
+                download.IsInitiated = true;
+                download.IsThreadRunning = false;
+                download.DownloadFileStatus = "Paused";
                 // A throwaway Download keeps UpdateStatusMsg from turning the "Paused" status set
                 // above into "Downloading".
-                this.Invoke(new StatusMsg(UpdateStatusMsg), dd.ProgressMsg, "Paused", new Download());
-                this.Controls.Find(dd.PauseId, true)[0].Visible = false;
-                this.Controls.Find(dd.ResumeId, true)[0].Visible = true;
+                this.Invoke(new StatusMsg(UpdateStatusMsg), download.ProgressMsg, "Paused", new Download());
+                this.Controls.Find(download.PauseId, true)[0].Visible = false;
+                this.Controls.Find(download.ResumeId, true)[0].Visible = true;
                 this.Invoke(new EnableControlsCallBack(UpdateFileCounts));
             }
             catch (Exception ex)
             {
-                ex.Data[Diagnostic.Methodkey] = methodname;
-                DiagnosticInstance.HandleException(ex, methodname, "Learning Download Manager");
-                throw new DownLoadManagerException(string.Format("Error occured in {0}", methodname), ex);
+                ex.Data[Diagnostic.Methodkey] = methodName;
+                DiagnosticInstance.HandleException(ex, methodName, "Learning Download Manager");
+                throw new DownLoadManagerException(string.Format("Error occured in {0}", methodName), ex);
             }
         }
 
@@ -1597,25 +1589,25 @@ namespace DownLoadManager
 
             try
             {
-                var dd = _downloadConcurentQueue.Where(x => x.ResumeId == downloadFileResumeBtn.Name).ToList()[0];
+                var download = _downloadConcurrentQueue.Where(x => x.ResumeId == downloadFileResumeBtn.Name).ToList()[0];
 
                 // A completed or still running file is not re-queued; only its buttons change.
-                if ((!dd.DownloadComplete && !dd.IsThreadRunning))
+                if ((!download.DownloadComplete && !download.IsThreadRunning))
                 {
-                    dd.StopFlag = dd.IsPause = false;
-                    dd.IsResume = true;
+                    download.StopFlag = download.IsPause = false;
+                    download.IsResume = true;
                     // Clearing IsInitiated puts the file back in the monitor's line, and IsResume
                     // makes DownloadFile continue from BytesSize with a Range request.
-                    dd.IsInitiated = false;
-                    dd.DownloadFileStatus = "Queued";
+                    download.IsInitiated = false;
+                    download.DownloadFileStatus = "Queued";
                     // A throwaway Download keeps the "Queued" status set above.
-                    this.Invoke(new StatusMsg(UpdateStatusMsg), dd.ProgressMsg, "Queued", new Download());
+                    this.Invoke(new StatusMsg(UpdateStatusMsg), download.ProgressMsg, "Queued", new Download());
                 }
-                this.Controls.Find(dd.ResumeId, true)[0].Visible = false;
-                this.Controls.Find(dd.PauseId, true)[0].Visible = true;
+                this.Controls.Find(download.ResumeId, true)[0].Visible = false;
+                this.Controls.Find(download.PauseId, true)[0].Visible = true;
                 // The pause button is shown but stays disabled until DownloadFile enables it when
                 // the transfer starts, so a file still waiting in line cannot be paused.
-                this.Controls.Find(dd.PauseId, true)[0].Enabled = false;
+                this.Controls.Find(download.PauseId, true)[0].Enabled = false;
                 this.Invoke(new EnableControlsCallBack(UpdateFileCounts));
             }
             catch (Exception ex)
@@ -1637,22 +1629,22 @@ namespace DownLoadManager
 
             try
             {
-                var dd = _downloadConcurentQueue.Where(x => x.StopId == downloadFileCloseBtn.Name).ToList()[0];
+                var download = _downloadConcurrentQueue.Where(x => x.StopId == downloadFileCloseBtn.Name).ToList()[0];
 
-                // The worker reads StopFlag after its next chunk. IsForefulStop removes the file
+                // The worker reads StopFlag after its next chunk. IsForcefulStop removes the file
                 // from the monitor, from the counts and from the overall average.
-                dd.StopFlag = true;
-                dd.IsForefulStop = true;
-                dd.DownloadFileStatus = "Cancelled";
-                if (dd.PercentProgress < 100 || dd.IsPause)
+                download.StopFlag = true;
+                download.IsForcefulStop = true;
+                download.DownloadFileStatus = "Cancelled";
+                if (download.PercentProgress < 100 || download.IsPause)
                 {
-                    dd.IsPause = false;
+                    download.IsPause = false;
                 }
 
                 // A throwaway Download keeps the record untouched by UpdateStatusMsg.
-                this.Invoke(new StatusMsg(UpdateStatusMsg), dd.ProgressMsg, "Cancelled", new Download());
+                this.Invoke(new StatusMsg(UpdateStatusMsg), download.ProgressMsg, "Cancelled", new Download());
 
-                this.Invoke(new EnablePauseButton(ChangeControlsOnSingleCancelClick), dd);
+                this.Invoke(new EnablePauseButton(ChangeControlsOnSingleCancelClick), download);
 
                 this.Invoke(new EnableControlsCallBack(UpdateFileCounts));
             }
@@ -1681,7 +1673,7 @@ namespace DownLoadManager
                 // Only unfinished entries below 100%. Containers get the same flags so their row
                 // buttons swap too. The status text is set directly, so DownloadFileStatus keeps
                 // its previous value.
-                _downloadConcurentQueue.ToList().Where(s => s.DownloadFileStatus != "Download Complete Successfully" && s.DownloadFileStatus != "Cancelled" && s.DownloadFileStatus != "Failed" && s.PercentProgress < 100).ToList().ForEach(z =>
+                _downloadConcurrentQueue.ToList().Where(s => s.DownloadFileStatus != "Download Complete Successfully" && s.DownloadFileStatus != "Cancelled" && s.DownloadFileStatus != "Failed" && s.PercentProgress < 100).ToList().ForEach(z =>
                 {
                     if (z.Type == "File")
                     {
@@ -1728,9 +1720,8 @@ namespace DownLoadManager
                 btnPauseAll.Visible = true;
                 btnResumeAll.Visible = false;
 
-                // The same as filtering on IsPause. Container entries keep IsPause set; only their
-                // buttons swap.
-                _downloadConcurentQueue.Where(s => s.IsPause.ToString() == "True").ToList().ForEach(z =>
+                // Container entries keep IsPause set; only their buttons swap.
+                _downloadConcurrentQueue.Where(s => s.IsPause).ToList().ForEach(z =>
                 {
                     if (z.Type == "File")
                     {
@@ -1781,16 +1772,16 @@ namespace DownLoadManager
                 // Setting IsCountSame to true stops the monitor from calling ShowClearDownload,
                 // because this method shows the clear button itself.
                 IsCountSame = true;
-                if (_downloadConcurentQueue != null && _downloadConcurentQueue.Count > 0)
+                if (_downloadConcurrentQueue != null && _downloadConcurrentQueue.Count > 0)
                 {
                     // Finished entries keep their state. Container rows only get their buttons
                     // swapped for the disabled images.
-                    _downloadConcurentQueue.ToList().Where(x => x.DownloadFileStatus != "Download Complete Successfully" && x.DownloadFileStatus != "Cancelled" && x.DownloadFileStatus != "Failed" && x.PercentProgress < 100).ToList().ForEach(y =>
+                    _downloadConcurrentQueue.ToList().Where(x => x.DownloadFileStatus != "Download Complete Successfully" && x.DownloadFileStatus != "Cancelled" && x.DownloadFileStatus != "Failed" && x.PercentProgress < 100).ToList().ForEach(y =>
                     {
                         if (y.Type == "File")
                         {
                             y.StopFlag = true;
-                            y.IsForefulStop = true;
+                            y.IsForcefulStop = true;
                             y.DownloadFileStatus = "Cancelled";
                             if (y.PercentProgress < 100 || y.IsPause)
                             {
@@ -1808,7 +1799,7 @@ namespace DownLoadManager
                 btnPauseAll.Visible = true;
                 btnResumeAll.Visible = false;
                 this.Invoke(new EnableControlsCallBack(UpdateFileCounts));
-                UpdateProgressBar(_downloadConcurentQueue);
+                UpdateProgressBar(_downloadConcurrentQueue);
             }
             catch (Exception ex)
             {
@@ -1852,220 +1843,220 @@ namespace DownLoadManager
 
                 btnClearDownloadlistfromlist.Visible = false;
                 List<Download> containerResultList = businessLayer.GetContainerNameByCustomerId(customerId, false);
-                int maxCounter = _downloadConcurentQueue.Count();
-                int i2 = maxCounter;
+                int maxCounter = _downloadConcurrentQueue.Count();
+                int rowIndex = maxCounter;
                 int fileLengthCounter = maxCounter;
                 if (containerResultList != null && containerResultList.Count > 0)
                 {
-                    foreach (var items in containerResultList.ToList())
+                    foreach (var item in containerResultList.ToList())
                     {
-                        Color rowcolor = i2 % 2 == 0 ? Color.FromArgb(255, 255, 255) : Color.FromArgb(228, 228, 228);
+                        Color rowcolor = rowIndex % 2 == 0 ? Color.FromArgb(255, 255, 255) : Color.FromArgb(228, 228, 228);
 
-                        int yPos = 40 * (i2 + 1);
-                        if (items.Type == "Container")
+                        int yPos = 40 * (rowIndex + 1);
+                        if (item.Type == "Container")
                         {
                             // A container row added here also gets a separator line on its top
                             // edge.
-                            Label l2crl = new Label() { Location = new Point(0, yPos - 9 + downlaodPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 1, UseWaitCursor = true, BorderStyle = BorderStyle.FixedSingle, ForeColor = Color.Red };
-                            downlaodPanel.Controls.Add(l2crl);
-                            Label lblSPC = new Label() { Name = "lblStatus" + i2, Location = new Point(20, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), Width = 100, TextAlign = ContentAlignment.MiddleCenter, BackColor = rowcolor, Font = new Font(font, LabelSize, FontStyle.Bold) };
-                            downlaodPanel.Controls.Add(lblSPC);
-                            Label lblsecondlinelinecrl = new Label() { Name = "lblContainerSecondLineLine" + i2, Location = new Point(150, yPos - 9 + downlaodPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
-                            downlaodPanel.Controls.Add(lblsecondlinelinecrl);
-                            Button btnPCPause = new Button { Name = "btnPause" + (items.ParentId), Location = new Point(160, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            btnPCPause.BackgroundImage = i2 % 2 != 0 ? Resources.pause_grey : Resources.pause_white;
+                            Label l2crl = new Label() { Location = new Point(0, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 1, UseWaitCursor = true, BorderStyle = BorderStyle.FixedSingle, ForeColor = Color.Red };
+                            downloadPanel.Controls.Add(l2crl);
+                            Label lblSPC = new Label() { Name = "lblStatus" + rowIndex, Location = new Point(20, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), Width = 100, TextAlign = ContentAlignment.MiddleCenter, BackColor = rowcolor, Font = new Font(font, LabelSize, FontStyle.Bold) };
+                            downloadPanel.Controls.Add(lblSPC);
+                            Label lblsecondlinelinecrl = new Label() { Name = "lblContainerSecondLineLine" + rowIndex, Location = new Point(150, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
+                            downloadPanel.Controls.Add(lblsecondlinelinecrl);
+                            Button btnPCPause = new Button { Name = "btnPause" + item.ParentId, Location = new Point(160, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            btnPCPause.BackgroundImage = rowIndex % 2 != 0 ? Resources.pause_grey : Resources.pause_white;
                             btnPCPause.Click += new System.EventHandler(this.BtnPauseContainer_Click);
 
-                            downlaodPanel.Controls.Add(btnPCPause);
+                            downloadPanel.Controls.Add(btnPCPause);
                             btnPCPause.FlatStyle = FlatStyle.Flat;
                             btnPCPause.FlatAppearance.BorderSize = 0;
 
-                            Button btnPCPlay = new Button { Name = "btnResume" + items.ParentId, Location = new Point(160, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            btnPCPlay.BackgroundImage = i2 % 2 != 0 ? Resources.resume_grey : Resources.resume_white;
+                            Button btnPCPlay = new Button { Name = "btnResume" + item.ParentId, Location = new Point(160, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            btnPCPlay.BackgroundImage = rowIndex % 2 != 0 ? Resources.resume_grey : Resources.resume_white;
                             btnPCPlay.Click += new System.EventHandler(this.BtnResumeContainer_Click);
 
-                            downlaodPanel.Controls.Add(btnPCPlay);
+                            downloadPanel.Controls.Add(btnPCPlay);
                             btnPCPlay.FlatStyle = FlatStyle.Flat;
                             btnPCPlay.FlatAppearance.BorderSize = 0;
 
-                            Button btnPCClose = new Button { Name = "btnStop" + (items.ParentId), Location = new Point(200, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            btnPCClose.BackgroundImage = i2 % 2 != 0 ? Resources.cancel_grey : Resources.cancel_white;
+                            Button btnPCClose = new Button { Name = "btnStop" + item.ParentId, Location = new Point(200, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            btnPCClose.BackgroundImage = rowIndex % 2 != 0 ? Resources.cancel_grey : Resources.cancel_white;
                             btnPCClose.Click += new System.EventHandler(this.BtnStopContainer_Click);
 
-                            downlaodPanel.Controls.Add(btnPCClose);
+                            downloadPanel.Controls.Add(btnPCClose);
                             btnPCClose.FlatStyle = FlatStyle.Flat;
                             btnPCClose.FlatAppearance.BorderSize = 0;
                             btnPCClose.BackColor = btnPCClose.Parent.BackColor;
 
-                            Button btnPauseContainerDisabled = new Button { Name = "btnPauseDisabled" + (items.ParentId), Location = new Point(160, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            btnPauseContainerDisabled.BackgroundImage = i2 % 2 != 0 ? Resources.pause_grey_disabled : Resources.pause_white_disabled;
-                            downlaodPanel.Controls.Add(btnPauseContainerDisabled);
+                            Button btnPauseContainerDisabled = new Button { Name = "btnPauseDisabled" + item.ParentId, Location = new Point(160, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            btnPauseContainerDisabled.BackgroundImage = rowIndex % 2 != 0 ? Resources.pause_grey_disabled : Resources.pause_white_disabled;
+                            downloadPanel.Controls.Add(btnPauseContainerDisabled);
                             btnPauseContainerDisabled.FlatStyle = FlatStyle.Flat;
                             btnPauseContainerDisabled.FlatAppearance.BorderSize = 0;
 
-                            Button btnResumeContainerDisabled = new Button { Name = "btnResumeDisabled" + (items.ParentId), Location = new Point(160, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            btnResumeContainerDisabled.BackgroundImage = i2 % 2 != 0 ? Resources.resume_grey_disabled : Resources.resume_white_disabled;
-                            downlaodPanel.Controls.Add(btnResumeContainerDisabled);
+                            Button btnResumeContainerDisabled = new Button { Name = "btnResumeDisabled" + item.ParentId, Location = new Point(160, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            btnResumeContainerDisabled.BackgroundImage = rowIndex % 2 != 0 ? Resources.resume_grey_disabled : Resources.resume_white_disabled;
+                            downloadPanel.Controls.Add(btnResumeContainerDisabled);
                             btnResumeContainerDisabled.FlatStyle = FlatStyle.Flat;
                             btnResumeContainerDisabled.FlatAppearance.BorderSize = 0;
 
-                            Button btnStopContainerDisabled = new Button { Name = "btnStopDisabled" + (items.ParentId), Location = new Point(200, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            btnStopContainerDisabled.BackgroundImage = i2 % 2 != 0 ? Resources.cancel_grey_disabled : Resources.cancel_white_disabled;
-                            downlaodPanel.Controls.Add(btnStopContainerDisabled);
+                            Button btnStopContainerDisabled = new Button { Name = "btnStopDisabled" + item.ParentId, Location = new Point(200, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            btnStopContainerDisabled.BackgroundImage = rowIndex % 2 != 0 ? Resources.cancel_grey_disabled : Resources.cancel_white_disabled;
+                            downloadPanel.Controls.Add(btnStopContainerDisabled);
                             btnStopContainerDisabled.FlatStyle = FlatStyle.Flat;
                             btnStopContainerDisabled.FlatAppearance.BorderSize = 0;
                             btnStopContainerDisabled.BackColor = btnStopContainerDisabled.Parent.BackColor;
 
-                            Label lblthirdlinelinecrl = new Label() { Name = "lblContainerThirdLineLine" + i2, Location = new Point(240, yPos - 9 + downlaodPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
-                            downlaodPanel.Controls.Add(lblthirdlinelinecrl);
-                            Label lblItemcrl = new Label() { Name = "lblItem" + i2, Location = new Point(280, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), Text = items.Data.Length > 40 ? items.Data.Substring(0, 40) + "..." : items.Data, Width = 300, BackColor = rowcolor, Font = new Font(font, 12F) };
+                            Label lblthirdlinelinecrl = new Label() { Name = "lblContainerThirdLineLine" + rowIndex, Location = new Point(240, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
+                            downloadPanel.Controls.Add(lblthirdlinelinecrl);
+                            Label lblItemcrl = new Label() { Name = "lblItem" + rowIndex, Location = new Point(280, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), Text = item.Data.Length > 40 ? item.Data.Substring(0, 40) + "..." : item.Data, Width = 300, BackColor = rowcolor, Font = new Font(font, 12F) };
 
-                            downlaodPanel.Controls.Add(lblItemcrl);
+                            downloadPanel.Controls.Add(lblItemcrl);
 
-                            toolTipdownloadItem.SetToolTip(lblItemcrl, items.Data);
+                            toolTipdownloadItem.SetToolTip(lblItemcrl, item.Data);
 
-                            Label lblFourthlinelinecrl = new Label() { Name = "lblContainerFourthLineLine" + i2, Location = new Point(600, yPos - 9 + downlaodPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font("Bold", 10F) };
-                            downlaodPanel.Controls.Add(lblFourthlinelinecrl);
-                            Label lblPercentcrl = new Label() { Name = "lblPercent" + i2, Location = new Point(620, yPos + downlaodPanel.AutoScrollPosition.Y - 40), Text = items.Percent, Width = 60, TextAlign = ContentAlignment.MiddleCenter, BackColor = rowcolor, Font = new Font(font, LabelSize) };
-                            downlaodPanel.Controls.Add(lblPercentcrl);
-                            Label lblFifthPline = new Label() { Name = "lblContainerFifthLine" + i2, Location = new Point(690, yPos - 9 + downlaodPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
-                            downlaodPanel.Controls.Add(lblFifthPline);
-                            Button btnRetrycrl = new Button { Name = "btnRetryDownload" + i2, Location = new Point(720, yPos + 10 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImage = Resources.Retrydowloand, BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow, Visible = false };
-                            downlaodPanel.Controls.Add(btnRetrycrl);
+                            Label lblFourthlinelinecrl = new Label() { Name = "lblContainerFourthLineLine" + rowIndex, Location = new Point(600, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font("Bold", 10F) };
+                            downloadPanel.Controls.Add(lblFourthlinelinecrl);
+                            Label lblPercentcrl = new Label() { Name = "lblPercent" + rowIndex, Location = new Point(620, yPos + downloadPanel.AutoScrollPosition.Y - 40), Text = item.Percent, Width = 60, TextAlign = ContentAlignment.MiddleCenter, BackColor = rowcolor, Font = new Font(font, LabelSize) };
+                            downloadPanel.Controls.Add(lblPercentcrl);
+                            Label lblFifthPline = new Label() { Name = "lblContainerFifthLine" + rowIndex, Location = new Point(690, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
+                            downloadPanel.Controls.Add(lblFifthPline);
+                            Button btnRetrycrl = new Button { Name = "btnRetryDownload" + rowIndex, Location = new Point(720, yPos + 10 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImage = Resources.retry_download, BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow, Visible = false };
+                            downloadPanel.Controls.Add(btnRetrycrl);
                             btnRetrycrl.FlatStyle = FlatStyle.Flat;
                             btnRetrycrl.FlatAppearance.BorderSize = 0;
                             btnRetrycrl.BackColor = btnRetrycrl.Parent.BackColor;
-                            Label lblComment = new Label() { Name = "lblComments" + i2, Location = new Point(750, yPos + 8 + downlaodPanel.AutoScrollPosition.Y - 40), Text = items.Comment, Width = 100, Font = new Font(font, LabelSize), BackColor = rowcolor };
-                            downlaodPanel.Controls.Add(lblComment);
-                            Label l1 = new Label() { Location = new Point(0, yPos - 9 + downlaodPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 40, BackColor = rowcolor, UseWaitCursor = true };
-                            downlaodPanel.Controls.Add(l1);
-                            Label l2 = new Label() { Location = new Point(0, yPos + 31 + downlaodPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 1, UseWaitCursor = true, BorderStyle = BorderStyle.FixedSingle, ForeColor = Color.Red };
-                            downlaodPanel.Controls.Add(l2);
+                            Label lblComment = new Label() { Name = "lblComments" + rowIndex, Location = new Point(750, yPos + 8 + downloadPanel.AutoScrollPosition.Y - 40), Text = item.Comment, Width = 100, Font = new Font(font, LabelSize), BackColor = rowcolor };
+                            downloadPanel.Controls.Add(lblComment);
+                            Label l1 = new Label() { Location = new Point(0, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 40, BackColor = rowcolor, UseWaitCursor = true };
+                            downloadPanel.Controls.Add(l1);
+                            Label l2 = new Label() { Location = new Point(0, yPos + 31 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 1, UseWaitCursor = true, BorderStyle = BorderStyle.FixedSingle, ForeColor = Color.Red };
+                            downloadPanel.Controls.Add(l2);
                             fileLengthCounter++;
                         }
                         else
                         {
-                            Label lblSPF = new Label() { Name = "lblStatus" + i2, Location = new Point(40, yPos + downlaodPanel.AutoScrollPosition.Y - 40), Width = 100, Font = new Font(font, LabelSize), BackColor = rowcolor };
-                            downlaodPanel.Controls.Add(lblSPF);
-                            Label lblsl = new Label() { Name = "lblSecondLineLine" + i2, Location = new Point(150, yPos - 9 + downlaodPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
-                            downlaodPanel.Controls.Add(lblsl);
-                            Button btnPFPause = new Button { Name = "btnPause" + i2, Location = new Point(160, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            btnPFPause.BackgroundImage = i2 % 2 != 0 ? Resources.pause_grey : Resources.pause_white;
+                            Label lblSPF = new Label() { Name = "lblStatus" + rowIndex, Location = new Point(40, yPos + downloadPanel.AutoScrollPosition.Y - 40), Width = 100, Font = new Font(font, LabelSize), BackColor = rowcolor };
+                            downloadPanel.Controls.Add(lblSPF);
+                            Label lblsl = new Label() { Name = "lblSecondLineLine" + rowIndex, Location = new Point(150, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
+                            downloadPanel.Controls.Add(lblsl);
+                            Button btnPFPause = new Button { Name = "btnPause" + rowIndex, Location = new Point(160, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            btnPFPause.BackgroundImage = rowIndex % 2 != 0 ? Resources.pause_grey : Resources.pause_white;
                             btnPFPause.Click += new System.EventHandler(this.BtnPause_Click);
 
-                            downlaodPanel.Controls.Add(btnPFPause);
+                            downloadPanel.Controls.Add(btnPFPause);
                             btnPFPause.FlatStyle = FlatStyle.Flat;
                             btnPFPause.FlatAppearance.BorderSize = 0;
-                            Button btnPFPlay = new Button { Name = "btnResume" + i2, Location = new Point(160, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            btnPFPlay.BackgroundImage = i2 % 2 != 0 ? Resources.resume_grey : Resources.resume_white;
+                            Button btnPFPlay = new Button { Name = "btnResume" + rowIndex, Location = new Point(160, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            btnPFPlay.BackgroundImage = rowIndex % 2 != 0 ? Resources.resume_grey : Resources.resume_white;
                             btnPFPlay.Click += new System.EventHandler(this.BtnResume_Click);
 
-                            downlaodPanel.Controls.Add(btnPFPlay);
+                            downloadPanel.Controls.Add(btnPFPlay);
                             btnPFPlay.FlatStyle = FlatStyle.Flat;
                             btnPFPlay.FlatAppearance.BorderSize = 0;
 
-                            Button btnPFClose = new Button { Name = "btnStop" + i2, Location = new Point(200, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            btnPFClose.BackgroundImage = i2 % 2 != 0 ? Resources.cancel_grey : Resources.cancel_white;
+                            Button btnPFClose = new Button { Name = "btnStop" + rowIndex, Location = new Point(200, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            btnPFClose.BackgroundImage = rowIndex % 2 != 0 ? Resources.cancel_grey : Resources.cancel_white;
                             btnPFClose.Click += new System.EventHandler(this.BtnStop_Click);
 
-                            downlaodPanel.Controls.Add(btnPFClose);
+                            downloadPanel.Controls.Add(btnPFClose);
                             btnPFClose.FlatStyle = FlatStyle.Flat;
                             btnPFClose.FlatAppearance.BorderSize = 0;
                             btnPFClose.BackColor = btnPFClose.Parent.BackColor;
 
-                            Button btnPauseDisabled = new Button { Name = "btnPauseDisabled" + i2, Location = new Point(160, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            btnPauseDisabled.BackgroundImage = i2 % 2 != 0 ? Resources.pause_grey_disabled : Resources.pause_white_disabled;
-                            downlaodPanel.Controls.Add(btnPauseDisabled);
+                            Button btnPauseDisabled = new Button { Name = "btnPauseDisabled" + rowIndex, Location = new Point(160, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            btnPauseDisabled.BackgroundImage = rowIndex % 2 != 0 ? Resources.pause_grey_disabled : Resources.pause_white_disabled;
+                            downloadPanel.Controls.Add(btnPauseDisabled);
                             btnPauseDisabled.FlatStyle = FlatStyle.Flat;
                             btnPauseDisabled.FlatAppearance.BorderSize = 0;
 
-                            Button resumeDisabled = new Button { Name = "btnResumeDisabled" + i2, Location = new Point(160, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            resumeDisabled.BackgroundImage = i2 % 2 != 0 ? Resources.resume_grey_disabled : Resources.resume_white_disabled;
-                            downlaodPanel.Controls.Add(resumeDisabled);
+                            Button resumeDisabled = new Button { Name = "btnResumeDisabled" + rowIndex, Location = new Point(160, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 20, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            resumeDisabled.BackgroundImage = rowIndex % 2 != 0 ? Resources.resume_grey_disabled : Resources.resume_white_disabled;
+                            downloadPanel.Controls.Add(resumeDisabled);
                             resumeDisabled.FlatStyle = FlatStyle.Flat;
                             resumeDisabled.FlatAppearance.BorderSize = 0;
 
-                            Button stopDisabled = new Button { Name = "btnStopDisabled" + i2, Location = new Point(200, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
-                            stopDisabled.BackgroundImage = i2 % 2 != 0 ? Resources.cancel_grey_disabled : Resources.cancel_white_disabled;
-                            downlaodPanel.Controls.Add(stopDisabled);
+                            Button stopDisabled = new Button { Name = "btnStopDisabled" + rowIndex, Location = new Point(200, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow };
+                            stopDisabled.BackgroundImage = rowIndex % 2 != 0 ? Resources.cancel_grey_disabled : Resources.cancel_white_disabled;
+                            downloadPanel.Controls.Add(stopDisabled);
                             stopDisabled.FlatStyle = FlatStyle.Flat;
                             stopDisabled.FlatAppearance.BorderSize = 0;
                             stopDisabled.BackColor = stopDisabled.Parent.BackColor;
 
-                            var lblthirdline = new Label() { Name = "lblThirdLineLine" + i2, Location = new Point(240, yPos - 9 + downlaodPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
-                            downlaodPanel.Controls.Add(lblthirdline);
-                            var lblItem = new Label() { Name = "lblItem" + i2, Location = new Point(280, yPos + 5 + downlaodPanel.AutoScrollPosition.Y - 40), Text = items.Data.Length > 40 ? items.Data.Substring(0, 40) + "..." : items.Data, Width = 300, BackColor = rowcolor, Font = new Font(font, 10F) };
-                            downlaodPanel.Controls.Add(lblItem);
+                            var lblthirdline = new Label() { Name = "lblThirdLineLine" + rowIndex, Location = new Point(240, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
+                            downloadPanel.Controls.Add(lblthirdline);
+                            var lblItem = new Label() { Name = "lblItem" + rowIndex, Location = new Point(280, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), Text = item.Data.Length > 40 ? item.Data.Substring(0, 40) + "..." : item.Data, Width = 300, BackColor = rowcolor, Font = new Font(font, 10F) };
+                            downloadPanel.Controls.Add(lblItem);
 
-                            toolTipdownloadItem.SetToolTip(lblItem, items.Data);
-                            Label lblfourthline = new Label() { Name = "lblFourthLineLine" + i2, Location = new Point(600, yPos - 9 + downlaodPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]) };
-                            downlaodPanel.Controls.Add(lblfourthline);
-                            Label lblPercent = new Label() { Name = "lblPercent" + i2, Location = new Point(620, yPos + downlaodPanel.AutoScrollPosition.Y - 40), Text = items.Percent, Width = 60, Height = 30, BackColor = rowcolor, Font = new Font(font, LabelSize) };
-                            downlaodPanel.Controls.Add(lblPercent);
-                            Label lblfifthline = new Label() { Name = "lblFifthLine" + i2, Location = new Point(690, yPos - 9 + downlaodPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
-                            downlaodPanel.Controls.Add(lblfifthline);
-                            Button btnRetry = new Button { Name = "btnRetryDownload" + i2, Location = new Point(720, yPos + downlaodPanel.AutoScrollPosition.Y - 40), BackgroundImage = Resources.Retrydowloand, BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow, Visible = false };
+                            toolTipdownloadItem.SetToolTip(lblItem, item.Data);
+                            Label lblfourthline = new Label() { Name = "lblFourthLineLine" + rowIndex, Location = new Point(600, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]) };
+                            downloadPanel.Controls.Add(lblfourthline);
+                            Label lblPercent = new Label() { Name = "lblPercent" + rowIndex, Location = new Point(620, yPos + downloadPanel.AutoScrollPosition.Y - 40), Text = item.Percent, Width = 60, Height = 30, BackColor = rowcolor, Font = new Font(font, LabelSize) };
+                            downloadPanel.Controls.Add(lblPercent);
+                            Label lblfifthline = new Label() { Name = "lblFifthLine" + rowIndex, Location = new Point(690, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
+                            downloadPanel.Controls.Add(lblfifthline);
+                            Button btnRetry = new Button { Name = "btnRetryDownload" + rowIndex, Location = new Point(720, yPos + downloadPanel.AutoScrollPosition.Y - 40), BackgroundImage = Resources.retry_download, BackgroundImageLayout = ImageLayout.Center, FlatStyle = FlatStyle.Flat, Height = 16, Width = 16, TabStop = false, Cursor = Cursors.Arrow, Visible = false };
                             btnRetry.Click += new System.EventHandler(this.BtnRetryDownload_Click);
 
-                            downlaodPanel.Controls.Add(btnRetry);
+                            downloadPanel.Controls.Add(btnRetry);
                             btnRetry.FlatStyle = FlatStyle.Flat;
                             btnRetry.FlatAppearance.BorderSize = 0;
                             btnRetry.BackColor = btnRetry.Parent.BackColor;
-                            Label lblComment = new Label() { Name = "lblComments" + i2, Location = new Point(770, yPos + downlaodPanel.AutoScrollPosition.Y - 40), Text = items.Comment, Width = 280, Font = new Font(font, LabelSize), BackColor = rowcolor };
-                            downlaodPanel.Controls.Add(lblComment);
-                            Label l1 = new Label() { Location = new Point(0, yPos - 9 + downlaodPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 40, BackColor = rowcolor, UseWaitCursor = true };
-                            downlaodPanel.Controls.Add(l1);
+                            Label lblComment = new Label() { Name = "lblComments" + rowIndex, Location = new Point(770, yPos + downloadPanel.AutoScrollPosition.Y - 40), Text = item.Comment, Width = 280, Font = new Font(font, LabelSize), BackColor = rowcolor };
+                            downloadPanel.Controls.Add(lblComment);
+                            Label l1 = new Label() { Location = new Point(0, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 40, BackColor = rowcolor, UseWaitCursor = true };
+                            downloadPanel.Controls.Add(l1);
                             // The same separator rule as StartDownLoad, counted across old and new
                             // rows. For example, with 7 old and 5 new rows, the line is left out
                             // under row 11.
                             if (fileLengthCounter <= 10 || (fileLengthCounter > 10 && fileLengthCounter != containerResultList.Count() + maxCounter - 1))
                             {
-                                Label l2 = new Label() { Location = new Point(0, yPos + 31 + downlaodPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 1, UseWaitCursor = true, BorderStyle = BorderStyle.FixedSingle, ForeColor = Color.Red };
-                                downlaodPanel.Controls.Add(l2);
+                                Label l2 = new Label() { Location = new Point(0, yPos + 31 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 1, UseWaitCursor = true, BorderStyle = BorderStyle.FixedSingle, ForeColor = Color.Red };
+                                downloadPanel.Controls.Add(l2);
                             }
                             fileLengthCounter++;
                         }
 
                         // New jobs go to FutureDownloadPath, so a "future downloads only" choice
                         // applies to them.
-                        string newFilePath = Path.Combine(Path.Combine(FutureDownloadPath, Regex.Replace(((DownloadFile)items).ContentFolderName, "[^0-9a-zA-Z]+", "-")), Path.GetFileName(items.Data));
+                        string newFilePath = Path.Combine(Path.Combine(FutureDownloadPath, Regex.Replace(item.ContentFolderName, "[^0-9a-zA-Z]+", "-")), Path.GetFileName(item.Data));
                         Download newDownload = new Download
                         {
-                            Index = i2,
-                            ProgressMsg = "lblStatus" + i2,
-                            CheckId = "ChkFileName" + i2,
-                            ProgressId = "lblPercent" + i2,
-                            PauseId = items.Type == "Container" ? "btnPause" + (items.ParentId) : "btnPause" + (i2),
+                            Index = rowIndex,
+                            ProgressMsg = "lblStatus" + rowIndex,
+                            CheckId = "ChkFileName" + rowIndex,
+                            ProgressId = "lblPercent" + rowIndex,
+                            PauseId = item.Type == "Container" ? "btnPause" + item.ParentId : "btnPause" + rowIndex,
                             IsPause = false,
                             IsResume = false,
                             StopFlag = false,
-                            ResumeId = items.Type == "Container" ? "btnResume" + (items.ParentId) : "btnResume" + (i2),
-                            StopId = items.Type == "Container" ? "btnStop" + (items.ParentId) : "btnStop" + (i2),
-                            StartId = "btnStartFile" + (i2),
+                            ResumeId = item.Type == "Container" ? "btnResume" + item.ParentId : "btnResume" + rowIndex,
+                            StopId = item.Type == "Container" ? "btnStop" + item.ParentId : "btnStop" + rowIndex,
+                            StartId = "btnStartFile" + rowIndex,
                             IsChecked = false,
-                            TimeRemaining = "lblTimeRemaining" + (i2),
-                            UrLfile = ((DownloadFile)items).DownLoadUrl,
-                            Type = items.Type,
-                            Data = items.Data,
+                            TimeRemaining = "lblTimeRemaining" + rowIndex,
+                            UrlFile = item.DownLoadUrl,
+                            Type = item.Type,
+                            Data = item.Data,
                             YPosition = yPos,
-                            Comment = "lblComments" + i2,
+                            Comment = "lblComments" + rowIndex,
                             OldDownloadPath = newFilePath,
                             DownloadPath = newFilePath,
-                            ParentId = items.ParentId,
-                            ContainerPath = Path.Combine(FutureDownloadPath, Regex.Replace(((DownloadFile)items).ContentFolderName, "[^0-9a-zA-Z]+", "-")),
-                            RetryDownloadFileName = "btnRetryDownload" + i2,
+                            ParentId = item.ParentId,
+                            ContainerPath = Path.Combine(FutureDownloadPath, Regex.Replace(item.ContentFolderName, "[^0-9a-zA-Z]+", "-")),
+                            RetryDownloadFileName = "btnRetryDownload" + rowIndex,
                             DownloadFileStatus = "Queued",
                             IsSecondInstance = true,
-                            PauseIdDisabled = items.Type == "Container" ? "btnPauseDisabled" + (items.ParentId) : "btnPauseDisabled" + (i2),
-                            ResumeDisabled = items.Type == "Container" ? "btnResumeDisabled" + (items.ParentId) : "btnResumeDisabled" + (i2),
-                            StopDisabled = items.Type == "Container" ? "btnStopDisabled" + (items.ParentId) : "btnStopDisabled" + (i2),
+                            PauseIdDisabled = item.Type == "Container" ? "btnPauseDisabled" + item.ParentId : "btnPauseDisabled" + rowIndex,
+                            ResumeDisabled = item.Type == "Container" ? "btnResumeDisabled" + item.ParentId : "btnResumeDisabled" + rowIndex,
+                            StopDisabled = item.Type == "Container" ? "btnStopDisabled" + item.ParentId : "btnStopDisabled" + rowIndex,
                         };
-                        ((DownloadFile)newDownload).ContentFolderName = ((DownloadFile)items).ContentFolderName;
-                        ((DownloadFile)newDownload).DownloadFileId = ((DownloadFile)items).DownloadFileId;
-                        ((DownloadFile)newDownload).BaseFileName = ((DownloadFile)items).BaseFileName;
-                        _downloadConcurentQueue.Enqueue(newDownload);
+                        newDownload.ContentFolderName = item.ContentFolderName;
+                        newDownload.DownloadFileId = item.DownloadFileId;
+                        newDownload.BaseFileName = item.BaseFileName;
+                        _downloadConcurrentQueue.Enqueue(newDownload);
 
-                        i2++;
+                        rowIndex++;
                     }
                 }
                 // Labels only the rows added now and clears their IsSecondInstance flag, so older
@@ -2107,7 +2098,7 @@ namespace DownLoadManager
         /// </summary>
         public void WindowsNotification()
         {
-            string methodname = "WindowsNotification";
+            string methodName = "WindowsNotification";
 
             try
             {
@@ -2117,18 +2108,17 @@ namespace DownLoadManager
                 // the icon restores the window and hides the icon again.
                 notifyIcon1.BalloonTipText = message;
                 notifyIcon1.BalloonTipTitle = title;
-                Icon icon = Resources.icon_dowloand;
-                notifyIcon1.Icon = icon;
+                notifyIcon1.Icon = Resources.icon_download;
                 notifyIcon1.Visible = true;
 
                 notifyIcon1.ShowBalloonTip(3);
             }
             catch (Exception ex)
             {
-                ex.Data[Diagnostic.Methodkey] = methodname;
-                DiagnosticInstance.HandleException(ex, methodname, "Learning Download Manager");
+                ex.Data[Diagnostic.Methodkey] = methodName;
+                DiagnosticInstance.HandleException(ex, methodName, "Learning Download Manager");
 
-                throw new DownLoadManagerException(string.Format("Method:{0}: Error occured while accessing DB", methodname), ex);
+                throw new DownLoadManagerException(string.Format("Method:{0}: Error occured while accessing DB", methodName), ex);
             }
         }
 
@@ -2139,7 +2129,7 @@ namespace DownLoadManager
 
         public void WindowsNotificationForErrorDownload(string downloadFileName)
         {
-            string methodname = "WindowsNotificationForErrorDownload";
+            string methodName = "WindowsNotificationForErrorDownload";
 
             try
             {
@@ -2147,18 +2137,17 @@ namespace DownLoadManager
                 string message = "Download Failed for ";
                 notifyIcon1.BalloonTipText = message + downloadFileName;
                 notifyIcon1.BalloonTipTitle = title;
-                Icon icon = Resources.icon_dowloand;
-                notifyIcon1.Icon = icon;
+                notifyIcon1.Icon = Resources.icon_download;
                 notifyIcon1.Visible = true;
 
                 notifyIcon1.ShowBalloonTip(3);
             }
             catch (Exception ex)
             {
-                ex.Data[Diagnostic.Methodkey] = methodname;
-                DiagnosticInstance.HandleException(ex, methodname, "Learning Download Manager");
+                ex.Data[Diagnostic.Methodkey] = methodName;
+                DiagnosticInstance.HandleException(ex, methodName, "Learning Download Manager");
 
-                throw new DownLoadManagerException(string.Format("Method:{0}: Error occured while creating windows notification.", methodname), ex);
+                throw new DownLoadManagerException(string.Format("Method:{0}: Error occured while creating windows notification.", methodName), ex);
             }
         }
 
@@ -2173,8 +2162,6 @@ namespace DownLoadManager
             // and 0 give 50.
             string methodName = "UpdateProgressBar";
             string urlFile = string.Empty;
-            string percentDownloaded = "Downloaded ";
-            string percent = "%";
             try
             {
                 double avgPercent = 0;
@@ -2183,20 +2170,20 @@ namespace DownLoadManager
                 {
                     // urlFile ends up holding the last entry's URL and is used only in the error
                     // text.
-                    urlFile = ((DownloadFile)item).DownLoadUrl;
+                    urlFile = item.DownLoadUrl;
                     // Zero values add nothing, but the file still counts in the divisor below.
-                    if (item.Type == "File" && !item.IsForefulStop && item.PercentProgress > 0)
+                    if (item.Type == "File" && !item.IsForcefulStop && item.PercentProgress > 0)
                     {
                         avgPercent += item.PercentProgress;
                     }
                 }
-                if (downloadList.Where(x => x.Type == "File" && !x.IsForefulStop).ToList().Count > 0)
+                if (downloadList.Where(x => x.Type == "File" && !x.IsForcefulStop).ToList().Count > 0)
                 {
-                    avgPercent /= downloadList.Where(x => x.Type == "File" && !x.IsForefulStop).ToList().Count;
+                    avgPercent /= downloadList.Where(x => x.Type == "File" && !x.IsForcefulStop).ToList().Count;
                     // Convert.ToInt32 rounds to the nearest whole number, with halves going to the
                     // even one, so 99.5 becomes 100.
                     PercentProgressBar.Value = Convert.ToInt32(avgPercent);
-                    lblOverAllProgress.Text = percentDownloaded + PercentProgressBar.Value.ToString() + percent;
+                    lblOverAllProgress.Text = "Downloaded " + PercentProgressBar.Value.ToString() + "%";
 
                     // The threshold is above 99 rather than 100 because the average is a double:
                     // 200 files with one at 99 average 99.995. Once it is crossed, the completion
@@ -2426,7 +2413,7 @@ namespace DownLoadManager
                             // and is hidden by the next DownloadFile.
                             DownloadFolderPath = selectedPath;
                             FutureDownloadPath = selectedPath;
-                            if (_downloadConcurentQueue.Count() > 0)
+                            if (_downloadConcurrentQueue.Count() > 0)
                                 this.Invoke(new ShowLoaderDelegate(ShowLoaderMessage), "Processing please wait...");
                         }
                     }
@@ -2503,7 +2490,7 @@ namespace DownLoadManager
                 containerId = Regex.Replace(containerId, "[^0-9]+", string.Empty);
                 // The entries sharing this ParentId include the container row itself. Only
                 // unfinished entries below 100% change.
-                _downloadConcurentQueue.ToList().Where(x => x.ParentId == Convert.ToInt32(containerId) && x.DownloadFileStatus != "Download Complete Successfully" && x.DownloadFileStatus != "Cancelled" && x.DownloadFileStatus != "Failed" && x.PercentProgress < 100).ToList().ForEach(y =>
+                _downloadConcurrentQueue.ToList().Where(x => x.ParentId == Convert.ToInt32(containerId) && x.DownloadFileStatus != "Download Complete Successfully" && x.DownloadFileStatus != "Cancelled" && x.DownloadFileStatus != "Failed" && x.PercentProgress < 100).ToList().ForEach(y =>
                 {
                     if (y.Type == "File" && y.PercentProgress < 100)
                     {
@@ -2554,7 +2541,7 @@ namespace DownLoadManager
 
                 // Only paused entries of the container. Completed files get their buttons back but
                 // are not re-queued.
-                _downloadConcurentQueue.ToList().Where(x => x.ParentId == Convert.ToInt32(containerId) && x.IsPause).ToList().ForEach(y =>
+                _downloadConcurrentQueue.ToList().Where(x => x.ParentId == Convert.ToInt32(containerId) && x.IsPause).ToList().ForEach(y =>
                 {
                     if (y.Type == "File" && y.PercentProgress < 100 && !y.DownloadComplete && y.IsPause)
                     {
@@ -2599,12 +2586,12 @@ namespace DownLoadManager
                 containerId = Regex.Replace(containerId, "[^0-9]+", string.Empty);
 
                 // Works like Stop All, but only for one container.
-                _downloadConcurentQueue.ToList().Where(x => x.ParentId == Convert.ToInt32(containerId) && x.DownloadFileStatus != "Download Complete Successfully" && x.DownloadFileStatus != "Cancelled" && x.DownloadFileStatus != "Failed" && x.PercentProgress < 100).ToList().ForEach(y =>
+                _downloadConcurrentQueue.ToList().Where(x => x.ParentId == Convert.ToInt32(containerId) && x.DownloadFileStatus != "Download Complete Successfully" && x.DownloadFileStatus != "Cancelled" && x.DownloadFileStatus != "Failed" && x.PercentProgress < 100).ToList().ForEach(y =>
                 {
                     if (y.Type == "File")
                     {
                         y.StopFlag = true;
-                        y.IsForefulStop = true;
+                        y.IsForcefulStop = true;
                         y.DownloadFileStatus = "Cancelled";
                         if (y.PercentProgress < 100 || y.IsPause)
                         {
@@ -2621,7 +2608,7 @@ namespace DownLoadManager
                 //Once the user cancels the download all the downloaded files will be deleted.
                 businessLayer.DeleteFilesByCustomerIdAndContainerId(this.PartnerId, Convert.ToInt32(containerId));
                 this.Invoke(new EnableControlsCallBack(UpdateFileCounts));
-                UpdateProgressBar(_downloadConcurentQueue);
+                UpdateProgressBar(_downloadConcurrentQueue);
             }
             catch (Exception ex)
             {
@@ -2660,7 +2647,7 @@ namespace DownLoadManager
             {
                 ex.Data[Diagnostic.Methodkey] = methodName;
                 DiagnosticInstance.HandleException(ex, methodName, "Learning Download Manager");
-                throw new DownLoadManagerException(string.Format("Method:{0}: failed for the file {1}:", methodName, download.UrLfile), ex);
+                throw new DownLoadManagerException(string.Format("Method:{0}: failed for the file {1}:", methodName, download.UrlFile), ex);
             }
         }
         #endregion
@@ -2690,7 +2677,7 @@ namespace DownLoadManager
                 // "Restart failed downloads" appears once more entries carry RetryFlag than the
                 // RetryAllFailedCount setting allows. With a setting of 2, it appears from the
                 // third failed file. The setting must exist, because First throws otherwise.
-                if (_downloadConcurentQueue.Where(x => x.RetryFlag).Count() > Convert.ToInt32(ldmSettingsList.Where(y => y.Settingskey == "RetryAllFailedCount").First().SettingsValue))
+                if (_downloadConcurrentQueue.Where(x => x.RetryFlag).Count() > Convert.ToInt32(ldmSettingsList.Where(y => y.Settingskey == "RetryAllFailedCount").First().SettingsValue))
                 {
                     btnRestartFailureDownload.Visible = true;
                 }
@@ -2703,7 +2690,7 @@ namespace DownLoadManager
             {
                 ex.Data[Diagnostic.Methodkey] = methodName;
                 DiagnosticInstance.HandleException(ex, methodName, "Learning Download Manager");
-                throw new DownLoadManagerException(string.Format("Method:{0}: failed for the file {1}:", methodName, download.UrLfile), ex);
+                throw new DownLoadManagerException(string.Format("Method:{0}: failed for the file {1}:", methodName, download.UrlFile), ex);
             }
         }
 
@@ -2716,18 +2703,18 @@ namespace DownLoadManager
             string methodName = "RetrySingleDownload";
             try
             {
-                var dC = _downloadConcurentQueue.Where(s => s.RetryDownloadFileName == btn.Name).FirstOrDefault();
-                if (dC == null)
+                var download = _downloadConcurrentQueue.Where(s => s.RetryDownloadFileName == btn.Name).FirstOrDefault();
+                if (download == null)
                 {
-                    dC = new Download();
+                    download = new Download();
                 }
                 // Shows "Downloading" first. ResetFlagOnFailDownloads then sets the status to
                 // empty, and with IsInitiated cleared, the monitor restarts the file from byte 0.
-                this.Invoke(new StatusMsg(UpdateStatusMsg), dC.ProgressMsg, "Downloading", dC);
+                this.Invoke(new StatusMsg(UpdateStatusMsg), download.ProgressMsg, "Downloading", download);
 
-                ResetFlagOnFailDownloads(dC);
+                ResetFlagOnFailDownloads(download);
 
-                dC.IsInitiated = false;
+                download.IsInitiated = false;
 
                 btnPauseAll.Enabled = false;
                 if (!btnPauseAll.Enabled)
@@ -2739,8 +2726,8 @@ namespace DownLoadManager
                 {
                     btnResumeAll.BackColor = System.Drawing.ColorTranslator.FromHtml("#D2D2D2");
                 }
-                this.Controls.Find(dC.RetryDownloadFileName, true)[0].Visible = false;
-                this.Controls.Find(dC.Comment, true)[0].Text = "";
+                this.Controls.Find(download.RetryDownloadFileName, true)[0].Visible = false;
+                this.Controls.Find(download.Comment, true)[0].Text = "";
             }
             catch (Exception ex)
             {
@@ -2758,7 +2745,7 @@ namespace DownLoadManager
             string methodName = "RestartFailureDownloads";
             try
             {
-                _downloadConcurentQueue.ToList().Where(s => s.Type == "File" && s.DownloadFileStatus == "Failed").ToList().ForEach(y =>
+                _downloadConcurrentQueue.ToList().Where(s => s.Type == "File" && s.DownloadFileStatus == "Failed").ToList().ForEach(y =>
                 {
                     // Only files with status "Failed". Each is reset and put back in the monitor's
                     // line, starting from byte 0.
@@ -2805,7 +2792,7 @@ namespace DownLoadManager
                 {
                     btnCancelAll.BackColor = System.Drawing.ColorTranslator.FromHtml("#D2D2D2");
                 }
-                _downloadConcurentQueue.ToList().Where(x => x.Type == "Container").ToList().ForEach(y =>
+                _downloadConcurrentQueue.ToList().Where(x => x.Type == "Container").ToList().ForEach(y =>
                 {
                     this.Controls.Find(y.PauseId, true)[0].Enabled = false;
                     this.Controls.Find(y.ResumeId, true)[0].Enabled = false;
@@ -2832,9 +2819,9 @@ namespace DownLoadManager
                 // "Remaining" counts every file that is neither complete nor stopped by the user,
                 // so failed and paused files are included. For example, 10 files with 6 complete,
                 // 1 cancelled, 1 failed and 2 queued show 10, 6 and 3.
-                var queueCount = _downloadConcurentQueue.Where(x => x.Type == "File").Count();
-                var downloadCompleteCount = _downloadConcurentQueue.Where(x => x.DownloadFileStatus == "Download Complete Successfully" && x.Type == "File" && !x.IsForefulStop).Count();
-                var remainingFiles = _downloadConcurentQueue.Where(x => x.DownloadFileStatus != "Download Complete Successfully" && x.Type == "File" && !x.IsForefulStop).Count();
+                var queueCount = _downloadConcurrentQueue.Where(x => x.Type == "File").Count();
+                var downloadCompleteCount = _downloadConcurrentQueue.Where(x => x.DownloadFileStatus == "Download Complete Successfully" && x.Type == "File" && !x.IsForcefulStop).Count();
+                var remainingFiles = _downloadConcurrentQueue.Where(x => x.DownloadFileStatus != "Download Complete Successfully" && x.Type == "File" && !x.IsForcefulStop).Count();
                 lblTotalNoOffilesinQueueCount.Text = queueCount.ToString();
                 lblNoOffilesDownloadedCount.Text = downloadCompleteCount.ToString();
                 lblNooffilesRemainingCount.Text = remainingFiles.ToString();
@@ -2859,20 +2846,20 @@ namespace DownLoadManager
                 // counters are reset, and the queue is replaced last. The monitor reads the field
                 // on every pass and so sees the new empty queue. The next job from a later launch
                 // starts numbering at row 0 again.
-                string intialCntToshow = "0";
+                string initialCountToShow = "0";
 
                 DisablePauseResume();
                 //Once the user cancels the download all the downloaded files will be deleted.
                 businessLayer.DeleteFilesByCustomerId(this.PartnerId);
                 // Removes and disposes every runtime row; the header labels stay in HeaderPanel.
-                downlaodPanel.Controls.Cast<Control>().ToList().ForEach(control => control.Dispose());
-                downlaodPanel.Controls.Clear();
+                downloadPanel.Controls.Cast<Control>().ToList().ForEach(control => control.Dispose());
+                downloadPanel.Controls.Clear();
 
                 PercentProgressBar.Value = 0;
 
-                lblNoOffilesDownloadedCount.Text = intialCntToshow;
-                lblNooffilesRemainingCount.Text = intialCntToshow;
-                lblTotalNoOffilesinQueueCount.Text = intialCntToshow;
+                lblNoOffilesDownloadedCount.Text = initialCountToShow;
+                lblNooffilesRemainingCount.Text = initialCountToShow;
+                lblTotalNoOffilesinQueueCount.Text = initialCountToShow;
                 lblOverAllProgress.Text = "";
                 btnClearDownloadlistfromlist.Visible = false;
 
@@ -2880,7 +2867,7 @@ namespace DownLoadManager
                 btnRestartFailureDownload.Visible = false;
 
                 //Reset Cola
-                _downloadConcurentQueue = new ConcurrentQueue<Download>();
+                _downloadConcurrentQueue = new ConcurrentQueue<Download>();
             }
             catch (Exception ex)
             {
@@ -3024,7 +3011,7 @@ namespace DownLoadManager
             this.Invoke(new StatusMsg(UpdateStatusMsg), download.ProgressMsg, "Failed", download);
             // Only the original message goes into the new exception; the original exception is not
             // attached.
-            Exception exception = new Exception(" Message:" + ex.Message + " Occured in" + methodName + "method for Url" + download.UrLfile);
+            Exception exception = new Exception(" Message:" + ex.Message + " Occured in" + methodName + "method for Url" + download.UrlFile);
             DiagnosticInstance.HandleException(exception, methodName, "Learning Download Manager");
             businessLayer.UpdateDownloadStatus(download, PartnerId);
             WindowsNotificationForErrorDownload(download.Data);
@@ -3034,9 +3021,9 @@ namespace DownLoadManager
         /// To Change Controls On Restrt Download
         /// </summary>
         /// <param name="download"></param>
-        private void ChangeControlsOnRestrtDownload(Download download)
+        private void ChangeControlsOnRestartDownload(Download download)
         {
-            string methodName = "ChangeControlsOnRestrtDownload";
+            string methodName = "ChangeControlsOnRestartDownload";
             try
             {
                 // Runs at every start of a transfer and undoes any earlier pause, cancel or
@@ -3063,7 +3050,7 @@ namespace DownLoadManager
             string methodName = "UpdateQueuedStatusForSecondInstance";
             try
             {
-                _downloadConcurentQueue.ToList().Where(x => x.Type == "File" && x.IsSecondInstance).ToList().ForEach(y =>
+                _downloadConcurrentQueue.ToList().Where(x => x.Type == "File" && x.IsSecondInstance).ToList().ForEach(y =>
                 {
                     this.Controls.Find(y.ProgressMsg, true)[0].Text = "Queued";
                     y.IsSecondInstance = false;
@@ -3085,7 +3072,7 @@ namespace DownLoadManager
             string methodName = "UpdateQueuedStatus";
             try
             {
-                _downloadConcurentQueue.ToList().Where(x => x.Type == "File").ToList().ForEach(y =>
+                _downloadConcurrentQueue.ToList().Where(x => x.Type == "File").ToList().ForEach(y =>
                 {
                     this.Controls.Find(y.ProgressMsg, true)[0].Text = "Queued";
                 });
@@ -3132,10 +3119,10 @@ namespace DownLoadManager
         /// <returns></returns>
         private bool GetFileProcessedStatus()
         {
-            var countOfCompleteFile = _downloadConcurentQueue.ToList().Where(x => x.Type == "File" && x.DownloadFileStatus == "Download Complete Successfully").Count();
-            var countOfCancelledFile = _downloadConcurentQueue.ToList().Where(x => x.Type == "File" && x.DownloadFileStatus == "Cancelled").Count();
-            var countOfFailedFile = _downloadConcurentQueue.ToList().Where(x => x.Type == "File" && x.DownloadFileStatus == "Failed").Count();
-            var totalCount = _downloadConcurentQueue.Where(x => x.Type == "File").Count();
+            var countOfCompleteFile = _downloadConcurrentQueue.ToList().Where(x => x.Type == "File" && x.DownloadFileStatus == "Download Complete Successfully").Count();
+            var countOfCancelledFile = _downloadConcurrentQueue.ToList().Where(x => x.Type == "File" && x.DownloadFileStatus == "Cancelled").Count();
+            var countOfFailedFile = _downloadConcurrentQueue.ToList().Where(x => x.Type == "File" && x.DownloadFileStatus == "Failed").Count();
+            var totalCount = _downloadConcurrentQueue.Where(x => x.Type == "File").Count();
 
             // The chain of comparisons holds exactly when every file is complete, cancelled or
             // failed, since the three counts cover separate statuses. For example, 5 files with 3
@@ -3208,7 +3195,7 @@ namespace DownLoadManager
                 // again unless RestartFlag is set.
                 download.OldDownloadPath = download.DownloadPath;
                 download.DownloadFileStatus = "Download Complete Successfully";
-                download.IsForefulStop = false;
+                download.IsForcefulStop = false;
                 download.StopFlag = false;
                 download.RetryFlag = false;
             }
@@ -3285,7 +3272,7 @@ namespace DownLoadManager
                 // as unfinished for Pause All and Stop All. The byte counters and size are zeroed,
                 // so the next attempt downloads from the start and reads ContentLength again.
                 download.DownloadFileStatus = string.Empty;
-                download.IsForefulStop = false;
+                download.IsForcefulStop = false;
                 download.StopFlag = false;
                 download.RetryFlag = false;
                 
@@ -3429,7 +3416,7 @@ namespace DownLoadManager
             this.btnPauseAll = new System.Windows.Forms.Button();
             this.btnCancelAll = new System.Windows.Forms.Button();
             this.backgroundWorker1 = new System.ComponentModel.BackgroundWorker();
-            this.downlaodPanel = new System.Windows.Forms.Panel();
+            this.downloadPanel = new System.Windows.Forms.Panel();
             this.getDefaultFolderPath = new System.Windows.Forms.FolderBrowserDialog();
             this.panelDownloadpath = new System.Windows.Forms.Panel();
             this.lnkChange = new System.Windows.Forms.LinkLabel();
@@ -3526,16 +3513,16 @@ namespace DownLoadManager
             this.btnCancelAll.UseVisualStyleBackColor = false;
             this.btnCancelAll.Click += new System.EventHandler(this.btnCancelAll_Click);
             // 
-            // downlaodPanel
+            // downloadPanel
             // 
-            this.downlaodPanel.AutoScroll = true;
-            this.downlaodPanel.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
-            this.downlaodPanel.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-            this.downlaodPanel.Location = new System.Drawing.Point(11, 68);
-            this.downlaodPanel.Margin = new System.Windows.Forms.Padding(3, 4, 3, 4);
-            this.downlaodPanel.Name = "downlaodPanel";
-            this.downlaodPanel.Size = new System.Drawing.Size(1077, 421);
-            this.downlaodPanel.TabIndex = 10;
+            this.downloadPanel.AutoScroll = true;
+            this.downloadPanel.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
+            this.downloadPanel.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            this.downloadPanel.Location = new System.Drawing.Point(11, 68);
+            this.downloadPanel.Margin = new System.Windows.Forms.Padding(3, 4, 3, 4);
+            this.downloadPanel.Name = "downloadPanel";
+            this.downloadPanel.Size = new System.Drawing.Size(1077, 421);
+            this.downloadPanel.TabIndex = 10;
             // 
             // getDefaultFolderPath
             // 
@@ -3801,7 +3788,7 @@ namespace DownLoadManager
             this.Controls.Add(this.lblOverAllProgress);
             this.Controls.Add(this.lblCurrentTransfers);
             this.Controls.Add(this.panelDownloadpath);
-            this.Controls.Add(this.downlaodPanel);
+            this.Controls.Add(this.downloadPanel);
             this.Controls.Add(this.btnClearDownloadlistfromlist);
             this.Controls.Add(this.btnRestartFailureDownload);
             this.Controls.Add(this.btnCancelAll);

@@ -24,7 +24,7 @@ namespace DownLoadManagerBAL
         void CreateDirectory(string path);
         void DeleteFile(string path);
         void DeleteDirectory(string directory);
-        void StopAllDownLoad(ConcurrentQueue<Download> downloadConcurentQueue, string downloadPath);
+        void StopAllDownLoad(ConcurrentQueue<Download> downloadConcurrentQueue, string downloadPath);
         int DeleteFilesByCustomerId(string customerId);
         int UpdateDownloadQueueStatusForRemovedFiles(string customerId);
         int DeleteFilesByCustomerIdAndContainerId(string customerId, int containerId);
@@ -65,19 +65,19 @@ namespace DownLoadManagerBAL
             {
                 list = dataAccess.GetContainerNameByCustomerId(customerId, isFirst);
             }
-            catch (System.Data.SqlClient.SqlException Exception)
+            catch (System.Data.SqlClient.SqlException exception)
             {
                 // The method name goes into the exception's Data before logging, so the
                 // diagnostics service can report where the failure started.
-                Exception.Data[Diagnostic.Methodkey] = BalMethodName;
-                DiagnosticInstance.HandleException(Exception, BalMethodName, "Learning Download Manager");
-                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB ", BalMethodName), Exception);
+                exception.Data[Diagnostic.Methodkey] = BalMethodName;
+                DiagnosticInstance.HandleException(exception, BalMethodName, "Learning Download Manager");
+                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB ", BalMethodName), exception);
             }
-            catch (DownLoadManagerException Exception)
+            catch (DownLoadManagerException exception)
             {
-                Exception.Data[Diagnostic.Methodkey] = BalMethodName;
-                DiagnosticInstance.HandleException(Exception, BalMethodName, "Learning Download Manager");
-                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), Exception);
+                exception.Data[Diagnostic.Methodkey] = BalMethodName;
+                DiagnosticInstance.HandleException(exception, BalMethodName, "Learning Download Manager");
+                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), exception);
             }
             return list;
         }
@@ -95,17 +95,17 @@ namespace DownLoadManagerBAL
             {
                 updatedRow = dataAccess.UpdateDownloadStatus(downloadFile, partnerId);
             }
-            catch (System.Data.SqlClient.SqlException Exception)
+            catch (System.Data.SqlClient.SqlException exception)
             {
-                Exception.Data[Diagnostic.Methodkey] = BalMethodName;
-                DiagnosticInstance.HandleException(Exception, BalMethodName, "Learning Download Manager");
-                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB ", BalMethodName), Exception);
+                exception.Data[Diagnostic.Methodkey] = BalMethodName;
+                DiagnosticInstance.HandleException(exception, BalMethodName, "Learning Download Manager");
+                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB ", BalMethodName), exception);
             }
-            catch (DownLoadManagerException Exception)
+            catch (DownLoadManagerException exception)
             {
-                Exception.Data[Diagnostic.Methodkey] = BalMethodName;
-                DiagnosticInstance.HandleException(Exception, BalMethodName, "Learning Download Manager");
-                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), Exception);
+                exception.Data[Diagnostic.Methodkey] = BalMethodName;
+                DiagnosticInstance.HandleException(exception, BalMethodName, "Learning Download Manager");
+                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), exception);
             }
             return updatedRow;
         }
@@ -122,17 +122,17 @@ namespace DownLoadManagerBAL
             {
                 ldmSettingsList = dataAccess.GetLdmSettings();
             }
-            catch (System.Data.SqlClient.SqlException Exception)
+            catch (System.Data.SqlClient.SqlException exception)
             {
-                Exception.Data[Diagnostic.Methodkey] = BalMethodName;
-                DiagnosticInstance.HandleException(Exception, BalMethodName, "Learning Download Manager");
-                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB ", BalMethodName), Exception);
+                exception.Data[Diagnostic.Methodkey] = BalMethodName;
+                DiagnosticInstance.HandleException(exception, BalMethodName, "Learning Download Manager");
+                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB ", BalMethodName), exception);
             }
-            catch (DownLoadManagerException Exception)
+            catch (DownLoadManagerException exception)
             {
-                Exception.Data[Diagnostic.Methodkey] = BalMethodName;
-                DiagnosticInstance.HandleException(Exception, BalMethodName, "Learning Download Manager");
-                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), Exception);
+                exception.Data[Diagnostic.Methodkey] = BalMethodName;
+                DiagnosticInstance.HandleException(exception, BalMethodName, "Learning Download Manager");
+                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), exception);
             }
             return ldmSettingsList;
         }
@@ -175,11 +175,11 @@ namespace DownLoadManagerBAL
                     Directory.Delete(directory);
                 }
             }
-            catch (Exception Exception)
+            catch (Exception exception)
             {
-                Exception.Data[Diagnostic.Methodkey] = BalMethodName;
-                DiagnosticInstance.HandleException(Exception, BalMethodName, "Learning Download Manager");
-                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), Exception);
+                exception.Data[Diagnostic.Methodkey] = BalMethodName;
+                DiagnosticInstance.HandleException(exception, BalMethodName, "Learning Download Manager");
+                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), exception);
             }
         }
 
@@ -223,11 +223,11 @@ namespace DownLoadManagerBAL
                     Directory.CreateDirectory(path);
                 }
             }
-            catch (Exception Exception)
+            catch (Exception exception)
             {
-                Exception.Data[Diagnostic.Methodkey] = BalMethodName;
-                DiagnosticInstance.HandleException(Exception, BalMethodName, "Learning Download Manager");
-                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), Exception);
+                exception.Data[Diagnostic.Methodkey] = BalMethodName;
+                DiagnosticInstance.HandleException(exception, BalMethodName, "Learning Download Manager");
+                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), exception);
             }
         }
 
@@ -246,11 +246,11 @@ namespace DownLoadManagerBAL
                     File.Delete(path);
                 }
             }
-            catch (Exception Exception)
+            catch (Exception exception)
             {
-                Exception.Data[Diagnostic.Methodkey] = BalMethodName;
-                DiagnosticInstance.HandleException(Exception, BalMethodName, "Learning Download Manager");
-                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), Exception);
+                exception.Data[Diagnostic.Methodkey] = BalMethodName;
+                DiagnosticInstance.HandleException(exception, BalMethodName, "Learning Download Manager");
+                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), exception);
             }
         }
 
@@ -270,20 +270,20 @@ namespace DownLoadManagerBAL
                     Directory.Delete(directory);
                 }
             }
-            catch (Exception Exception)
+            catch (Exception exception)
             {
-                Exception.Data[Diagnostic.Methodkey] = BalMethodName;
-                DiagnosticInstance.HandleException(Exception, BalMethodName, "Learning Download Manager");
-                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), Exception);
+                exception.Data[Diagnostic.Methodkey] = BalMethodName;
+                DiagnosticInstance.HandleException(exception, BalMethodName, "Learning Download Manager");
+                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), exception);
             }
         }
 
         /// <summary>
         /// Stop all active download
         /// </summary>
-        /// <param name="downloadConcurentQueue"></param>
+        /// <param name="downloadConcurrentQueue"></param>
         /// <param name="downloadPath"></param>
-        public void StopAllDownLoad(ConcurrentQueue<Download> downloadConcurentQueue, string downloadPath)
+        public void StopAllDownLoad(ConcurrentQueue<Download> downloadConcurrentQueue, string downloadPath)
         {
             string BalMethodName = "StopAllDownLoad";
             try
@@ -292,9 +292,9 @@ namespace DownLoadManagerBAL
                 // snapshot, so items enqueued meanwhile are not visited and do not break the loop.
                 // The Download objects are changed in place, so the caller's queue sees every
                 // reset.
-                if (downloadConcurentQueue.Count() != 0)
+                if (downloadConcurrentQueue.Count() != 0)
                 {
-                    foreach (Download download in downloadConcurentQueue)
+                    foreach (Download download in downloadConcurrentQueue)
                     {
 
                         // Remove Special Character from Folder Name 
@@ -329,7 +329,7 @@ namespace DownLoadManagerBAL
 
                         // The state checks run in sequence, and earlier branches change the flags
                         // read by later ones. A failed download ends with IsPause and
-                        // IsForefulStop false, so the later pause and forced-stop branches do not
+                        // IsForcefulStop false, so the later pause and forced-stop branches do not
                         // fire again for it.
                         if (download.DownloadFileStatus == "Failed")
                         {
@@ -338,7 +338,7 @@ namespace DownLoadManagerBAL
                             download.DownloadFileSize = 0;
                             download.BytesSize = 0;
                             download.StopFlag = true;
-                            download.IsForefulStop = false;
+                            download.IsForcefulStop = false;
                             download.PercentProgress = 0;
                         }
 
@@ -351,7 +351,7 @@ namespace DownLoadManagerBAL
                             download.DownloadFileSize = 0;
                             download.BytesSize = 0;
                             download.StopFlag = true;
-                            download.IsForefulStop = false;
+                            download.IsForcefulStop = false;
                             download.PercentProgress = 0;
                         }
 
@@ -364,30 +364,30 @@ namespace DownLoadManagerBAL
                             download.DownloadFileSize = 0;
                             download.BytesSize = 0;
                             download.StopFlag = true;
-                            download.IsForefulStop = false;
+                            download.IsForcefulStop = false;
                             download.PercentProgress = 0;
                         }
 
-                        // Every earlier branch clears IsForefulStop, so this fires only for a
+                        // Every earlier branch clears IsForcefulStop, so this fires only for a
                         // forced stop that matched none of the states above.
-                        if (download.IsForefulStop)
+                        if (download.IsForcefulStop)
                         {
                             download.IsInitiated = false;
                             download.IsPause = false;
                             download.DownloadFileSize = 0;
                             download.BytesSize = 0;
                             download.StopFlag = true;
-                            download.IsForefulStop = false;
+                            download.IsForcefulStop = false;
                             download.PercentProgress = 0;
                         }
                     }
                 }
             }
-            catch (Exception Exception)
+            catch (Exception exception)
             {
-                Exception.Data[Diagnostic.Methodkey] = BalMethodName;
-                DiagnosticInstance.HandleException(Exception, BalMethodName, "Learning Download Manager");
-                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), Exception);
+                exception.Data[Diagnostic.Methodkey] = BalMethodName;
+                DiagnosticInstance.HandleException(exception, BalMethodName, "Learning Download Manager");
+                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), exception);
             }
         }
 
@@ -406,17 +406,17 @@ namespace DownLoadManagerBAL
                 // unchanged.
                 deleted = dataAccess.DeleteFilesByCustomerId(customerId);
             }
-            catch (System.Data.SqlClient.SqlException Exception)
+            catch (System.Data.SqlClient.SqlException exception)
             {
-                Exception.Data[Diagnostic.Methodkey] = BalMethodName;
-                DiagnosticInstance.HandleException(Exception, BalMethodName, "Learning Download Manager");
-                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB ", BalMethodName), Exception);
+                exception.Data[Diagnostic.Methodkey] = BalMethodName;
+                DiagnosticInstance.HandleException(exception, BalMethodName, "Learning Download Manager");
+                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB ", BalMethodName), exception);
             }
-            catch (DownLoadManagerException Exception)
+            catch (DownLoadManagerException exception)
             {
-                Exception.Data[Diagnostic.Methodkey] = BalMethodName;
-                DiagnosticInstance.HandleException(Exception, BalMethodName, "Learning Download Manager");
-                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), Exception);
+                exception.Data[Diagnostic.Methodkey] = BalMethodName;
+                DiagnosticInstance.HandleException(exception, BalMethodName, "Learning Download Manager");
+                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), exception);
             }
             return deleted;
         }
@@ -434,17 +434,17 @@ namespace DownLoadManagerBAL
             {
                 updated = dataAccess.UpdateDownloadQueueStatusForRemovedFiles(customerId);
             }
-            catch (System.Data.SqlClient.SqlException Exception)
+            catch (System.Data.SqlClient.SqlException exception)
             {
-                Exception.Data[Diagnostic.Methodkey] = BalMethodName;
-                DiagnosticInstance.HandleException(Exception, BalMethodName, "Learning Download Manager");
-                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB ", BalMethodName), Exception);
+                exception.Data[Diagnostic.Methodkey] = BalMethodName;
+                DiagnosticInstance.HandleException(exception, BalMethodName, "Learning Download Manager");
+                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB ", BalMethodName), exception);
             }
-            catch (DownLoadManagerException Exception)
+            catch (DownLoadManagerException exception)
             {
-                Exception.Data[Diagnostic.Methodkey] = BalMethodName;
-                DiagnosticInstance.HandleException(Exception, BalMethodName, "Learning Download Manager");
-                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), Exception);
+                exception.Data[Diagnostic.Methodkey] = BalMethodName;
+                DiagnosticInstance.HandleException(exception, BalMethodName, "Learning Download Manager");
+                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), exception);
             }
             return updated;
         }
@@ -465,17 +465,17 @@ namespace DownLoadManagerBAL
                 // returns the count, which is passed back unchanged.
                 deleted = dataAccess.DeleteFilesByCustomerIdAndContainerId(customerId, containerId);
             }
-            catch (System.Data.SqlClient.SqlException Exception)
+            catch (System.Data.SqlClient.SqlException exception)
             {
-                Exception.Data[Diagnostic.Methodkey] = BalMethodName;
-                DiagnosticInstance.HandleException(Exception, BalMethodName, "Learning Download Manager");
-                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB ", BalMethodName), Exception);
+                exception.Data[Diagnostic.Methodkey] = BalMethodName;
+                DiagnosticInstance.HandleException(exception, BalMethodName, "Learning Download Manager");
+                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB ", BalMethodName), exception);
             }
-            catch (DownLoadManagerException Exception)
+            catch (DownLoadManagerException exception)
             {
-                Exception.Data[Diagnostic.Methodkey] = BalMethodName;
-                DiagnosticInstance.HandleException(Exception, BalMethodName, "Learning Download Manager");
-                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), Exception);
+                exception.Data[Diagnostic.Methodkey] = BalMethodName;
+                DiagnosticInstance.HandleException(exception, BalMethodName, "Learning Download Manager");
+                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), exception);
             }
             return deleted;
         }
@@ -494,17 +494,17 @@ namespace DownLoadManagerBAL
                 // validation happens here.
                 token = dataAccess.GetAuthToken();
             }
-            catch (System.Data.SqlClient.SqlException Exception)
+            catch (System.Data.SqlClient.SqlException exception)
             {
-                Exception.Data[Diagnostic.Methodkey] = BalMethodName;
-                DiagnosticInstance.HandleException(Exception, BalMethodName, "Learning Download Manager");
-                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB ", BalMethodName), Exception);
+                exception.Data[Diagnostic.Methodkey] = BalMethodName;
+                DiagnosticInstance.HandleException(exception, BalMethodName, "Learning Download Manager");
+                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB ", BalMethodName), exception);
             }
-            catch (DownLoadManagerException Exception)
+            catch (DownLoadManagerException exception)
             {
-                Exception.Data[Diagnostic.Methodkey] = BalMethodName;
-                DiagnosticInstance.HandleException(Exception, BalMethodName, "Learning Download Manager");
-                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), Exception);
+                exception.Data[Diagnostic.Methodkey] = BalMethodName;
+                DiagnosticInstance.HandleException(exception, BalMethodName, "Learning Download Manager");
+                throw new DownLoadManagerException(String.Format("Method:{0}: Error occured while accessing DB", BalMethodName), exception);
             }
             return token;
         }

@@ -68,7 +68,7 @@ namespace DownLoadManagerEntities
         /// <summary>
         ///     Url to download file
         /// </summary>
-        public string UrLfile { get; set; }
+        public string UrlFile { get; set; }
 
         /// <summary>
         ///     Entity contains dynamic value to Progress control name...
@@ -240,7 +240,7 @@ namespace DownLoadManagerEntities
         /// </summary>
         public bool IsStopped
         {
-            // Kept separate from StopFlag and IsForefulStop; setting one of these flags never
+            // Kept separate from StopFlag and IsForcefulStop; setting one of these flags never
             // changes the others.
             get { return _isstopped; }
             set { _isstopped = value; }
@@ -262,9 +262,9 @@ namespace DownLoadManagerEntities
         public bool RestartFlag { get; set; }
 
         /// <summary>
-        ///     Check is Forefully stopped..
+        ///     Check is forcefully stopped..
         /// </summary>
-        public bool IsForefulStop { get; set; }
+        public bool IsForcefulStop { get; set; }
 
         /// <summary>
         ///     Parent Id

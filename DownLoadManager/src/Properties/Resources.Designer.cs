@@ -169,9 +169,9 @@ namespace DownLoadManager.Properties {
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Icon.
         /// </summary>
-        internal static System.Drawing.Icon icon_dowloand {
+        internal static System.Drawing.Icon icon_download {
             get {
-                object obj = ResourceManager.GetObject("icon_dowloand", resourceCulture);
+                object obj = ResourceManager.GetObject("icon_download", resourceCulture);
                 return ((System.Drawing.Icon)(obj));
             }
         }
@@ -339,9 +339,9 @@ namespace DownLoadManager.Properties {
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
-        internal static System.Drawing.Bitmap Retrydowloand {
+        internal static System.Drawing.Bitmap retry_download {
             get {
-                object obj = ResourceManager.GetObject("Retrydowloand", resourceCulture);
+                object obj = ResourceManager.GetObject("retry_download", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
