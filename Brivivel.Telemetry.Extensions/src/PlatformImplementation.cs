@@ -19,9 +19,7 @@ namespace Brivivel.Telemetry.Extensions
             string fileName = "ItTelemetryConfiguration.json";
             string fullPath = Path.Combine(executionPath, fileName);
 
-            string jsonString = string.Empty;
-
-            jsonString = Environment.GetEnvironmentVariable("JsonString", EnvironmentVariableTarget.Process);
+            string jsonString = Environment.GetEnvironmentVariable("JsonString", EnvironmentVariableTarget.Process);
 
             if (string.IsNullOrEmpty(jsonString))
             {

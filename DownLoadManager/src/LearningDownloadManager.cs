@@ -33,7 +33,7 @@ namespace DownLoadManager
         #region Constructor
 
         [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-        public LearningDownloadManager(ILogger loggerInstance, IDiagnostic diagnosticInstance, IBusinessLayer businessLayerInstance, DownloadPathChangePopup dpathChangePopup)
+        public LearningDownloadManager(ILogger loggerInstance, IDiagnostic diagnosticInstance, IBusinessLayer businessLayerInstance, DownloadPathChangePopup pathChangePopup)
         {
             // A shared static value. Each major method, including DownloadFile on worker threads,
             // overwrites it, so it holds whichever process name was set last.
@@ -41,7 +41,7 @@ namespace DownLoadManager
             LoggerInstance = loggerInstance;
             DiagnosticInstance = diagnosticInstance;
             businessLayer = businessLayerInstance;
-            _pathChangePopup = dpathChangePopup;
+            _pathChangePopup = pathChangePopup;
             // A missing LabelSize setting converts to 0. It must be positive, because every
             // runtime label builds its font from it.
             LabelSize = Convert.ToInt32(ConfigurationManager.AppSettings["LabelSize"]);
@@ -243,7 +243,7 @@ namespace DownLoadManager
         private Panel panelDownloadpath;
         private LinkLabel lnkChange;
         private Label lblCurrentPath;
-        private Label Label3;
+        private Label lblDownloadPath;
         private Label lblCurrentTransfers;
         private Label lblOverAllProgress;
         private Label lblCopying;
@@ -1008,7 +1008,7 @@ namespace DownLoadManager
                         int bufferSize = 1048576;
                         // Built even when the limit is 0, but used only when
                         // numberOfBytesToDownload is above 0.
-                        SetDownloadLimit objSetDownloadLimit = new SetDownloadLimit(1048576 * numberOfBytesToDownload);
+                        SetDownloadLimit downloadLimit = new SetDownloadLimit(1048576 * numberOfBytesToDownload);
                         byte[] buffer = new byte[bufferSize];
                         while ((bytesRead = responseStream.Read(buffer, 0, bufferSize)) > 0)
                         {
@@ -1058,7 +1058,7 @@ namespace DownLoadManager
                             // given the size of the chunk just written.
                             if (numberOfBytesToDownload > 0)
                             {
-                                objSetDownloadLimit.SetSpeedLimit(bytesRead);
+                                downloadLimit.SetSpeedLimit(bytesRead);
                             }
                             // Pause keeps the partial file. IsInitiated stays set, so the monitor
                             // leaves the file alone. ResumeDownLoad clears it and sets IsResume,
@@ -2240,16 +2240,16 @@ namespace DownLoadManager
 
                     if (!string.IsNullOrEmpty(querystring) && querystring.Contains("="))
                     {
-                        var querystrings = querystring.Split('=');
-                        if (querystrings.Count() > 0)
+                        var decodedArguments = querystring.Split('=');
+                        if (decodedArguments.Count() > 0)
                         {
-                            string qs1 = querystrings[querystrings.Count() - 1];
-                            if (qs1.Contains("|"))
+                            string argument = decodedArguments[decodedArguments.Count() - 1];
+                            if (argument.Contains("|"))
                             {
-                                string[] qs2 = qs1.Split('|');
-                                if (qs2.Count() > 1)
+                                string[] argumentParams = argument.Split('|');
+                                if (argumentParams.Count() > 1)
                                 {
-                                    this.PartnerId = qs2[0];
+                                    this.PartnerId = argumentParams[0];
                                 }
                             }
                         }
@@ -2329,10 +2329,10 @@ namespace DownLoadManager
                             i++;
                         }
 
-                        var pp = _currentDownloadPathToShow.TrimEnd('>');
+                        var pathToolTip = _currentDownloadPathToShow.TrimEnd('>');
                         lblCurrentPath.ForeColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]);
                         lblCurrentPath.Font = new Font(font, LabelSize);
-                        toolTip.SetToolTip(lblCurrentPath, pp);
+                        toolTip.SetToolTip(lblCurrentPath, pathToolTip);
                     }
                 }
             }
@@ -2454,10 +2454,10 @@ namespace DownLoadManager
                                 i++;
                             }
 
-                            var pp = _currentDownloadPathToShow.TrimEnd('>');
+                            var pathToolTip = _currentDownloadPathToShow.TrimEnd('>');
                             lblCurrentPath.ForeColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]);
                             lblCurrentPath.Font = new Font(font, LabelSize);
-                            toolTip.SetToolTip(lblCurrentPath, pp);
+                            toolTip.SetToolTip(lblCurrentPath, pathToolTip);
                         }
                     }
                 }
@@ -3421,7 +3421,7 @@ namespace DownLoadManager
             this.panelDownloadpath = new System.Windows.Forms.Panel();
             this.lnkChange = new System.Windows.Forms.LinkLabel();
             this.lblCurrentPath = new System.Windows.Forms.Label();
-            this.Label3 = new System.Windows.Forms.Label();
+            this.lblDownloadPath = new System.Windows.Forms.Label();
             this.lblCurrentTransfers = new System.Windows.Forms.Label();
             this.lblOverAllProgress = new System.Windows.Forms.Label();
             this.lblCopying = new System.Windows.Forms.Label();
@@ -3534,7 +3534,7 @@ namespace DownLoadManager
             this.panelDownloadpath.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
             this.panelDownloadpath.Controls.Add(this.lnkChange);
             this.panelDownloadpath.Controls.Add(this.lblCurrentPath);
-            this.panelDownloadpath.Controls.Add(this.Label3);
+            this.panelDownloadpath.Controls.Add(this.lblDownloadPath);
             this.panelDownloadpath.ForeColor = System.Drawing.Color.Gray;
             this.panelDownloadpath.Location = new System.Drawing.Point(19, 630);
             this.panelDownloadpath.Margin = new System.Windows.Forms.Padding(3, 4, 3, 4);
@@ -3562,16 +3562,16 @@ namespace DownLoadManager
             this.lblCurrentPath.Size = new System.Drawing.Size(0, 13);
             this.lblCurrentPath.TabIndex = 1;
             // 
-            // Label3
+            // lblDownloadPath
             // 
-            this.Label3.AutoSize = true;
-            this.Label3.Font = new System.Drawing.Font("Segoe UI", 10F);
-            this.Label3.ForeColor = System.Drawing.Color.FromArgb(51, 51, 51);
-            this.Label3.Location = new System.Drawing.Point(3, 9);
-            this.Label3.Name = "Label3";
-            this.Label3.Size = new System.Drawing.Size(103, 19);
-            this.Label3.TabIndex = 0;
-            this.Label3.Text = "Download path";
+            this.lblDownloadPath.AutoSize = true;
+            this.lblDownloadPath.Font = new System.Drawing.Font("Segoe UI", 10F);
+            this.lblDownloadPath.ForeColor = System.Drawing.Color.FromArgb(51, 51, 51);
+            this.lblDownloadPath.Location = new System.Drawing.Point(3, 9);
+            this.lblDownloadPath.Name = "lblDownloadPath";
+            this.lblDownloadPath.Size = new System.Drawing.Size(103, 19);
+            this.lblDownloadPath.TabIndex = 0;
+            this.lblDownloadPath.Text = "Download path";
             // 
             // lblCurrentTransfers
             // 

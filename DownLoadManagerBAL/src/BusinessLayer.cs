@@ -159,10 +159,7 @@ namespace DownLoadManagerBAL
                 // leaves the original in place.
                 if (File.Exists(file.OldDownloadPath) && !File.Exists(file.DownloadPath))
                 {
-                    if (!File.Exists(file.DownloadPath))
-                    {
-                        File.Copy(file.OldDownloadPath, file.DownloadPath);
-                    }
+                    File.Copy(file.OldDownloadPath, file.DownloadPath);
                     File.Delete(file.OldDownloadPath);
                 }
 

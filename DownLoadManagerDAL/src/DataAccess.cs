@@ -39,7 +39,7 @@ namespace DownLoadManagerDAL
         /// Initializes a new instance of the <see cref="DataAccess"/> class.
         /// </summary>
         /// <param name="diagnostics">The diagnostics.</param>
-        public DataAccess(IDiagnostic diagnostics) : base()
+        public DataAccess(IDiagnostic diagnostics)
         {
             this.DiagnosticInstance = diagnostics;
         }

@@ -38,7 +38,6 @@ namespace DownLoadManagerEntities
         /// </summary>
         private int _yposition;
 
-        #region ADDED 2023-08-30
         /// <summary>
         /// It should check download is paused or not. if no pause, it should set the result to disabled
         /// </summary>
@@ -53,12 +52,6 @@ namespace DownLoadManagerEntities
         /// Check the current download is stopped or not. if stopped, it should retunrs disabled to stop the current download.
         /// </summary>
         public string StopDisabled { get; set; }
-
-        #endregion
-
-
-
-
 
         /// <summary>
         ///     It contains index values of the Download class list
