@@ -1139,27 +1139,27 @@ namespace DownLoadManager
                 // Header column positions: status at x 10, actions at 170, item at 260, percent at
                 // 620 and comments at 800. The thin labels at 150, 240, 600 and 690 are the column
                 // dividers, repeated at the same x on every row.
-                Label f = new Label() { Location = new System.Drawing.Point(10, 5), TextAlign = System.Drawing.ContentAlignment.MiddleCenter, Text = statusLabel, Name = "lblHeaderStatus", Width = 130, Font = new Font(font, LabelSize) };
-                Label fl = new Label() { Name = "lblHeaderSecondLineLine", Location = new System.Drawing.Point(150, 0), Width = 1, Height = 75, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
-                Label a = new Label() { Location = new System.Drawing.Point(170, 5), TextAlign = System.Drawing.ContentAlignment.MiddleCenter, Text = actionLabel, Name = "lblHeaderCheckbox", Width = 55, Font = new Font(font, LabelSize) };
-                Label al = new Label() { Name = "lblHeaderThirdLineLine", Location = new System.Drawing.Point(240, 0), Width = 1, Height = 75, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
-                Label i = new Label() { Location = new System.Drawing.Point(260, 5), TextAlign = System.Drawing.ContentAlignment.MiddleCenter, Text = itemLabel, Width = 320, Font = new Font(font, LabelSize) };
-                Label il = new Label() { Name = "lblHeaderFourthLineLine", Location = new System.Drawing.Point(600, 0), Width = 1, Height = 75, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
-                Label p = new Label() { Location = new System.Drawing.Point(620, 5), TextAlign = System.Drawing.ContentAlignment.MiddleCenter, Text = percentLabel, Width = 60, Name = "lblHeaderPercent", Font = new Font(font, LabelSize) };
-                Label pl = new Label() { Name = "lblHeaderFifthLine", Location = new System.Drawing.Point(690, 0), Width = 1, Height = 75, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
-                Label c = new Label() { Location = new System.Drawing.Point(800, 5), TextAlign = System.Drawing.ContentAlignment.MiddleCenter, Text = comment, Name = "lblHeaderComments", Width = 100, Font = new Font(font, LabelSize) };
-                Label cl = new Label() { Location = new System.Drawing.Point(0, -4), Width = 1000, Height = 40, UseWaitCursor = true };
+                Label lblHeaderStatus = new Label() { Location = new System.Drawing.Point(10, 5), TextAlign = System.Drawing.ContentAlignment.MiddleCenter, Text = statusLabel, Name = "lblHeaderStatus", Width = 130, Font = new Font(font, LabelSize) };
+                Label lblHeaderStatusLine = new Label() { Name = "lblHeaderSecondLineLine", Location = new System.Drawing.Point(150, 0), Width = 1, Height = 75, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
+                Label lblHeaderActions = new Label() { Location = new System.Drawing.Point(170, 5), TextAlign = System.Drawing.ContentAlignment.MiddleCenter, Text = actionLabel, Name = "lblHeaderCheckbox", Width = 55, Font = new Font(font, LabelSize) };
+                Label lblHeaderActionsLine = new Label() { Name = "lblHeaderThirdLineLine", Location = new System.Drawing.Point(240, 0), Width = 1, Height = 75, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
+                Label lblHeaderItem = new Label() { Location = new System.Drawing.Point(260, 5), TextAlign = System.Drawing.ContentAlignment.MiddleCenter, Text = itemLabel, Width = 320, Font = new Font(font, LabelSize) };
+                Label lblHeaderItemLine = new Label() { Name = "lblHeaderFourthLineLine", Location = new System.Drawing.Point(600, 0), Width = 1, Height = 75, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
+                Label lblHeaderPercent = new Label() { Location = new System.Drawing.Point(620, 5), TextAlign = System.Drawing.ContentAlignment.MiddleCenter, Text = percentLabel, Width = 60, Name = "lblHeaderPercent", Font = new Font(font, LabelSize) };
+                Label lblHeaderPercentLine = new Label() { Name = "lblHeaderFifthLine", Location = new System.Drawing.Point(690, 0), Width = 1, Height = 75, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
+                Label lblHeaderComments = new Label() { Location = new System.Drawing.Point(800, 5), TextAlign = System.Drawing.ContentAlignment.MiddleCenter, Text = comment, Name = "lblHeaderComments", Width = 100, Font = new Font(font, LabelSize) };
+                Label lblHeaderBackground = new Label() { Location = new System.Drawing.Point(0, -4), Width = 1000, Height = 40, UseWaitCursor = true };
 
-                HeaderPanel.Controls.Add(f);
-                HeaderPanel.Controls.Add(fl);
-                HeaderPanel.Controls.Add(a);
-                HeaderPanel.Controls.Add(al);
-                HeaderPanel.Controls.Add(i);
-                HeaderPanel.Controls.Add(il);
-                HeaderPanel.Controls.Add(p);
-                HeaderPanel.Controls.Add(pl);
-                HeaderPanel.Controls.Add(c);
-                HeaderPanel.Controls.Add(cl);
+                HeaderPanel.Controls.Add(lblHeaderStatus);
+                HeaderPanel.Controls.Add(lblHeaderStatusLine);
+                HeaderPanel.Controls.Add(lblHeaderActions);
+                HeaderPanel.Controls.Add(lblHeaderActionsLine);
+                HeaderPanel.Controls.Add(lblHeaderItem);
+                HeaderPanel.Controls.Add(lblHeaderItemLine);
+                HeaderPanel.Controls.Add(lblHeaderPercent);
+                HeaderPanel.Controls.Add(lblHeaderPercentLine);
+                HeaderPanel.Controls.Add(lblHeaderComments);
+                HeaderPanel.Controls.Add(lblHeaderBackground);
 
                 // rowIndex is the suffix of every control name in the row.
                 // fileLengthCounter counts rows for the separator rule below.
@@ -1258,10 +1258,10 @@ namespace DownLoadManager
                             downloadPanel.Controls.Add(lblComment);
                             // A full-width row background. It is added after the row's controls,
                             // so it lies behind them.
-                            Label l1 = new Label() { Location = new Point(0, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 40, BackColor = rowcolor, UseWaitCursor = true };
-                            downloadPanel.Controls.Add(l1);
-                            Label l2 = new Label() { Location = new Point(0, yPos + 31 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 1, UseWaitCursor = true, BorderStyle = BorderStyle.FixedSingle, ForeColor = Color.Red };
-                            downloadPanel.Controls.Add(l2);
+                            Label lblRowBackground = new Label() { Location = new Point(0, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 40, BackColor = rowcolor, UseWaitCursor = true };
+                            downloadPanel.Controls.Add(lblRowBackground);
+                            Label lblRowSeparator = new Label() { Location = new Point(0, yPos + 31 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 1, UseWaitCursor = true, BorderStyle = BorderStyle.FixedSingle, ForeColor = Color.Red };
+                            downloadPanel.Controls.Add(lblRowSeparator);
 
                             fileLengthCounter++;
                         }
@@ -1335,14 +1335,14 @@ namespace DownLoadManager
                             btnRetry.BackColor = btnRetry.Parent.BackColor;
                             Label lblComment = new Label() { Name = "lblComments" + rowIndex, Location = new Point(770, yPos + downloadPanel.AutoScrollPosition.Y - 40), Text = item.Comment, Width = 280, Font = new Font(font, LabelSize), BackColor = rowcolor };
                             downloadPanel.Controls.Add(lblComment);
-                            Label l1 = new Label() { Location = new Point(0, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 40, BackColor = rowcolor, UseWaitCursor = true };
-                            downloadPanel.Controls.Add(l1);
+                            Label lblRowBackground = new Label() { Location = new Point(0, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 40, BackColor = rowcolor, UseWaitCursor = true };
+                            downloadPanel.Controls.Add(lblRowBackground);
                             // The separator is left out only under the last row of a list longer
                             // than ten rows. For example, with twelve rows, row 11 gets no line.
                             if (fileLengthCounter < 10 || (fileLengthCounter >= 10 && fileLengthCounter != containerResultList.Count() - 1))
                             {
-                                Label l2 = new Label() { Location = new Point(0, yPos + 31 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 1, UseWaitCursor = true, BorderStyle = BorderStyle.FixedSingle, ForeColor = Color.Red };
-                                downloadPanel.Controls.Add(l2);
+                                Label lblRowSeparator = new Label() { Location = new Point(0, yPos + 31 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 1, UseWaitCursor = true, BorderStyle = BorderStyle.FixedSingle, ForeColor = Color.Red };
+                                downloadPanel.Controls.Add(lblRowSeparator);
                             }
 
                             fileLengthCounter++;
@@ -1857,8 +1857,8 @@ namespace DownLoadManager
                         {
                             // A container row added here also gets a separator line on its top
                             // edge.
-                            Label l2crl = new Label() { Location = new Point(0, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 1, UseWaitCursor = true, BorderStyle = BorderStyle.FixedSingle, ForeColor = Color.Red };
-                            downloadPanel.Controls.Add(l2crl);
+                            Label lblContainerSeparator = new Label() { Location = new Point(0, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 1, UseWaitCursor = true, BorderStyle = BorderStyle.FixedSingle, ForeColor = Color.Red };
+                            downloadPanel.Controls.Add(lblContainerSeparator);
                             Label lblSPC = new Label() { Name = "lblStatus" + rowIndex, Location = new Point(20, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), Width = 100, TextAlign = ContentAlignment.MiddleCenter, BackColor = rowcolor, Font = new Font(font, LabelSize, FontStyle.Bold) };
                             downloadPanel.Controls.Add(lblSPC);
                             Label lblsecondlinelinecrl = new Label() { Name = "lblContainerSecondLineLine" + rowIndex, Location = new Point(150, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font(font, LabelSize) };
@@ -1928,10 +1928,10 @@ namespace DownLoadManager
                             btnRetrycrl.BackColor = btnRetrycrl.Parent.BackColor;
                             Label lblComment = new Label() { Name = "lblComments" + rowIndex, Location = new Point(750, yPos + 8 + downloadPanel.AutoScrollPosition.Y - 40), Text = item.Comment, Width = 100, Font = new Font(font, LabelSize), BackColor = rowcolor };
                             downloadPanel.Controls.Add(lblComment);
-                            Label l1 = new Label() { Location = new Point(0, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 40, BackColor = rowcolor, UseWaitCursor = true };
-                            downloadPanel.Controls.Add(l1);
-                            Label l2 = new Label() { Location = new Point(0, yPos + 31 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 1, UseWaitCursor = true, BorderStyle = BorderStyle.FixedSingle, ForeColor = Color.Red };
-                            downloadPanel.Controls.Add(l2);
+                            Label lblRowBackground = new Label() { Location = new Point(0, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 40, BackColor = rowcolor, UseWaitCursor = true };
+                            downloadPanel.Controls.Add(lblRowBackground);
+                            Label lblRowSeparator = new Label() { Location = new Point(0, yPos + 31 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 1, UseWaitCursor = true, BorderStyle = BorderStyle.FixedSingle, ForeColor = Color.Red };
+                            downloadPanel.Controls.Add(lblRowSeparator);
                             fileLengthCounter++;
                         }
                         else
@@ -2004,15 +2004,15 @@ namespace DownLoadManager
                             btnRetry.BackColor = btnRetry.Parent.BackColor;
                             Label lblComment = new Label() { Name = "lblComments" + rowIndex, Location = new Point(770, yPos + downloadPanel.AutoScrollPosition.Y - 40), Text = item.Comment, Width = 280, Font = new Font(font, LabelSize), BackColor = rowcolor };
                             downloadPanel.Controls.Add(lblComment);
-                            Label l1 = new Label() { Location = new Point(0, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 40, BackColor = rowcolor, UseWaitCursor = true };
-                            downloadPanel.Controls.Add(l1);
+                            Label lblRowBackground = new Label() { Location = new Point(0, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 40, BackColor = rowcolor, UseWaitCursor = true };
+                            downloadPanel.Controls.Add(lblRowBackground);
                             // The same separator rule as StartDownLoad, counted across old and new
                             // rows. For example, with 7 old and 5 new rows, the line is left out
                             // under row 11.
                             if (fileLengthCounter <= 10 || (fileLengthCounter > 10 && fileLengthCounter != containerResultList.Count() + maxCounter - 1))
                             {
-                                Label l2 = new Label() { Location = new Point(0, yPos + 31 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 1, UseWaitCursor = true, BorderStyle = BorderStyle.FixedSingle, ForeColor = Color.Red };
-                                downloadPanel.Controls.Add(l2);
+                                Label lblRowSeparator = new Label() { Location = new Point(0, yPos + 31 + downloadPanel.AutoScrollPosition.Y - 40), Width = 1055, Height = 1, UseWaitCursor = true, BorderStyle = BorderStyle.FixedSingle, ForeColor = Color.Red };
+                                downloadPanel.Controls.Add(lblRowSeparator);
                             }
                             fileLengthCounter++;
                         }
