@@ -115,7 +115,7 @@ namespace AppInsightsTelemetry
         /// </summary>
         /// <param name="exception"></param>
         /// <param name="MethodName"></param>
-        public static void TraceException(Exception exception, string MethodName, string AppName, System.Collections.Generic.IDictionary<string, string> AdditionalProperties, bool flush = false)
+        public static void TraceException(Exception exception, string MethodName, string AppName, IDictionary<string, string> AdditionalProperties, bool flush = false)
         {
             // Tracking errors are caught so a telemetry failure never propagates to the caller.
             try
@@ -188,7 +188,7 @@ namespace AppInsightsTelemetry
         /// </summary>
         /// <param name="Information"></param>
         /// <param name="MethodName"></param>
-        public static void TraceInformation(string Information, string MethodName, string AppName, System.Collections.Generic.IDictionary<string, string> AdditionalProperties, bool flush = false)
+        public static void TraceInformation(string Information, string MethodName, string AppName, IDictionary<string, string> AdditionalProperties, bool flush = false)
         {
 
             // As with exceptions, a failure is reported as a plain trace and never rethrown.

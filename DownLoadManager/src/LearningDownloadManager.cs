@@ -72,8 +72,8 @@ namespace DownLoadManager
 
             // Builds the rows, fills the queue, and starts the first workers and the monitor.
             StartDownLoad(PartnerId);
-            toolTipdownloadItem.IsBalloon = true;
-            toolTipdownloadItem.ShowAlways = true;
+            toolTipDownloadItem.IsBalloon = true;
+            toolTipDownloadItem.ShowAlways = true;
         }
 
         #endregion Constructor
@@ -215,7 +215,7 @@ namespace DownLoadManager
         /// <summary>
         /// Tool tip for download items
         /// </summary>
-        private readonly ToolTip toolTipdownloadItem = new ToolTip();
+        private readonly ToolTip toolTipDownloadItem = new ToolTip();
 
         /// <summary>
         /// Font name
@@ -717,7 +717,7 @@ namespace DownLoadManager
                 // its first 40), and the full text goes into the tooltip. The signature matches
                 // StatusMsg so workers can Invoke it.
                 this.Controls.Find(comment, true)[0].Text = exceptionMsg.Length > 40 ? exceptionMsg.Substring(0, 40) + "..." : exceptionMsg;
-                toolTipdownloadItem.SetToolTip(this.Controls.Find(comment, true)[0], exceptionMsg);
+                toolTipDownloadItem.SetToolTip(this.Controls.Find(comment, true)[0], exceptionMsg);
             }
             catch (Exception ex)
             {
@@ -1240,7 +1240,7 @@ namespace DownLoadManager
                             // holds the full name.
                             Label lblItemcrl = new Label() { Name = "lblItem" + rowIndex, Location = new Point(280, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), Text = item.Data.Length > 40 ? item.Data.Substring(0, 40) + "..." : item.Data, Width = 300, BackColor = rowcolor, Font = new Font(font, 12F) };
                             downloadPanel.Controls.Add(lblItemcrl);
-                            toolTipdownloadItem.SetToolTip(lblItemcrl, item.Data);
+                            toolTipDownloadItem.SetToolTip(lblItemcrl, item.Data);
 
                             Label lblFourthlinelinecrl = new Label() { Name = "lblContainerFourthLineLine" + rowIndex, Location = new Point(600, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font("Bold", 10F) };
                             downloadPanel.Controls.Add(lblFourthlinelinecrl);
@@ -1319,7 +1319,7 @@ namespace DownLoadManager
                             var lblItem = new Label() { Name = "lblItem" + rowIndex, Location = new Point(280, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), Text = item.Data.Length > 40 ? item.Data.Substring(0, 40) + "..." : item.Data, Width = 300, BackColor = rowcolor, Font = new Font(font, 10F) };
                             downloadPanel.Controls.Add(lblItem);
 
-                            toolTipdownloadItem.SetToolTip(lblItem, item.Data);
+                            toolTipDownloadItem.SetToolTip(lblItem, item.Data);
                             Label lblfourthline = new Label() { Name = "lblFourthLineLine" + rowIndex, Location = new Point(600, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]) };
                             downloadPanel.Controls.Add(lblfourthline);
                             Label lblPercent = new Label() { Name = "lblPercent" + rowIndex, Location = new Point(620, yPos + downloadPanel.AutoScrollPosition.Y - 40), Text = item.Percent, Width = 60, Height = 30, BackColor = rowcolor, Font = new Font(font, LabelSize) };
@@ -1913,7 +1913,7 @@ namespace DownLoadManager
 
                             downloadPanel.Controls.Add(lblItemcrl);
 
-                            toolTipdownloadItem.SetToolTip(lblItemcrl, item.Data);
+                            toolTipDownloadItem.SetToolTip(lblItemcrl, item.Data);
 
                             Label lblFourthlinelinecrl = new Label() { Name = "lblContainerFourthLineLine" + rowIndex, Location = new Point(600, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]), Font = new Font("Bold", 10F) };
                             downloadPanel.Controls.Add(lblFourthlinelinecrl);
@@ -1988,7 +1988,7 @@ namespace DownLoadManager
                             var lblItem = new Label() { Name = "lblItem" + rowIndex, Location = new Point(280, yPos + 5 + downloadPanel.AutoScrollPosition.Y - 40), Text = item.Data.Length > 40 ? item.Data.Substring(0, 40) + "..." : item.Data, Width = 300, BackColor = rowcolor, Font = new Font(font, 10F) };
                             downloadPanel.Controls.Add(lblItem);
 
-                            toolTipdownloadItem.SetToolTip(lblItem, item.Data);
+                            toolTipDownloadItem.SetToolTip(lblItem, item.Data);
                             Label lblfourthline = new Label() { Name = "lblFourthLineLine" + rowIndex, Location = new Point(600, yPos - 9 + downloadPanel.AutoScrollPosition.Y - 40), Text = "", Width = 1, Height = 40, BackColor = System.Drawing.ColorTranslator.FromHtml(ConfigurationManager.AppSettings["ColourLabel"]) };
                             downloadPanel.Controls.Add(lblfourthline);
                             Label lblPercent = new Label() { Name = "lblPercent" + rowIndex, Location = new Point(620, yPos + downloadPanel.AutoScrollPosition.Y - 40), Text = item.Percent, Width = 60, Height = 30, BackColor = rowcolor, Font = new Font(font, LabelSize) };
@@ -2619,7 +2619,7 @@ namespace DownLoadManager
         }
         #endregion
 
-        #region CancellationToken
+        #region Auto Retry
 
         /// <summary>
         /// To Retry The Download

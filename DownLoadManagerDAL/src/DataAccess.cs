@@ -397,15 +397,15 @@ namespace DownLoadManagerDAL
         /// <summary>
         /// Requests the specified URL, retrying on failure.
         /// </summary>
-        /// <param name="URL">The URL.</param>
+        /// <param name="url">The URL.</param>
         /// <returns>Http response.</returns>
-        private HttpWebResponse AuthTokenRetry(string URL)
+        private HttpWebResponse AuthTokenRetry(string url)
         {
             // Any exception from the request, not only a WebException, triggers a retry here.
             HttpWebResponse result = null;
             try
             {
-                result = this.GetApiResponse(URL, "Get");
+                result = this.GetApiResponse(url, "Get");
             }
             catch (Exception ex)
             {
@@ -416,7 +416,7 @@ namespace DownLoadManagerDAL
                 int maxRetryCount = Convert.ToInt32(ConfigurationManager.AppSettings.Get("MaxAuthtokenRetryCount"));
                 if (_tokenRetryCount < maxRetryCount)
                 {
-                    result = this.AuthTokenRetry(URL);
+                    result = this.AuthTokenRetry(url);
                 }
                 else
                     throw ex;

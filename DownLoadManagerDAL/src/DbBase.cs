@@ -22,12 +22,12 @@ namespace DownLoadManagerDAL
         /// <summary>
         /// The download manager database
         /// </summary>
-        private Microsoft.Practices.EnterpriseLibrary.Data.Database _downLoadManagerDb;
+        private Database _downLoadManagerDb;
 
         /// <summary>
         /// The courseware database
         /// </summary>
-        private Microsoft.Practices.EnterpriseLibrary.Data.Database _coursewareDb;
+        private Database _coursewareDb;
 
         /// <summary>
         /// The diagnostic instance
