@@ -133,8 +133,8 @@ namespace AppInsightsTelemetry
                 telemetry.Properties.Add("AppName", AppName);
                 // There is no separator before "User Name", so the two parts run together in the
                 // value.
-                string MachineNameAndUserName = "MachineName: " + Environment.MachineName + "User Name: " + WindowsIdentity.GetCurrent().Name;
-                telemetry.Properties.Add("MachineName Details", MachineNameAndUserName);
+                string machineNameAndUserName = "MachineName: " + Environment.MachineName + "User Name: " + WindowsIdentity.GetCurrent().Name;
+                telemetry.Properties.Add("MachineName Details", machineNameAndUserName);
                 // An exception built from a message and never thrown has a null StackTrace, so
                 // this property is null for the string overloads.
                 telemetry.Properties.Add("Exception Stacktrace", exception.StackTrace);

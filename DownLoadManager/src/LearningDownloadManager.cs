@@ -98,7 +98,7 @@ namespace DownLoadManager
 
         private delegate void StatusMsg(string progressMsg, string statusMessage, Download download = null);
 
-        private delegate void UpdateProgressCallback(long bytesRead, long totalBytes, Download dc);
+        private delegate void UpdateProgressCallback(long bytesRead, long totalBytes, Download download);
 
         private delegate void VisibleRetryDownload(Download download);
 
